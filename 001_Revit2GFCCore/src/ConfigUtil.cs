@@ -288,7 +288,7 @@ namespace Revit2GFCCore
                             XmlElement item = child as XmlElement;
                             if (item == null) continue;
                             string gldtype = item.Attributes["value"].Value;
-                            p.NORMERIXTypes.Add(gldtype);
+                            p.GLDTypes.Add(gldtype);
                         }
                     }
 
@@ -715,7 +715,7 @@ namespace Revit2GFCCore
                             if (node != null)
                             {
                                 Object normerixTypeName = node.Attributes["value"].Value;
-                                normeRixTypeConfig.NORMERIXTypes.Add(normerixTypeName.ToString());
+                                normeRixTypeConfig.GLDTypes.Add(normerixTypeName.ToString());
                             }
                         }
                     }

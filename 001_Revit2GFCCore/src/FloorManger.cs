@@ -36,7 +36,7 @@ namespace Revit2GFCCore
         /// Returns the highest storey whose elevation is at or below the given height; a height
         /// below every storey goes to the lowest one.
         /// </summary>
-        RFloor FindFloor(double elavation)
+        public RFloor FindFloor(double elavation)
         {
             if (curFloors.Count< 1)
             {

@@ -49,16 +49,16 @@ namespace Revit2GFCCore
                         continue;
                     }
                     // A keyword counts only if its item type is allowed for the category.
-                    if (name.Contains(keyword) && inGLDTypes.Contains(config.GLDType))
+                    if (name.Contains(keyword) && inGLDTypes.Contains(config.NORMERIXType))
                     {
-                        if (res.ContainsKey(config.GLDType))
+                        if (res.ContainsKey(config.NORMERIXType))
                         {
-                            res[config.GLDType].Add(keyword);
+                            res[config.NORMERIXType].Add(keyword);
                         }
                         else
                         {
                             var _lst = new List<string>() { keyword };
-                            res[config.GLDType] = _lst;
+                            res[config.NORMERIXType] = _lst;
                         }
                     }
                 }

@@ -512,7 +512,7 @@ namespace Revit2GFCCore
                         // Reclassification runs only for existing symbols; stored and GQI values
                         // in GLDTypeTable are overwritten here.
                         string gldType = KeywordUtil.GetGLDType(categoryTag.Name, familyTag.Name, item.Key.Name, additionals.ToArray<string>());
-                        ElementTransUtility.ReAssignGldType(element, item.Key.Name, familyTag.Name, ref gldType);
+                        ElementTransUtility.ReAssignNormerixType(element, item.Key.Name, familyTag.Name, ref gldType);
                         data.GLDTypeTable[item.Key] = gldType;
                     }
                 }
@@ -674,7 +674,7 @@ namespace Revit2GFCCore
                                 {
                                     gldType = KeywordUtil.GetGLDType(categotyTag.Name, familyTag.Name, symbolTag.Name, additionalNames.ToArray());
 
-                                    ElementTransUtility.ReAssignGldType(elem, symbolTag.Name, familyTag.Name, ref gldType);
+                                    ElementTransUtility.ReAssignNormerixType(elem, symbolTag.Name, familyTag.Name, ref gldType);
                                 }
 
                                 revitData.GLDTypeTable[symbolTag] = gldType;

@@ -11,7 +11,7 @@ namespace RevitGeometryUtil
         /// <summary>
         /// 断面边界.
         /// </summary>
-        protected Boundary2D m_boundary;
+        protected Boundary2D m_boundary = new Boundary2D();
 
         /// <summary>
         /// 断面类型.

@@ -682,6 +682,7 @@ namespace RevitGeometryUtil
         /// <returns></returns>
         public static IntersectionType JudgeBox3D(Box3D tagBox, Box3D baseBox)
         {
+            bool bContains = tagBox.Max > baseBox.Max && tagBox.Min < baseBox.Min;
             bool bIn = JudgeBox3D(baseBox, tagBox.Min);
             bool bOut = JudgeBox3D(baseBox, tagBox.Max);
             if (bIn && bOut)
@@ -690,7 +691,7 @@ namespace RevitGeometryUtil
             }
             else if (!bIn && !bOut)
             {
-                if (tagBox.Max > baseBox.Max && tagBox.Min < baseBox.Min)
+                if (bContains)
                     return IntersectionType.Contains;
                 else
                     return IntersectionType.Outside;

@@ -62,7 +62,7 @@ namespace Revit2GFCCore.ElementTransformation
                     HashSet<Element> newElements = new HashSet<Element>(ElementComparer.Comparer);
                     newElements.Add(curElement);
                     curData.SymbolTable[newTag] = newElements;
-                    curData.NORMERIXTypeTable[newTag] = newInfo.NormerixType;
+                    curData.GLDTypeTable[newTag] = newInfo.GldType;
                     curData.ElementTransData[newTag] = newInfo;
                 }
             }
@@ -119,8 +119,8 @@ namespace Revit2GFCCore.ElementTransformation
                         }
                         // 删除该载体表中载体构件族
                         curData.SymbolTable.Remove(curSymbol.Key);
-                        if (curData.NORMERIXTypeTable.ContainsKey(curSymbol.Key))
-                            curData.NORMERIXTypeTable.Remove(curSymbol.Key);
+                        if (curData.GLDTypeTable.ContainsKey(curSymbol.Key))
+                            curData.GLDTypeTable.Remove(curSymbol.Key);
                         if (curData.ElementTransData.ContainsKey(curSymbol.Key))
                             curData.ElementTransData.Remove(curSymbol.Key);
                         // This decrement is cancelled out by the break below, which ends the loop,

@@ -1,0 +1,288 @@
+// Stand-in for Revit's API (the host program, not available here): a document opened from a plain
+// model file (ModelFile.cs), its transactions, failures and host-face queries. Holds only called
+// members.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.DB.Events;
+using Autodesk.Revit.DB.ExtensibleStorage;
+
+namespace Autodesk.Revit.DB
+{
+    public class Document
+    {
+        internal readonly List<Element> Elements = new List<Element>();
+        internal readonly Dictionary<int, Element> ById = new Dictionary<int, Element>();
+        internal readonly Dictionary<string, Document> Links = new Dictionary<string, Document>(StringComparer.OrdinalIgnoreCase);
+        internal readonly List<FailureSeverity> PendingFailures = new List<FailureSeverity>();
+        internal XmlDocument Xml;
+        internal Guid VersionGuid;
+        internal int Saves;
+        internal string FamilyTitle;
+        internal bool Modified;
+        internal HashSet<ElementId> Changed;            // ids touched in the open transaction
+        Dictionary<Element, Dictionary<Guid, Entity>> txSnapshot, groupSnapshot;
+
+        internal Document(Application application) { Application = application; IsValidObject = true; }
+
+        public Application Application { get; private set; }
+        public string PathName { get; internal set; }
+        public bool IsFamilyDocument { get; internal set; }
+        public bool IsLinked { get; internal set; }
+        public bool IsValidObject { get; internal set; }
+        public bool IsModifiable { get { return txSnapshot != null; } }
+        public ProjectInfo ProjectInformation { get { return Elements.OfType<ProjectInfo>().FirstOrDefault(); } }
+        public Settings Settings { get; internal set; }
+
+        public string Title
+        {
+            get
+            {
+                if (FamilyTitle != null) return FamilyTitle;
+                string name = Path.GetFileName(PathName ?? "");
+                return name.EndsWith(ModelFile.Extension, StringComparison.OrdinalIgnoreCase)
+                    ? name.Substring(0, name.Length - ModelFile.Extension.Length) : Path.GetFileNameWithoutExtension(name);
+            }
+        }
+
+        public static DocumentVersion GetDocumentVersion(Document doc) { return new DocumentVersion(doc.VersionGuid, doc.Saves); }
+
+        public Element GetElement(ElementId id)
+        {
+            Element e;
+            return id != null && ById.TryGetValue(id.IntegerValue, out e) ? e : null;
+        }
+
+        public Element GetElement(string uniqueId) { return Elements.FirstOrDefault(e => e.UniqueId == uniqueId); }
+
+        public Document EditFamily(Family loadedFamily)
+        {
+            if (IsFamilyDocument || loadedFamily.Definition == null)
+                throw new Autodesk.Revit.Exceptions.ArgumentException("The family is not editable.");
+            return ModelFile.LoadFamily(this, loadedFamily);
+        }
+
+        public void Save()
+        {
+            if (IsFamilyDocument || IsLinked || PathName == null) throw new InvalidOperationException("This document cannot be saved.");
+            if (IsModifiable) throw new InvalidOperationException("A transaction is still open.");
+            Application.Raise(new DocumentSavingEventArgs(this));
+            VersionGuid = Guid.NewGuid();
+            Saves++;
+            ModelFile.Write(this);
+            Modified = false;
+        }
+
+        public void SaveAs(string filepath)
+        {
+            PathName = Path.GetFullPath(filepath);
+            Save();
+        }
+
+        public bool Close(bool saveModified)
+        {
+            if (IsModifiable) throw new InvalidOperationException("A transaction is still open.");
+            if (saveModified && Modified) Save();
+            foreach (Document link in Links.Values) link.IsValidObject = false;
+            IsValidObject = false;
+            Application.Closed(this);
+            return true;
+        }
+
+        internal Document OpenLink(string path)
+        {
+            Document link;
+            if (!Links.TryGetValue(path, out link) || !link.IsValidObject)
+            {
+                if (!File.Exists(path)) return null;
+                Links[path] = link = ModelFile.Load(Application, path, true);
+            }
+            return link;
+        }
+
+        internal IEnumerable<Connector> AllConnectors()
+        {
+            foreach (Element e in Elements)
+            {
+                ConnectorManager m = e is MEPCurve ? ((MEPCurve)e).Manager : e is FamilyInstance && ((FamilyInstance)e).Mep != null ? ((FamilyInstance)e).Mep.ConnectorManager : null;
+                if (m != null) foreach (Connector c in m.Connectors) yield return c;
+            }
+        }
+
+        internal void Add(Element e)
+        {
+            e.Document = this;
+            Elements.Add(e);
+            ById[e.Id.IntegerValue] = e;
+        }
+
+        internal void Touch(Element e) { Changed.Add(e.Id); }
+
+        // ---- transactions: element data (entities) is what a transaction can change here ------
+        Dictionary<Element, Dictionary<Guid, Entity>> Snapshot()
+        {
+            return Elements.ToDictionary(e => e, e => new Dictionary<Guid, Entity>(e.Entities));
+        }
+
+        ICollection<ElementId> Restore(Dictionary<Element, Dictionary<Guid, Entity>> snapshot)
+        {
+            List<ElementId> restored = new List<ElementId>();
+            foreach (var kv in snapshot)
+            {
+                bool same = kv.Key.Entities.Count == kv.Value.Count && kv.Value.All(p => kv.Key.Entities.ContainsKey(p.Key) && kv.Key.Entities[p.Key] == p.Value);
+                if (same) continue;
+                kv.Key.Entities.Clear();
+                foreach (var p in kv.Value) kv.Key.Entities[p.Key] = p.Value;
+                restored.Add(kv.Key.Id);
+            }
+            return restored;
+        }
+
+        internal void BeginTransaction()
+        {
+            if (IsModifiable) throw new InvalidOperationException("A transaction is already open in this document.");
+            if (!IsValidObject || IsLinked) throw new InvalidOperationException("This document cannot be modified.");
+            txSnapshot = Snapshot();
+            Changed = new HashSet<ElementId>();
+        }
+
+        /// <summary>Ends the open transaction; unresolved errors after failure processing roll it back.</summary>
+        internal bool EndTransaction(bool commit)
+        {
+            HashSet<ElementId> changed = Changed;
+            if (commit)
+            {
+                Application.Raise(new FailuresProcessingEventArgs(new FailuresAccessor(this)));
+                commit = !PendingFailures.Contains(FailureSeverity.Error);
+                PendingFailures.Clear();
+            }
+            if (!commit) Restore(txSnapshot);
+            txSnapshot = null;
+            Changed = null;
+            if (commit && changed.Count > 0)
+            {
+                Modified = true;
+                Application.Raise(new DocumentChangedEventArgs(this, new List<ElementId>(), changed.ToList(), new List<ElementId>()));
+            }
+            return commit;
+        }
+
+        internal void BeginGroup() { groupSnapshot = Snapshot(); }
+
+        internal void EndGroup(bool commit)
+        {
+            if (IsModifiable) throw new InvalidOperationException("A transaction is still open inside the group.");
+            if (!commit)
+            {
+                ICollection<ElementId> restored = Restore(groupSnapshot);
+                if (restored.Count > 0)
+                    Application.Raise(new DocumentChangedEventArgs(this, new List<ElementId>(), restored, new List<ElementId>()));
+            }
+            groupSnapshot = null;
+        }
+    }
+
+    public class DocumentVersion
+    {
+        readonly Guid guid; readonly int saves;
+        internal DocumentVersion(Guid guid, int saves) { this.guid = guid; this.saves = saves; }
+        public bool IsEqual(DocumentVersion other) { return other != null && other.guid == guid && other.saves == saves; }
+    }
+
+    public class Transaction : IDisposable
+    {
+        readonly Document document;
+        TransactionStatus status = TransactionStatus.Uninitialized;
+        public Transaction(Document document, string name) { this.document = document; }
+
+        public TransactionStatus Start() { document.BeginTransaction(); return status = TransactionStatus.Started; }
+        public TransactionStatus GetStatus() { return status; }
+
+        public TransactionStatus Commit()
+        {
+            if (status != TransactionStatus.Started) throw new InvalidOperationException("The transaction has not been started.");
+            return status = document.EndTransaction(true) ? TransactionStatus.Committed : TransactionStatus.RolledBack;
+        }
+
+        public TransactionStatus RollBack()
+        {
+            if (status != TransactionStatus.Started) throw new InvalidOperationException("The transaction has not been started.");
+            document.EndTransaction(false);
+            return status = TransactionStatus.RolledBack;
+        }
+
+        public void Dispose() { if (status == TransactionStatus.Started) RollBack(); }
+    }
+
+    public class TransactionGroup : IDisposable
+    {
+        readonly Document document;
+        TransactionStatus status = TransactionStatus.Uninitialized;
+        public TransactionGroup(Document document) { this.document = document; }
+
+        public void SetName(string name) { }
+        public TransactionStatus GetStatus() { return status; }
+
+        public TransactionStatus Start()
+        {
+            if (status == TransactionStatus.Started) throw new InvalidOperationException("The group has already been started.");
+            document.BeginGroup();
+            return status = TransactionStatus.Started;
+        }
+
+        public TransactionStatus Commit() { return End(true); }
+        public TransactionStatus RollBack() { return End(false); }
+
+        TransactionStatus End(bool commit)
+        {
+            if (status != TransactionStatus.Started) throw new InvalidOperationException("The group has not been started.");
+            document.EndGroup(commit);
+            return status = commit ? TransactionStatus.Committed : TransactionStatus.RolledBack;
+        }
+
+        public void Dispose() { if (status == TransactionStatus.Started) RollBack(); }
+    }
+
+    public class FailureMessageAccessor
+    {
+        readonly FailureSeverity severity;
+        internal FailureMessageAccessor(FailureSeverity severity) { this.severity = severity; }
+        public FailureSeverity GetSeverity() { return severity; }
+    }
+
+    public class FailuresAccessor
+    {
+        readonly Document document;
+        internal FailuresAccessor(Document document) { this.document = document; }
+
+        public IList<FailureMessageAccessor> GetFailureMessages()
+        {
+            return document.PendingFailures.Select(s => new FailureMessageAccessor(s)).ToList();
+        }
+
+        public void DeleteAllWarnings() { document.PendingFailures.RemoveAll(s => s == FailureSeverity.Warning); }
+
+        public void ResolveFailure(FailureMessageAccessor failure) { document.PendingFailures.Remove(failure.GetSeverity()); }
+    }
+
+    public static class HostObjectUtils
+    {
+        public static IList<Reference> GetTopFaces(HostObject hostObject) { return Faces(hostObject, 1); }
+        public static IList<Reference> GetBottomFaces(HostObject hostObject) { return Faces(hostObject, -1); }
+
+        static IList<Reference> Faces(HostObject host, int side)
+        {
+            List<Reference> refs = new List<Reference>();
+            foreach (Solid solid in host.Solids)
+                foreach (Face f in solid.Faces)
+                {
+                    PlanarFace pf = f as PlanarFace;
+                    if (pf != null && pf.FaceNormal.Z * side > 1e-6) refs.Add(new Reference(host, pf));
+                }
+            return refs;
+        }
+    }
+}

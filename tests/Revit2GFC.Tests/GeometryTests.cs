@@ -1,0 +1,111 @@
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB;
+using RevitGeometryUtil;
+using Xunit;
+
+namespace Revit2GFC.Tests
+{
+    /// <summary>The geometry rules the export rests on, run on solids built by extrusion.</summary>
+    public class GeometryTests
+    {
+        const double Mm = 1 / 304.8;
+
+        static XYZ[] Rect(double x0, double y0, double x1, double y1)
+        {
+            return new[] { new XYZ(x0, y0, 0), new XYZ(x1, y0, 0), new XYZ(x1, y1, 0), new XYZ(x0, y1, 0) };
+        }
+
+        static CurveLoop Loop(params XYZ[] pts)
+        {
+            return CurveLoop.Create(pts.Select((p, i) => (Curve)Line.CreateBound(p, pts[(i + 1) % pts.Length])).ToList());
+        }
+
+        static Solid Extrude(double height, params CurveLoop[] loops)
+        {
+            return GeometryCreationUtilities.CreateExtrusionGeometry(loops, XYZ.BasisZ, height);
+        }
+
+        static Solid Cylinder(double r, double height)
+        {
+            XYZ a = new XYZ(r, 0, 0), b = new XYZ(-r, 0, 0);
+            return Extrude(height, CurveLoop.Create(new List<Curve> { Arc.Create(a, b, new XYZ(0, r, 0)), Arc.Create(b, a, new XYZ(0, -r, 0)) }));
+        }
+
+        [Fact]
+        public void SectionsAreRecognisedFromSolids()
+        {
+            XYZ insert = null;
+            ElementSection rect = GeometryUtil.IdentifySection(Extrude(3000 * Mm, Loop(Rect(0, 0, 300 * Mm, 600 * Mm))), XYZ.BasisZ, null, ref insert, true);
+            Assert.Equal(SectionType.CstRect, rect.GetSectionType());
+            Assert.Equal(300, rect.GetWidth());
+            Assert.Equal(600, rect.GetHeight());
+
+            // a circle's width holds its radius in millimetres
+            ElementSection circle = GeometryUtil.IdentifySection(Cylinder(250 * Mm, 10), XYZ.BasisZ, null, ref insert, true);
+            Assert.Equal(SectionType.CstCircle, circle.GetSectionType());
+            Assert.Equal(250, circle.GetWidth());
+
+            Solid l = Extrude(10, Loop(new XYZ(0, 0, 0), new XYZ(2, 0, 0), new XYZ(2, 1, 0), new XYZ(1, 1, 0), new XYZ(1, 2, 0), new XYZ(0, 2, 0)));
+            ElementSection poly = GeometryUtil.IdentifySection(l, XYZ.BasisZ, null, ref insert, true);
+            Assert.Equal(SectionType.CstPoly, poly.GetSectionType());
+            Assert.Equal(6, poly.Boundary.Sum(b => b.Count));
+
+            // across the cylinder's axis there are no caps: "other" only when the caller can take it
+            Assert.Equal(SectionType.CstOther, GeometryUtil.IdentifySection(Cylinder(1, 1), XYZ.BasisX, null, ref insert, true).GetSectionType());
+            Assert.Equal(SectionType.CstNone, GeometryUtil.IdentifySection(Cylinder(1, 1), XYZ.BasisX, null, ref insert, false).GetSectionType());
+        }
+
+        [Fact]
+        public void OuterLoopRunsCounterClockwiseAboutTheOutwardNormalAndHolesClockwise()
+        {
+            Solid slab = Extrude(0.5, Loop(Rect(0, 0, 2, 2)), Loop(Rect(0.5, 0.5, 1.5, 1.5)));
+            List<PlanarFace> caps = slab.Faces.Cast<Face>().OfType<PlanarFace>()
+                .Where(f => System.Math.Abs(BraneDor.MultiVersionFunctions.GetPlanceFaceNormal(f).Z) > 0.9).ToList();
+            Assert.Equal(2, caps.Count);
+            foreach (PlanarFace cap in caps)
+            {
+                XYZ n = BraneDor.MultiVersionFunctions.GetPlanceFaceNormal(cap);
+                double len = 0;
+                EdgeArray outer = GeometryUtil.GetOutLoop(cap, ref len);
+                Assert.Equal(8, len, 9);
+                Assert.Equal(4, GeometryUtil.CalPolygonArea(n, outer), 9);
+                Assert.Equal(-1, GeometryUtil.CalPolygonArea(n, GeometryUtil.GetInLoop(cap, ref len)), 9);
+            }
+        }
+
+        [Fact]
+        public void FacesWhoseTrianglesPointIntoTheSolidAreFound()
+        {
+            Solid box = Extrude(1, Loop(Rect(0, 0, 2, 3)));
+            List<Face> inward = new List<Face>();
+            GeometryUtil.GetSolidFacesByDirToSolid(inward, box, new Options());
+            Assert.Empty(inward);
+            List<Face> outward = new List<Face>();
+            GeometryUtil.GetSolidFacesByDirToSolid(outward, box, new Options(), true);
+            Assert.Equal(6, outward.Count);
+        }
+
+        [Fact]
+        public void BoxIntersectionType()
+        {
+            System.Func<double, double, Box3D> box = (lo, hi) => new Box3D(new Pt3D(hi, hi, hi), new Pt3D(lo, lo, lo));
+            Assert.Equal(IntersectionType.Inside, GeometryUtil.JudgeBox3D(box(1, 2), box(0, 3)));
+            Assert.Equal(IntersectionType.Contains, GeometryUtil.JudgeBox3D(box(0, 3), box(1, 2)));
+            Assert.Equal(IntersectionType.Intersect, GeometryUtil.JudgeBox3D(box(1, 4), box(0, 3)));
+            Assert.Equal(IntersectionType.Outside, GeometryUtil.JudgeBox3D(box(4, 5), box(0, 3)));
+        }
+
+        [Fact]
+        public void CircleRadiusComesOutInMillimetres()
+        {
+            XYZ a = new XYZ(0.5, 0, 0), b = new XYZ(-0.5, 0, 0);
+            CurveArray circle = new CurveArray();
+            circle.Append(Arc.Create(a, b, new XYZ(0, 0.5, 0)));
+            circle.Append(Arc.Create(b, a, new XYZ(0, -0.5, 0)));
+            double radius = 0;
+            Assert.True(GeometryUtil.IsCircle(circle, ref radius));
+            Assert.Equal(152.4, radius, 9);
+        }
+    }
+}
