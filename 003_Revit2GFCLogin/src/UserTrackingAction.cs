@@ -21,16 +21,16 @@ namespace Revit2GFCLogin
         }
 
         /// <summary>
-        /// Sends one event; false when it could not be delivered, which never stops the command.
+        /// Sends one event; one that could not be delivered never stops the command.
         /// </summary>
-        public bool SendTrackingInfo(object context, string eventCode, string eventParam, string remark)
+        public void SendTrackingInfo(object context, string eventCode, string eventParam, string remark)
         {
             UserInfo user = LoginUtil.CurrentUserInfo();
-            return LoginUtil.TrySend(HttpUtil.Post, LoginUtil.ReadXmlElement("Tracking"), new Dictionary<string, string>
+            LoginUtil.TrySend(HttpUtil.Post, LoginUtil.ReadXmlElement("Tracking"), new Dictionary<string, string>
             {
                 { "event", eventCode }, { "param", eventParam ?? "" }, { "remark", remark ?? "" },
                 { HttpUtil.CloudId, user.CloudId ?? "" }, { "user", user.UserName ?? "" }, { "time", DateTime.Now.ToString("s") }
-            }) != null;
+            });
         }
     }
 }

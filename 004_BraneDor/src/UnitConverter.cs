@@ -1,11 +1,10 @@
-using System;
 using System.Collections.Generic;
 
 namespace BraneDor
 {
     /// <summary>
-    /// 单位转换: values from Revit's internal units (feet, square feet, cubic feet, radians) into a
-    /// display unit named by a BIMQDisplayUnit key.
+    /// 单位转换: values from Revit's internal units (feet) into a length unit named by a
+    /// BIMQDisplayUnit key.
     /// </summary>
     public static class UnitConverter
     {
@@ -23,24 +22,11 @@ namespace BraneDor
             { BIMQDisplayUnit.Decimeters, 3.048 },
             { BIMQDisplayUnit.Centimeters, 30.48 },
             { BIMQDisplayUnit.Millimeters, 304.8 },
-            { BIMQDisplayUnit.SquareFeet, 1.0 },
-            { BIMQDisplayUnit.SquareInches, 144.0 },
-            { BIMQDisplayUnit.SquareMeters, 0.09290304 },
-            { BIMQDisplayUnit.SquareCentimeters, 929.0304 },
-            { BIMQDisplayUnit.SquareMillimeters, 92903.04 },
-            { BIMQDisplayUnit.CubicFeet, 1.0 },
-            { BIMQDisplayUnit.CubicInches, 1728.0 },
-            { BIMQDisplayUnit.CubicMeters, 0.028316846592 },
-            { BIMQDisplayUnit.CubicCentimeters, 28316.846592 },
-            { BIMQDisplayUnit.CubicMillimeters, 28316846.592 },
-            { BIMQDisplayUnit.Liters, 28.316846592 },
-            { BIMQDisplayUnit.Radians, 1.0 },
-            { BIMQDisplayUnit.Degrees, 180.0 / Math.PI },
         };
 
         /// <summary>
         /// 从API内部单位转换: internalValue (Revit internal units) expressed in unitKey. A key
-        /// without a factor (not a length, area, volume or angle unit) leaves the value as it is.
+        /// without a factor (not a length unit) leaves the value as it is.
         /// </summary>
         public static double CovertFromAPI(double internalValue, string unitKey)
         {

@@ -25,20 +25,16 @@ namespace RevitExport.GQI
     {
         /// <summary>
         /// Both callers pass false as the second argument and none shows what true would change,
-        /// so it is not read. The result is also kept in ExportResult.Last for the report.
+        /// so it is not read. What was written is kept in ExportResult.Last for the report.
         /// </summary>
-        public ExportResult Export(string gfc2Path, bool option)
+        public void Export(string gfc2Path, bool option)
         {
             ExportResult result = new ExportResult();
-            result.FilePath = gfc2Path;
             ExportResult.Last = result;
 
             List<string> lines = new List<string>();
             lines.Add("GFC2\t1");
-            string projectName = Global.Current().ProjectName;
-            if (string.IsNullOrEmpty(projectName))
-                projectName = RevitController.GetDocName(RevitModel.Current().CurDocument);
-            lines.Add("PROJECT\t" + projectName);
+            lines.Add("PROJECT\t" + Global.Current().ProjectName);
             // Each document's elements are placed on its own levels, so every document's selected
             // levels are written, lowest first.
             IEnumerable<RFloor> storeys = RevitModel.Current().RevitDataCollection.SelectMany(data => data.Levels)
@@ -71,7 +67,6 @@ namespace RevitExport.GQI
                 result.LeftOut.AddRange(FilterUtils.FilterVisibleElementsExcept(data.Document, written));
             }
             File.WriteAllLines(gfc2Path, lines);
-            return result;
         }
 
         /// <summary>

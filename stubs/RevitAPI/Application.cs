@@ -114,15 +114,14 @@ namespace Autodesk.Revit.DB.Events
 
 namespace Autodesk.Revit.Attributes
 {
-    public enum TransactionMode { Manual = 1, ReadOnly = 2 }
+    public enum TransactionMode { Manual = 1 }
     public enum RegenerationOption { Manual = 1 }
     public enum JournalingMode { UsingCommandData = 0, NoCommandData = 1 }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class TransactionAttribute : Attribute
     {
-        public TransactionAttribute(TransactionMode mode) { Mode = mode; }
-        public TransactionMode Mode { get; private set; }
+        public TransactionAttribute(TransactionMode mode) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]

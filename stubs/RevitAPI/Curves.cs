@@ -54,16 +54,7 @@ namespace Autodesk.Revit.DB
         public bool IsBound { get { return Bound; } }
         public virtual bool IsCyclic { get { return false; } }
 
-        public virtual double Length
-        {
-            get
-            {
-                if (!Bound) return double.PositiveInfinity;
-                int n = 256; double h = (P1 - P0) / n, s = 0;   // Simpson's rule on |C'(t)|
-                for (int i = 0; i <= n; i++) s += (i == 0 || i == n ? 1 : i % 2 == 1 ? 4 : 2) * D1(P0 + i * h).GetLength();
-                return s * h / 3;
-            }
-        }
+        public abstract double Length { get; }
         public double ApproximateLength { get { return Length; } }
 
         public double GetEndParameter(int index) { return index == 0 ? P0 : P1; }
@@ -93,24 +84,7 @@ namespace Autodesk.Revit.DB
         public abstract Curve CreateReversed();
 
         /// <summary>Closest point of the curve (its bound part, if bound).</summary>
-        public virtual IntersectionResult Project(XYZ point)
-        {
-            int n = 64 * Segments; double best = P0, bd = double.MaxValue;
-            for (int i = 0; i <= n; i++)
-            {
-                double t = P0 + (P1 - P0) * i / n, d = Point(t).DistanceTo(point);
-                if (d < bd) { bd = d; best = t; }
-            }
-            double h = (P1 - P0) / n;   // refine by golden-section search around the best sample
-            double a = Math.Max(P0, best - h), b = Math.Min(P1, best + h), g = (Math.Sqrt(5) - 1) / 2;
-            for (int i = 0; i < 80; i++)
-            {
-                double c = b - g * (b - a), d = a + g * (b - a);
-                if (Point(c).DistanceTo(point) < Point(d).DistanceTo(point)) b = d; else a = c;
-            }
-            double tt = (a + b) / 2;
-            return new IntersectionResult(Point(tt), tt, Point(tt).DistanceTo(point));
-        }
+        public abstract IntersectionResult Project(XYZ point);
 
         public virtual IList<XYZ> Tessellate()
         {
@@ -298,32 +272,10 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    /// <summary>Elliptical arc: Center + RadiusX*cos t*XDirection + RadiusY*sin t*YDirection.</summary>
-    public class Ellipse : Curve
+    /// <summary>Only named by the add-in (a parameter type); nothing here makes an ellipse.</summary>
+    public abstract class Ellipse : Curve
     {
-        XYZ center, xDir, yDir;
-        double rx, ry;
-        internal Ellipse(XYZ center, double radiusX, double radiusY, XYZ xDir, XYZ yDir, double p0, double p1)
-        {
-            this.center = center; rx = radiusX; ry = radiusY; this.xDir = xDir.Normalize(); this.yDir = yDir.Normalize(); P0 = p0; P1 = p1;
-        }
-        public double RadiusX { get { return rx; } }
-        public override bool IsCyclic { get { return true; } }
-        internal override int Segments { get { return Math.Max(2, (int)Math.Ceiling((P1 - P0) / (Math.PI / 18))); } }
-        internal override XYZ Point(double t) { return center + xDir * (rx * Math.Cos(t)) + yDir * (ry * Math.Sin(t)); }
-        internal override XYZ D1(double t) { return xDir * (-rx * Math.Sin(t)) + yDir * (ry * Math.Cos(t)); }
-        internal override XYZ D2(double t) { return xDir * (-rx * Math.Cos(t)) + yDir * (-ry * Math.Sin(t)); }
-        internal override Curve Copy() { return new Ellipse(center, rx, ry, xDir, yDir, P0, P1); }
-        internal override Curve Transformed(Transform t)
-        {
-            XYZ x = t.OfVector(xDir), y = t.OfVector(yDir);
-            return new Ellipse(t.OfPoint(center), rx * x.GetLength(), ry * y.GetLength(), x, y, P0, P1);
-        }
-        public override Curve CreateReversed()
-        {
-            // with the y axis flipped, parameter -t gives the point t had: same points, opposite order
-            return new Ellipse(center, rx, ry, xDir, yDir.Negate(), -P1, -P0);
-        }
+        public abstract double RadiusX { get; }
     }
 
     public class CurveArray : IEnumerable

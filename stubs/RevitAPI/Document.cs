@@ -76,12 +76,6 @@ namespace Autodesk.Revit.DB
             Modified = false;
         }
 
-        public void SaveAs(string filepath)
-        {
-            PathName = Path.GetFullPath(filepath);
-            Save();
-        }
-
         public bool Close(bool saveModified)
         {
             if (IsModifiable) throw new InvalidOperationException("A transaction is still open.");
@@ -192,29 +186,19 @@ namespace Autodesk.Revit.DB
         public bool IsEqual(DocumentVersion other) { return other != null && other.guid == guid && other.saves == saves; }
     }
 
-    public class Transaction : IDisposable
+    public class Transaction
     {
         readonly Document document;
         TransactionStatus status = TransactionStatus.Uninitialized;
         public Transaction(Document document, string name) { this.document = document; }
 
         public TransactionStatus Start() { document.BeginTransaction(); return status = TransactionStatus.Started; }
-        public TransactionStatus GetStatus() { return status; }
 
         public TransactionStatus Commit()
         {
             if (status != TransactionStatus.Started) throw new InvalidOperationException("The transaction has not been started.");
             return status = document.EndTransaction(true) ? TransactionStatus.Committed : TransactionStatus.RolledBack;
         }
-
-        public TransactionStatus RollBack()
-        {
-            if (status != TransactionStatus.Started) throw new InvalidOperationException("The transaction has not been started.");
-            document.EndTransaction(false);
-            return status = TransactionStatus.RolledBack;
-        }
-
-        public void Dispose() { if (status == TransactionStatus.Started) RollBack(); }
     }
 
     public class TransactionGroup : IDisposable
@@ -280,7 +264,7 @@ namespace Autodesk.Revit.DB
                 foreach (Face f in solid.Faces)
                 {
                     PlanarFace pf = f as PlanarFace;
-                    if (pf != null && pf.FaceNormal.Z * side > 1e-6) refs.Add(new Reference(host, pf));
+                    if (pf != null && pf.FaceNormal.Z * side > 1e-6) refs.Add(new Reference(pf));
                 }
             return refs;
         }

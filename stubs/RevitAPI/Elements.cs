@@ -15,8 +15,6 @@ namespace Autodesk.Revit.DB
         public static ElementId InvalidElementId { get { return new ElementId(-1); } }
         public override bool Equals(object obj) { ElementId o = obj as ElementId; return o != null && o.IntegerValue == IntegerValue; }
         public override int GetHashCode() { return IntegerValue; }
-        public static bool operator ==(ElementId a, ElementId b) { return ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b); }
-        public static bool operator !=(ElementId a, ElementId b) { return !(a == b); }
     }
 
     public class ElementSet { }
@@ -38,7 +36,6 @@ namespace Autodesk.Revit.DB
         public string UniqueId { get; internal set; }
         public string Name { get; internal set; }
         public Category Category { get; internal set; }
-        public ElementId LevelId { get; internal set; } = ElementId.InvalidElementId;
         public Location Location { get; internal set; }
         public bool IsValidObject { get { return Document != null && Document.IsValidObject; } }
 
@@ -118,8 +115,6 @@ namespace Autodesk.Revit.DB
 
         public bool HasValue { get { return Value != null; } }
         public double AsDouble() { return Value is double ? (double)Value : Value is int ? (int)Value : 0.0; }
-        public int AsInteger() { return Value is int ? (int)Value : 0; }
-        public string AsString() { return StorageType == StorageType.String ? (string)Value : null; }
         public ElementId AsElementId() { return Value as ElementId ?? ElementId.InvalidElementId; }
         public string AsValueString()
         {
@@ -155,9 +150,8 @@ namespace Autodesk.Revit.DB
 
     public class Reference
     {
-        internal Reference(Element element, GeometryObject geometry) { ElementId = element.Id; GeometryObject = geometry; }
+        internal Reference(GeometryObject geometry) { GeometryObject = geometry; }
         internal readonly GeometryObject GeometryObject;
-        public ElementId ElementId { get; private set; }
     }
 
     public class CurtainGridSet { }
@@ -206,8 +200,7 @@ namespace Autodesk.Revit.DB
     public class FaceWall : HostObject { }
     public class CurtainSystem : HostObject { }
     public class ContFooting : HostObject { }
-    public class HostedSweep : HostObject { }
-    public class SlabEdge : HostedSweep { }
+    public class SlabEdge : HostObject { }
 
     public class RoofBase : HostObject
     {
@@ -324,7 +317,6 @@ namespace Autodesk.Revit.DB
     public class ConnectorSet : IEnumerable
     {
         internal readonly List<Connector> Items = new List<Connector>();
-        public int Size { get { return Items.Count; } }
         public IEnumerator GetEnumerator() { return Items.GetEnumerator(); }
     }
 
@@ -334,12 +326,7 @@ namespace Autodesk.Revit.DB
         public ConnectorManager ConnectorManager { get; internal set; }
         public Element Owner { get { return ConnectorManager.Owner; } }
         public int Id { get; internal set; }
-        public XYZ Origin { get; internal set; }
         public ConnectorProfileType Shape { get; internal set; }
-        public double Radius { get; internal set; }
-        public double Width { get; internal set; }
-        public double Height { get; internal set; }
-        public bool IsConnected { get { return AllRefs.Size > 0; } }
 
         /// <summary>The connectors this one is joined to (both directions of a join are found).</summary>
         public ConnectorSet AllRefs
@@ -362,8 +349,8 @@ namespace Autodesk.Revit.DB
 
 namespace Autodesk.Revit.DB.Architecture
 {
-    public class Fascia : HostedSweep { }
-    public class Gutter : HostedSweep { }
+    public class Fascia : HostObject { }
+    public class Gutter : HostObject { }
     public class Railing : Element { }
 }
 

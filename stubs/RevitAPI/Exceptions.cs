@@ -2,13 +2,8 @@
 // add-in's code catches. Holds only what is called.
 namespace Autodesk.Revit.Exceptions
 {
-    public class ApplicationException : System.Exception
-    {
-        public ApplicationException(string message) : base(message) { }
-    }
-
     /// <summary>An argument is wrong (e.g. a solid that is not closed).</summary>
-    public class ArgumentException : ApplicationException
+    public class ArgumentException : System.Exception
     {
         public ArgumentException(string message) : base(message) { }
     }

@@ -11,22 +11,10 @@ namespace Autodesk.Revit.DB
 {
     public class GeometryObject
     {
-        /// <summary>The same object moved by a transform (rigid transforms).</summary>
-        internal static GeometryObject Transformed(GeometryObject obj, Transform t)
-        {
-            if (obj is Solid) return SolidUtils.CreateTransformed((Solid)obj, t);
-            if (obj is Curve) return ((Curve)obj).CreateTransformed(t);
-            if (obj is Mesh) { Mesh m = (Mesh)obj; return new Mesh(m.Vertices.Select(t.OfPoint).ToList(), m.Triangles); }
-            if (obj is GeometryInstance) { GeometryInstance gi = (GeometryInstance)obj; return new GeometryInstance(t * gi.Transform, gi.GetSymbolGeometry()); }
-            if (obj is GeometryElement) return ((GeometryElement)obj).GetTransformed(t);
-            throw new NotSupportedException(obj.GetType().Name);
-        }
     }
 
     public enum ViewDetailLevel
     {
-        Coarse,
-        Medium,
         Fine
     }
 
@@ -36,6 +24,7 @@ namespace Autodesk.Revit.DB
         public bool IncludeNonVisibleObjects { get; set; }
     }
 
+    /// <summary>Geometry as the model file gives it: solids only.</summary>
     public class GeometryElement : GeometryObject, IEnumerable<GeometryObject>
     {
         readonly List<GeometryObject> objects;
@@ -44,7 +33,7 @@ namespace Autodesk.Revit.DB
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
         public GeometryElement GetTransformed(Transform transform)
         {
-            return new GeometryElement(objects.Select(o => Transformed(o, transform)));
+            return new GeometryElement(objects.Select(o => SolidUtils.CreateTransformed((Solid)o, transform)));
         }
     }
 

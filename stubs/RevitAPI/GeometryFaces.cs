@@ -69,12 +69,6 @@ namespace Autodesk.Revit.DB
                             double th = arc.GetEndParameter(1) - arc.GetEndParameter(0);
                             a += Math.Sign(arc.Normal.DotProduct(normal)) * arc.Radius * arc.Radius / 2 * (th - Math.Sin(th));
                         }
-                        else if (!(c is Line))
-                        {
-                            IList<XYZ> pts = c.Tessellate();   // other curves: the polygon between chord and curve
-                            for (int i = 0; i + 1 < pts.Count; i++) { p = To2D(pts[i]); q = To2D(pts[i + 1]); a += (p.X * q.Y - q.X * p.Y) / 2; }
-                            p = To2D(c.GetEndPoint(1)); q = To2D(c.GetEndPoint(0)); a += (p.X * q.Y - q.X * p.Y) / 2;
-                        }
                     }
                 return Math.Abs(a);
             }

@@ -45,14 +45,6 @@ namespace Autodesk.Revit.DB
         public static XYZ operator *(XYZ a, double b) { return a.Multiply(b); }
         public static XYZ operator *(double a, XYZ b) { return b.Multiply(a); }
         public static XYZ operator /(XYZ a, double b) { return a.Multiply(1.0 / b); }
-
-        /// <summary>Some unit vector perpendicular to this one.</summary>
-        internal XYZ AnyPerpendicular()
-        {
-            XYZ n = Normalize();
-            XYZ a = Math.Abs(n.z) < 0.9 ? BasisZ : BasisX;
-            return a.CrossProduct(n).Normalize();
-        }
     }
 
     public class UV

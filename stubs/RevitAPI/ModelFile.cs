@@ -9,7 +9,7 @@
 //     <Element id class category type level [host] [at="x,y,z" rot="deg"] [materials] [curtainGrids="1"]>
 //       <Line from="x,y,z" to="x,y,z"/>                          location curve
 //       <Box min max/> | <Prism z h pts="x,y x,y .."/> | <Sweep d | w h [base="1"]/>   geometry
-//       <Connector id [at] [d | w h] [to="elementId:connectorId"]/>*
+//       <Connector id [d | w h] [to="elementId:connectorId"]/>*        (d: round, w h: rectangular)
 //       <Sketch role="profile|path" origin normal> <Loop pts="x,y,z .." [closed="0"]/>* </Sketch>*
 //       <P b="BUILTIN" | n="name"  mm= | d= | i= | s= | id= />*
 //       <Entity schema="guid" name=".."> <F n="field" t="System.String">value</F>* </Entity>*
@@ -39,31 +39,21 @@ namespace Autodesk.Revit.DB
         /// <summary>Revit's Chinese category names and kinds for the categories the stand-in knows.</summary>
         static readonly Dictionary<BuiltInCategory, string> CategoryNames = new Dictionary<BuiltInCategory, string>
         {
-            {BuiltInCategory.OST_Walls,"墙"},{BuiltInCategory.OST_Windows,"窗"},{BuiltInCategory.OST_Doors,"门"},
-            {BuiltInCategory.OST_Floors,"楼板"},{BuiltInCategory.OST_Roofs,"屋顶"},{BuiltInCategory.OST_Ceilings,"天花板"},
-            {BuiltInCategory.OST_Lines,"线"},{BuiltInCategory.OST_Furniture,"家具"},{BuiltInCategory.OST_Columns,"柱"},
-            {BuiltInCategory.OST_Stairs,"楼梯"},{BuiltInCategory.OST_StairsRailing,"栏杆扶手"},{BuiltInCategory.OST_GenericModel,"常规模型"},
-            {BuiltInCategory.OST_Rooms,"房间"},{BuiltInCategory.OST_CurtainWallPanels,"幕墙嵌板"},{BuiltInCategory.OST_CurtainWallMullions,"幕墙竖梃"},
-            {BuiltInCategory.OST_Ramps,"坡道"},{BuiltInCategory.OST_Grids,"轴网"},{BuiltInCategory.OST_Levels,"标高"},
-            {BuiltInCategory.OST_Views,"视图"},{BuiltInCategory.OST_CurtaSystem,"幕墙系统"},{BuiltInCategory.OST_Materials,"材质"},
-            {BuiltInCategory.OST_Casework,"橱柜"},{BuiltInCategory.OST_ElectricalEquipment,"电气设备"},{BuiltInCategory.OST_ElectricalFixtures,"电气装置"},
-            {BuiltInCategory.OST_LightingFixtures,"照明设备"},{BuiltInCategory.OST_MechanicalEquipment,"机械设备"},{BuiltInCategory.OST_PlumbingFixtures,"卫浴装置"},
-            {BuiltInCategory.OST_StructuralFoundation,"结构基础"},{BuiltInCategory.OST_StructuralFraming,"结构框架"},{BuiltInCategory.OST_StructuralColumns,"结构柱"},
-            {BuiltInCategory.OST_SpecialityEquipment,"专用设备"},{BuiltInCategory.OST_RvtLinks,"RVT 链接"},{BuiltInCategory.OST_RoofSoffit,"屋檐底板"},
-            {BuiltInCategory.OST_ProjectInformation,"项目信息"},{BuiltInCategory.OST_Mass,"体量"},
+            {BuiltInCategory.OST_Walls,"墙"},{BuiltInCategory.OST_Floors,"楼板"},{BuiltInCategory.OST_Roofs,"屋顶"},{BuiltInCategory.OST_Ceilings,"天花板"},
+            {BuiltInCategory.OST_Stairs,"楼梯"},{BuiltInCategory.OST_Ramps,"坡道"},{BuiltInCategory.OST_Levels,"标高"},{BuiltInCategory.OST_Views,"视图"},
+            {BuiltInCategory.OST_Materials,"材质"},{BuiltInCategory.OST_PlumbingFixtures,"卫浴装置"},{BuiltInCategory.OST_StructuralFoundation,"结构基础"},
+            {BuiltInCategory.OST_StructuralColumns,"结构柱"},{BuiltInCategory.OST_MechanicalEquipment,"机械设备"},{BuiltInCategory.OST_RvtLinks,"RVT 链接"},
+            {BuiltInCategory.OST_RoofSoffit,"屋檐底板"},{BuiltInCategory.OST_ProjectInformation,"项目信息"},
             {BuiltInCategory.OST_DuctCurves,"风管"},{BuiltInCategory.OST_DuctFitting,"风管管件"},{BuiltInCategory.OST_DuctTerminal,"风道末端"},
-            {BuiltInCategory.OST_DuctAccessory,"风管附件"},{BuiltInCategory.OST_FlexDuctCurves,"软风管"},{BuiltInCategory.OST_PipeCurves,"管道"},
-            {BuiltInCategory.OST_PipeFitting,"管件"},{BuiltInCategory.OST_FlexPipeCurves,"软管"},{BuiltInCategory.OST_PipeAccessory,"管路附件"},
-            {BuiltInCategory.OST_CommunicationDevices,"通讯设备"},{BuiltInCategory.OST_DataDevices,"数据设备"},{BuiltInCategory.OST_FireAlarmDevices,"火警设备"},
-            {BuiltInCategory.OST_LightingDevices,"照明装置"},{BuiltInCategory.OST_Sprinklers,"喷头"},{BuiltInCategory.OST_CableTrayFitting,"电缆桥架配件"},
-            {BuiltInCategory.OST_ConduitFitting,"线管配件"},{BuiltInCategory.OST_CableTray,"电缆桥架"},{BuiltInCategory.OST_Conduit,"线管"},
+            {BuiltInCategory.OST_DuctAccessory,"风管附件"},{BuiltInCategory.OST_PipeCurves,"管道"},{BuiltInCategory.OST_PipeFitting,"管件"},
+            {BuiltInCategory.OST_PipeAccessory,"管路附件"},
         };
 
         static CategoryType KindOf(BuiltInCategory c)
         {
             switch (c)
             {
-                case BuiltInCategory.OST_Levels: case BuiltInCategory.OST_Grids: return CategoryType.Annotation;
+                case BuiltInCategory.OST_Levels: return CategoryType.Annotation;
                 case BuiltInCategory.OST_Views: case BuiltInCategory.OST_Materials: case BuiltInCategory.OST_ProjectInformation: return CategoryType.Internal;
                 default: return CategoryType.Model;
             }
@@ -144,7 +134,6 @@ namespace Autodesk.Revit.DB
             e.UniqueId = n.HasAttribute("uid") ? n.GetAttribute("uid")
                 : (doc.Xml == null ? "" : doc.Xml.DocumentElement.GetAttribute("guid") + "-") + e.Id.IntegerValue.ToString("x8");
             e.TypeIdValue = new ElementId(Int(n, "type", -1));
-            e.LevelId = new ElementId(Int(n, "level", -1));
             foreach (string m in n.GetAttribute("materials").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
                 e.MaterialIds.Add(new ElementId(int.Parse(m, Inv)));
             doc.Add(e);
@@ -171,7 +160,6 @@ namespace Autodesk.Revit.DB
             {
                 Level l = (Level)e;
                 l.Elevation = Mm(n, "elevation");
-                Derive(l, BuiltInParameter.LEVEL_ELEV, l.Elevation, n.GetAttribute("elevation"));
                 Derive(l, BuiltInParameter.LEVEL_IS_BUILDING_STORY, Int(n, "storey", 1), Int(n, "storey", 1) == 1 ? "是" : "否");
                 Derive(l, BuiltInParameter.LEVEL_IS_STRUCTURAL, Int(n, "structural", 0), Int(n, "structural", 0) == 1 ? "是" : "否");
             }
@@ -221,7 +209,7 @@ namespace Autodesk.Revit.DB
                 if (l.GetAttribute("core") == "1") { if (cs.FirstCore < 0) cs.FirstCore = cs.Layers.Count; cs.LastCore = cs.Layers.Count; }
                 cs.Layers.Add(new CompoundStructureLayer { Width = Mm(l, "width"), MaterialId = new ElementId(Int(l, "material", -1)) });
                 total += Num(l, "width");
-                if (!t.MaterialIds.Contains(cs.Layers.Last().MaterialId)) t.MaterialIds.Add(cs.Layers.Last().MaterialId);
+                if (cs.Layers.Last().MaterialId.IntegerValue >= 0 && !t.MaterialIds.Contains(cs.Layers.Last().MaterialId)) t.MaterialIds.Add(cs.Layers.Last().MaterialId);
             }
             t.Structure = cs;
             string text = total.ToString(Inv);
@@ -352,34 +340,23 @@ namespace Autodesk.Revit.DB
         {
             XmlElement sweep = n["Sweep"];
             ConnectorManager manager = new ConnectorManager(e);
-            Transform t = e is Instance ? ((Instance)e).Placement : Transform.Identity;
-            Func<XmlElement, int, XYZ, Connector> make = (x, id, at) =>
+            Action<XmlElement, int> make = (x, id) =>
             {
                 XmlElement size = x != null && (x.HasAttribute("d") || x.HasAttribute("w")) ? x : sweep;
-                Connector c = new Connector { ConnectorManager = manager, Id = id, Origin = at, Target = x == null ? null : x.GetAttribute("to") };
-                if (size != null && size.HasAttribute("d")) { c.Shape = ConnectorProfileType.Round; c.Radius = Mm(size, "d") / 2; }
-                else if (size != null) { c.Shape = ConnectorProfileType.Rectangular; c.Width = Mm(size, "w"); c.Height = Mm(size, "h"); }
+                Connector c = new Connector { ConnectorManager = manager, Id = id, Target = x == null ? null : x.GetAttribute("to") };
+                if (size != null) c.Shape = size.HasAttribute("d") ? ConnectorProfileType.Round : ConnectorProfileType.Rectangular;
                 manager.Connectors.Items.Add(c);
-                return c;
             };
             List<XmlElement> nodes = n.SelectNodes("Connector").OfType<XmlElement>().ToList();
             if (e is MEPCurve)
             {
-                Line line = (Line)((LocationCurve)e.Location).Curve;
                 for (int i = 0; i < 2; i++)
-                    make(nodes.FirstOrDefault(x => Int(x, "id", -1) == i), i, line.GetEndPoint(i));
+                    make(nodes.FirstOrDefault(x => Int(x, "id", -1) == i), i);
                 ((MEPCurve)e).Manager = manager;
-                if (sweep != null && sweep.HasAttribute("d"))
-                    Derive(e, e is Plumbing.Pipe ? BuiltInParameter.RBS_PIPE_DIAMETER_PARAM : BuiltInParameter.RBS_CURVE_DIAMETER_PARAM, Mm(sweep, "d"), sweep.GetAttribute("d"));
-                else if (sweep != null)
-                {
-                    Derive(e, BuiltInParameter.RBS_CURVE_WIDTH_PARAM, Mm(sweep, "w"), sweep.GetAttribute("w"));
-                    Derive(e, BuiltInParameter.RBS_CURVE_HEIGHT_PARAM, Mm(sweep, "h"), sweep.GetAttribute("h"));
-                }
             }
             else if (e is FamilyInstance && nodes.Count > 0)
             {
-                foreach (XmlElement x in nodes) make(x, Int(x, "id", 0), t.OfPoint(Point(x, "at")));
+                foreach (XmlElement x in nodes) make(x, Int(x, "id", 0));
                 ((FamilyInstance)e).Mep = new MEPModel(manager);
             }
         }

@@ -13,7 +13,7 @@ using Autodesk.Revit.UI.Events;
 
 namespace Autodesk.Revit.UI
 {
-    public enum Result { Failed = -1, Succeeded = 0, Cancelled = 1 }
+    public enum Result { Failed = -1, Succeeded = 0 }
 
     public interface IExternalCommand
     {
@@ -82,7 +82,7 @@ namespace Autodesk.Revit.UI
         public void RegisterDockablePane(DockablePaneId id, string title, IDockablePaneProvider provider)
         {
             if (ui.Panes.ContainsKey(id.Guid)) throw new InvalidOperationException("The dockable pane id is already registered.");
-            ui.Panes[id.Guid] = new DockablePane(title);
+            ui.Panes[id.Guid] = new DockablePane();
         }
 
         public DockablePane GetDockablePane(DockablePaneId id) { return Pane(ui, id); }
@@ -140,8 +140,6 @@ namespace Autodesk.Revit.UI
     public class DockablePane
     {
         bool shown;
-        internal DockablePane(string title) { Title = title; }
-        internal string Title { get; private set; }
         public void Show() { shown = true; }
         public void Hide() { shown = false; }
         public bool IsShown() { return shown; }
@@ -156,12 +154,7 @@ namespace Autodesk.Revit.UI
         internal abstract RibbonItem Create();
     }
 
-    public abstract class ButtonData : RibbonItemData
-    {
-        protected ButtonData(string name, string text) : base(name, text) { }
-    }
-
-    public class PushButtonData : ButtonData
+    public class PushButtonData : RibbonItemData
     {
         public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text)
         {
@@ -198,15 +191,10 @@ namespace Autodesk.Revit.UI
         public bool Visible { get; set; }
     }
 
-    public abstract class RibbonButton : RibbonItem
+    public class PushButton : RibbonItem
     {
-        protected RibbonButton(string name, string text) : base(name, text) { }
         /// <summary>The icon (an image object of the UI toolkit); kept untyped so no UI toolkit loads here.</summary>
         public object LargeImage { get; set; }
-    }
-
-    public class PushButton : RibbonButton
-    {
         internal PushButton(string name, string text, string assemblyName, string className) : base(name, text)
         {
             AssemblyName = assemblyName; ClassName = className;
@@ -217,9 +205,9 @@ namespace Autodesk.Revit.UI
 
     // ---- task dialog -----------------------------------------------------------------------------
     [Flags]
-    public enum TaskDialogCommonButtons { None = 0, Ok = 1, Yes = 2, No = 4, Cancel = 8, Retry = 16, Close = 32 }
+    public enum TaskDialogCommonButtons { Ok = 1, Cancel = 8 }
 
-    public enum TaskDialogResult { None = 0, Ok = 1, Cancel = 2, Retry = 4, Yes = 6, No = 7, Close = 8 }
+    public enum TaskDialogResult { Ok = 1, Cancel = 2 }
 
     public static class TaskDialog
     {
@@ -227,18 +215,10 @@ namespace Autodesk.Revit.UI
 
         public static TaskDialogResult Show(string title, string mainInstruction, TaskDialogCommonButtons buttons)
         {
-            bool ok = (buttons & TaskDialogCommonButtons.Ok) != 0, yes = (buttons & TaskDialogCommonButtons.Yes) != 0;
-            bool cancel = (buttons & TaskDialogCommonButtons.Cancel) != 0;
-            System.Windows.Forms.MessageBoxButtons b =
-                yes && cancel ? System.Windows.Forms.MessageBoxButtons.YesNoCancel
-                : yes ? System.Windows.Forms.MessageBoxButtons.YesNo
-                : (buttons & TaskDialogCommonButtons.Retry) != 0 ? System.Windows.Forms.MessageBoxButtons.RetryCancel
-                : ok && cancel ? System.Windows.Forms.MessageBoxButtons.OKCancel
-                : System.Windows.Forms.MessageBoxButtons.OK;
-            System.Windows.Forms.DialogResult r = System.Windows.Forms.MessageBox.Show(mainInstruction, title, b);
-            // The message box answers carry the same numbers as the task dialog's.
-            return r == System.Windows.Forms.DialogResult.OK && !ok && (buttons & TaskDialogCommonButtons.Close) != 0
-                ? TaskDialogResult.Close : (TaskDialogResult)(int)r;
+            System.Windows.Forms.DialogResult r = System.Windows.Forms.MessageBox.Show(mainInstruction, title,
+                (buttons & TaskDialogCommonButtons.Cancel) != 0 ? System.Windows.Forms.MessageBoxButtons.OKCancel : System.Windows.Forms.MessageBoxButtons.OK);
+            // The message box answers carry the same numbers as the task dialog's (OK 1, Cancel 2).
+            return (TaskDialogResult)(int)r;
         }
     }
 }

@@ -47,7 +47,7 @@ namespace Revit2GFC.Tests
 
         static Document Open()
         {
-            string path = Path.Combine(Path.GetTempPath(), "FamilyFilterTests.model.xml");
+            string path = Path.Combine(Path.GetTempPath(), "FamilyFilterTests-" + System.Guid.NewGuid().ToString("N") + ".model.xml");
             File.WriteAllText(path, Model.Replace('\'', '"'));
             return new Autodesk.Revit.ApplicationServices.Application().OpenDocumentFile(path);
         }

@@ -88,15 +88,6 @@ namespace Revit2GFC.Tests
         }
 
         [Fact]
-        public void PassWordLogin_with_the_right_password_keeps_the_token()
-        {
-            var response = new HttpResponseParameter();
-            Assert.True(LoginUtil.PassWordLogin("demo@example.com", "demo123", ref response));
-            Assert.False(string.IsNullOrEmpty(LoginUtil.CurrentUserInfo().UserToken));
-            Assert.Equal(LoginUtil.CurrentUserInfo().UserToken, HttpUtil.GetParameterByBody(HttpUtil.AccessToken, response.Body));
-        }
-
-        [Fact]
         public void PassWordLogin_with_a_wrong_password_fails_with_401_in_Body()
         {
             var response = new HttpResponseParameter();
@@ -110,6 +101,7 @@ namespace Revit2GFC.Tests
         {
             var response = new HttpResponseParameter();
             Assert.True(LoginUtil.PassWordLogin("13800000001", "demo123", ref response));
+            Assert.Equal(LoginUtil.CurrentUserInfo().UserToken, HttpUtil.GetParameterByBody(HttpUtil.AccessToken, response.Body));
             Assert.True(LoginUtil.GetUserInfo("13800000001", "demo123"));
             UserInfo user = LoginUtil.CurrentUserInfo();
             Assert.Equal("10001", user.CloudId);

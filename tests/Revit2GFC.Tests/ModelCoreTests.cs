@@ -87,7 +87,7 @@ namespace Revit2GFC.Tests
             // fittings and valves are grouped under the GLD category of the curve they sit on
             Assert.Equal("通风空调", Symbol(host, "送风弯头").GldCategory);
             Assert.Equal("给排水", Symbol(host, "给水弯头").GldCategory);
-            Assert.Equal("通风空调", Symbol(host, "70℃防火阀").GldCategory);
+            Assert.Equal("", Symbol(host, "70℃防火阀").GldCategory);
             Assert.Equal("", Symbol(host, "台式洗脸盆").GldCategory);
             Assert.Equal("通风空调", host.ElementTransData[Symbol(host, "送风管")].GldCategory);
 
@@ -129,6 +129,33 @@ namespace Revit2GFC.Tests
             finally
             {
                 Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void FittingsTakeTheTradeOfTheCurveFoundByConnectorElseByBody()
+        {
+            // valve 3 is joined to pipe 1 by its connector only (it stands apart); valve 4 sits on pipe 2 unjoined
+            string path = Path.Combine(Path.GetTempPath(), "Edo-" + System.Guid.NewGuid().ToString("N") + ".model.xml");
+            File.WriteAllText(path, @"<Model>
+  <Level id='20' name='F1' elevation='0'/>
+  <Type id='120' class='ElementType' category='OST_PipeCurves' family='管道类型' name='给水管'/>
+  <Type id='142' class='FamilySymbol' category='OST_PipeAccessory' family='阀门-闸阀' name='DN100'/>
+  <Element id='1' class='Pipe' type='120' level='20'><Line from='0,0,2800' to='2000,0,2800'/><Sweep d='100'/><Connector id='1' to='3:0'/></Element>
+  <Element id='2' class='Pipe' type='120' level='20'><Line from='0,5000,2800' to='4000,5000,2800'/><Sweep d='100'/></Element>
+  <Element id='3' type='142' level='20' at='2600,0,2800'><Box min='-80,-100,-80' max='80,100,80'/><Connector id='0' d='100'/></Element>
+  <Element id='4' type='142' level='20' at='2000,5000,2800'><Box min='-100,-80,-80' max='100,80,80'/></Element>
+</Model>".Replace('\'', '"'));
+            try
+            {
+                RevitController.Start(Open(path));
+                RevitData data = RevitModel.Current().RevitDataCollection[0];
+                foreach (int id in new[] { 3, 4 })
+                    Assert.Equal("给排水", data.SymbolTable.Single(kv => kv.Value.Any(e => e.Id.IntegerValue == id)).Key.GldCategory);
+            }
+            finally
+            {
+                File.Delete(path);
             }
         }
 

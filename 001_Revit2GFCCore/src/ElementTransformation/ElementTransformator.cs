@@ -13,7 +13,7 @@ namespace Revit2GFCCore.ElementTransformation
         /// <summary>
         /// Fittings, valves and accessories: their trade is the one of the curve they sit on.
         /// </summary>
-        public static ICollection<string> NoProfessionElements { get; } = new HashSet<string> { "管件", "阀门法兰", "管道附件", "风管部件" };
+        public static ICollection<string> NoProfessionElements { get; } = new HashSet<string> { "管件", "阀门法兰", "管道附件" };
 
         protected RevitData curData;
         protected Element element;

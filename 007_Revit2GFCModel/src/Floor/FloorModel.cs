@@ -4,8 +4,8 @@ using System.Linq;
 namespace Revit2GFCModel.Floor
 {
     /// <summary>
-    /// The storeys: the levels taken for export (RFloors) and the storeys written to the file
-    /// (GFloors), plus the floor settings read from ProductConfig.xml.
+    /// The storeys: the levels taken for export (RFloors) and the building storeys handed to
+    /// GFloorManager (GFloors), plus the floor settings read from ProductConfig.xml.
     /// </summary>
     public class FloorModel
     {

@@ -19,15 +19,15 @@ namespace RevitExport.GMP
             return manager;
         }
 
-        public List<FloorRange> Ranges { get; } = new List<FloorRange>();
+        readonly List<FloorRange> ranges = new List<FloorRange>();
 
         public void init(IList<GFloor> gfloors)
         {
-            Ranges.Clear();
+            ranges.Clear();
             foreach (GFloor floor in gfloors)
             {
                 double low = floor.Elevation * 0.3048;
-                Ranges.Add(new FloorRange(floor.Id, low, low + floor.Height * 0.3048, true, floor.Height > 0));
+                ranges.Add(new FloorRange(floor.Id, low, low + floor.Height * 0.3048, true, floor.Height > 0));
             }
         }
     }

@@ -4,7 +4,7 @@ using Autodesk.Revit.DB;
 namespace Revit2GFCModel.MCRModel
 {
     /// <summary>
-    /// What the last export wrote, kept for the export report: the file, the number of elements
+    /// What the last export wrote, kept for the export report: the number of elements
     /// per GLD type and storey, and the visible elements the file left out.
     /// </summary>
     public class ExportResult
@@ -13,8 +13,6 @@ namespace Revit2GFCModel.MCRModel
         /// The report is shown after the exporter has returned, so the last result is kept here.
         /// </summary>
         public static ExportResult Last { get; set; }
-
-        public string FilePath { get; set; }
 
         /// <summary>
         /// GLD type → storey name → number of elements written.
