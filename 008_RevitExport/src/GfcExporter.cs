@@ -7,10 +7,10 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.DB.Plumbing;
+using BraneDor;
 using Revit2GFCCore;
 using Revit2GFCCore.ElementTransformation;
 using Revit2GFCModel;
-using Revit2GFCModel.Floor;
 using Revit2GFCModel.MCRModel;
 using RevitGeometryUtil;
 
@@ -132,11 +132,11 @@ namespace RevitExport.GQI
         }
 
         /// <summary>
-        /// Feet, Revit's internal unit, to millimetres (304.8 a foot), to 0.01 mm.
+        /// Feet, Revit's internal unit, to millimetres, to 0.01 mm.
         /// </summary>
         static string Mm(double feet)
         {
-            return (feet * 304.8).ToString("0.##", CultureInfo.InvariantCulture);
+            return UnitConverter.CovertFromAPI(feet, "Millimeters").ToString("0.##", CultureInfo.InvariantCulture);
         }
     }
 }

@@ -106,9 +106,9 @@ namespace Autodesk.Revit.DB.Events
     {
         readonly FailuresAccessor accessor;
         internal FailuresProcessingEventArgs(FailuresAccessor accessor) { this.accessor = accessor; }
-        internal FailureProcessingResult Result { get; private set; }
         public FailuresAccessor GetFailuresAccessor() { return accessor; }
-        public void SetProcessingResult(FailureProcessingResult result) { Result = result; }
+        /// <summary>With no failures ever posted here, every result lets the transaction go on.</summary>
+        public void SetProcessingResult(FailureProcessingResult result) { }
     }
 }
 

@@ -209,7 +209,7 @@ namespace Autodesk.Revit.DB
         internal XYZ YDirection { get { return yDir; } }
         public override bool IsCyclic { get { return true; } }
         public override double Length { get { return radius * (P1 - P0); } }
-        internal override int Segments { get { return Math.Max(2, (int)Math.Ceiling((P1 - P0) / (Math.PI / 18))); } }
+        internal override int Segments { get { return Kernel.ArcSegments(P1 - P0); } }
 
         internal override XYZ Point(double t) { return center + (xDir * Math.Cos(t) + yDir * Math.Sin(t)) * radius; }
         internal override XYZ D1(double t) { return (xDir * -Math.Sin(t) + yDir * Math.Cos(t)) * radius; }

@@ -17,7 +17,6 @@ namespace Autodesk.Revit.DB
         internal readonly List<Element> Elements = new List<Element>();
         internal readonly Dictionary<int, Element> ById = new Dictionary<int, Element>();
         internal readonly Dictionary<string, Document> Links = new Dictionary<string, Document>(StringComparer.OrdinalIgnoreCase);
-        internal readonly List<FailureSeverity> PendingFailures = new List<FailureSeverity>();
         internal XmlDocument Xml;
         internal Guid VersionGuid;
         internal int Saves;
@@ -143,16 +142,12 @@ namespace Autodesk.Revit.DB
             Changed = new HashSet<ElementId>();
         }
 
-        /// <summary>Ends the open transaction; unresolved errors after failure processing roll it back.</summary>
+        /// <summary>Ends the open transaction; a commit goes through failure processing first.</summary>
         internal bool EndTransaction(bool commit)
         {
             HashSet<ElementId> changed = Changed;
             if (commit)
-            {
-                Application.Raise(new FailuresProcessingEventArgs(new FailuresAccessor(this)));
-                commit = !PendingFailures.Contains(FailureSeverity.Error);
-                PendingFailures.Clear();
-            }
+                Application.Raise(new FailuresProcessingEventArgs(new FailuresAccessor()));
             if (!commit) Restore(txSnapshot);
             txSnapshot = null;
             Changed = null;
@@ -237,19 +232,13 @@ namespace Autodesk.Revit.DB
         public FailureSeverity GetSeverity() { return severity; }
     }
 
+    /// <summary>Nothing in the stand-in posts a failure, so there is never one to read or resolve.</summary>
     public class FailuresAccessor
     {
-        readonly Document document;
-        internal FailuresAccessor(Document document) { this.document = document; }
-
-        public IList<FailureMessageAccessor> GetFailureMessages()
-        {
-            return document.PendingFailures.Select(s => new FailureMessageAccessor(s)).ToList();
-        }
-
-        public void DeleteAllWarnings() { document.PendingFailures.RemoveAll(s => s == FailureSeverity.Warning); }
-
-        public void ResolveFailure(FailureMessageAccessor failure) { document.PendingFailures.Remove(failure.GetSeverity()); }
+        internal FailuresAccessor() { }
+        public IList<FailureMessageAccessor> GetFailureMessages() { return new List<FailureMessageAccessor>(); }
+        public void DeleteAllWarnings() { }
+        public void ResolveFailure(FailureMessageAccessor failure) { }
     }
 
     public static class HostObjectUtils

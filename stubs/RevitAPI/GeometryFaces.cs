@@ -151,7 +151,7 @@ namespace Autodesk.Revit.DB
 
         public override Mesh Triangulate()
         {
-            int n = Math.Max(2, (int)Math.Ceiling((a1 - a0) / (Math.PI / 18)));
+            int n = Kernel.ArcSegments(a1 - a0);
             List<XYZ> pts = new List<XYZ>();
             List<int[]> tris = new List<int[]>();
             for (int i = 0; i <= n; i++) { double a = a0 + (a1 - a0) * i / n; pts.Add(Point(a, 0)); pts.Add(Point(a, height)); }
@@ -263,6 +263,9 @@ namespace Autodesk.Revit.DB
     /// <summary>Helpers of the stand-in's geometry kernel.</summary>
     internal static class Kernel
     {
+        /// <summary>How many pieces an arc of this sweep (radians) is tessellated into: one per 10°.</summary>
+        internal static int ArcSegments(double sweep) { return Math.Max(2, (int)Math.Ceiling(sweep / (Math.PI / 18))); }
+
         internal struct P2
         {
             public readonly double X, Y;

@@ -261,34 +261,34 @@ namespace Autodesk.Revit.DB
         static void ReadGeometry(Element e, XmlElement n)
         {
             List<Solid> solids = new List<Solid>();
-            List<XYZ> hull = new List<XYZ>();
             foreach (XmlElement g in n.ChildNodes.OfType<XmlElement>())
             {
                 if (g.Name == "Box")
                 {
                     XYZ a = Point(g, "min"), b = Point(g, "max");
-                    solids.Add(Extrude(Polygon(new[] { a, new XYZ(b.X, a.Y, a.Z), new XYZ(b.X, b.Y, a.Z), new XYZ(a.X, b.Y, a.Z) }, hull), XYZ.BasisZ, b.Z - a.Z, hull));
+                    solids.Add(GeometryCreationUtilities.CreateExtrusionGeometry(Polygon(new[] { a, new XYZ(b.X, a.Y, a.Z), new XYZ(b.X, b.Y, a.Z), new XYZ(a.X, b.Y, a.Z) }), XYZ.BasisZ, b.Z - a.Z));
                 }
                 else if (g.Name == "Prism")
-                    solids.Add(Extrude(Polygon(Points(g.GetAttribute("pts"), Mm(g, "z")), hull), XYZ.BasisZ, Mm(g, "h"), hull));
+                    solids.Add(GeometryCreationUtilities.CreateExtrusionGeometry(Polygon(Points(g.GetAttribute("pts"), Mm(g, "z"))), XYZ.BasisZ, Mm(g, "h")));
                 else if (g.Name == "Sweep")
-                    solids.Add(SweepAlong(e, g, hull));
+                    solids.Add(SweepAlong(e, g));
             }
             if (solids.Count == 0) return;
             Transform t = e is Instance ? ((Instance)e).Placement : Transform.Identity;
             if (e is FamilyInstance) ((FamilyInstance)e).LocalSolids = solids;
             e.Solids = solids.Select(s => SolidUtils.CreateTransformed(s, t)).ToList();
-            List<XYZ> world = hull.Select(t.OfPoint).ToList();
+            // The element's box is that of its solids, as placed.
+            List<BoundingBoxXYZ> boxes = e.Solids.Select(x => x.GetBoundingBox()).ToList();
             e.Box = new BoundingBoxXYZ
             {
-                Min = new XYZ(world.Min(p => p.X), world.Min(p => p.Y), world.Min(p => p.Z)),
-                Max = new XYZ(world.Max(p => p.X), world.Max(p => p.Y), world.Max(p => p.Z)),
+                Min = new XYZ(boxes.Min(b => b.Min.X), boxes.Min(b => b.Min.Y), boxes.Min(b => b.Min.Z)),
+                Max = new XYZ(boxes.Max(b => b.Max.X), boxes.Max(b => b.Max.Y), boxes.Max(b => b.Max.Z)),
             };
         }
 
         /// <summary>A run along the element's location line: round (d) or rectangular (w, h) section,
         /// centred on the line, or standing on it when base="1" (walls).</summary>
-        static Solid SweepAlong(Element e, XmlElement g, List<XYZ> hull)
+        static Solid SweepAlong(Element e, XmlElement g)
         {
             Line line = (Line)((LocationCurve)e.Location).Curve;
             XYZ p0 = line.GetEndPoint(0), dir = line.Direction;
@@ -300,26 +300,18 @@ namespace Autodesk.Revit.DB
                 double r = Mm(g, "d") / 2;
                 XYZ a = p0 + side * r, b = p0 - side * r;
                 loop = new List<CurveLoop> { CurveLoop.Create(new List<Curve> { Arc.Create(a, b, p0 + up * r), Arc.Create(b, a, p0 - up * r) }) };
-                foreach (XYZ q in new[] { p0 })
-                    for (int i = 0; i < 3; i++)
-                    {
-                        XYZ axis = i == 0 ? XYZ.BasisX : i == 1 ? XYZ.BasisY : XYZ.BasisZ;
-                        double ext = r * Math.Sqrt(Math.Max(0, 1 - dir[i] * dir[i]));
-                        hull.Add(q + axis * ext); hull.Add(q - axis * ext);
-                    }
             }
             else
             {
                 double w = Mm(g, "w") / 2, h = Mm(g, "h");
                 XYZ bottom = g.GetAttribute("base") == "1" ? p0 : p0 - up * (h / 2);
-                loop = Polygon(new[] { bottom - side * w, bottom + side * w, bottom + side * w + up * h, bottom - side * w + up * h }, hull);
+                loop = Polygon(new[] { bottom - side * w, bottom + side * w, bottom + side * w + up * h, bottom - side * w + up * h });
             }
-            return Extrude(loop, dir, line.Length, hull);
+            return GeometryCreationUtilities.CreateExtrusionGeometry(loop, dir, line.Length);
         }
 
-        static List<CurveLoop> Polygon(IList<XYZ> pts, List<XYZ> hull)
+        static List<CurveLoop> Polygon(IList<XYZ> pts)
         {
-            hull.AddRange(pts);
             return new List<CurveLoop> { CurveLoop.Create(Polyline(pts, true)) };
         }
 
@@ -328,12 +320,6 @@ namespace Autodesk.Revit.DB
             List<Curve> curves = new List<Curve>();
             for (int i = 0; i < pts.Count - (closed ? 0 : 1); i++) curves.Add(Line.CreateBound(pts[i], pts[(i + 1) % pts.Count]));
             return curves;
-        }
-
-        static Solid Extrude(List<CurveLoop> loops, XYZ dir, double dist, List<XYZ> hull)
-        {
-            hull.AddRange(hull.ToList().Select(p => p + dir * dist));
-            return GeometryCreationUtilities.CreateExtrusionGeometry(loops, dir, dist);
         }
 
         static void ReadConnectors(Element e, XmlElement n)

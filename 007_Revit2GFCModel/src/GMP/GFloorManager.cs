@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using BraneDor;
 using Revit2GFCModel.Floor;
 using RevitGeometryUtil;
 
@@ -26,8 +27,8 @@ namespace RevitExport.GMP
             ranges.Clear();
             foreach (GFloor floor in gfloors)
             {
-                double low = floor.Elevation * 0.3048;
-                ranges.Add(new FloorRange(floor.Id, low, low + floor.Height * 0.3048, true, floor.Height > 0));
+                double low = UnitConverter.CovertFromAPI(floor.Elevation, "Meters");
+                ranges.Add(new FloorRange(floor.Id, low, low + UnitConverter.CovertFromAPI(floor.Height, "Meters"), true, floor.Height > 0));
             }
         }
     }
