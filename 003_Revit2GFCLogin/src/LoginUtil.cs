@@ -8,6 +8,7 @@ using System.Text;
 using System.Web.Script.Serialization;
 using System.Xml;
 using Autodesk.Revit.UI;
+using Revit2GFCControls;
 
 namespace Revit2GFCLogin
 {
@@ -77,7 +78,11 @@ namespace Revit2GFCLogin
             while ((body = TrySend(HttpUtil.Get, "/user", null)) == null)
             {
                 if (!RetryUserInfo())
+                {
+                    // A login counts only with its profile, so the token goes with the failure.
+                    userInfo.UserToken = null;
                     return false;
+                }
             }
             userInfo.CloudId = HttpUtil.GetParameterByBody(HttpUtil.CloudId, body);
             userInfo.UserNick = HttpUtil.GetParameterByBody(HttpUtil.UserNick, body);
@@ -183,7 +188,8 @@ namespace Revit2GFCLogin
         /// <summary>
         /// Logged in: records the account for this session and shows change account, user centre
         /// and log off. Logged out: forgets the user and stops the saved account's auto-login, so
-        /// commands ask for a login again, and shows only the login item.
+        /// commands ask for a login again, and shows only the login item. The export button the
+        /// start kept is enabled with the login and disabled with the log-off.
         /// </summary>
         public static void RibbonChange(bool isLogin, UIControlledApplication app)
         {
@@ -201,6 +207,7 @@ namespace Revit2GFCLogin
             }
             UpdateXmlElement("AutoLogin", isLogin ? userInfo.UserName : "");
             ShowAccountItems(app, isLogin);
+            MenuData.ExportBtn.Item.Enabled = isLogin;
         }
 
         /// <summary>

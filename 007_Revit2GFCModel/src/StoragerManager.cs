@@ -42,6 +42,47 @@ namespace Revit2GFCModel
             Write("GLDTypeTable", WriteTables(d => d.GLDTypeTable, WriteTag, (e, v) => e.SetAttributeValue("v", v)));
         }
 
+        public void SetSymbolVisibleTable()
+        {
+            Write("SymbolVisibleTable", WriteTables(d => d.VData.SymbolVisibleTable, WriteTag, (e, v) => e.SetAttributeValue("v", v)));
+        }
+
+        public void SetFloorVisibleTable()
+        {
+            Write("FloorVisibleTable", WriteTables(d => d.VData.FloorVisibleTable, (e, f) => { e.SetAttributeValue("i", f.Id); e.SetAttributeValue("n", f.Name); }, (e, v) => e.SetAttributeValue("v", v)));
+        }
+
+        public void SetFloorBelongData()
+        {
+            Write("FloorBelongData", WriteTables(d => d.FloorBelongTable, (e, k) => e.SetAttributeValue("k", k), (e, v) => e.SetAttributeValue("v", v)));
+        }
+
+        public void SetElementTransData()
+        {
+            Write("ElementTransData", WriteTables(d => d.ElementTransData, WriteTag, (e, v) =>
+            {
+                e.SetAttributeValue("gc", v.GldCategory);
+                e.SetAttributeValue("gt", v.GldType);
+                e.SetAttributeValue("om", v.OriginalMaterial);
+            }));
+        }
+
+        /// <summary>Writes RevitModel's ProjectInfoSettingTable.</summary>
+        public void SetProjectSetInfo()
+        {
+            Write("ProjectSetInfo", new XElement("T", RevitModel.Current().ProjectInfoSettingTable.Select(kv => new XElement("E", new XAttribute("k", kv.Key), new XAttribute("v", kv.Value ?? "")))).ToString());
+        }
+
+        /// <summary>Writes RevitModel's WallRefValue and GroundRefValue.</summary>
+        public void SetFaceSetVals()
+        {
+            Write("WallFaceSetVal", RevitModel.Current().WallRefValue.ToString(CultureInfo.InvariantCulture));
+            Write("FloorFaceSetVal", RevitModel.Current().GroundRefValue.ToString(CultureInfo.InvariantCulture));
+        }
+
+        public void SetIsFirstOpen(bool value) { Write("IsFirstOpen", value.ToString()); }
+        public void SetIsDocumentChanged(bool value) { Write("IsDocumentChanged", value.ToString()); }
+
         public IDictionary<int, Dictionary<FamilyTag, int>> GetSymbolVisibleTable()
         {
             return ReadTables(Read("SymbolVisibleTable"), ReadTag, e => (int)e.Attribute("v"), FamilyTagComparer.Comparer);

@@ -23,7 +23,7 @@ namespace Autodesk.Revit.DB
         internal string FamilyTitle;
         internal bool Modified;
         internal HashSet<ElementId> Changed;            // ids touched in the open transaction
-        Dictionary<Element, Dictionary<Guid, Entity>> txSnapshot, groupSnapshot;
+        List<KeyValuePair<Element, Kept>> txSnapshot, groupSnapshot;
 
         internal Document(Application application) { Application = application; IsValidObject = true; }
 
@@ -35,6 +35,8 @@ namespace Autodesk.Revit.DB
         public bool IsModifiable { get { return txSnapshot != null; } }
         public ProjectInfo ProjectInformation { get { return Elements.OfType<ProjectInfo>().FirstOrDefault(); } }
         public Settings Settings { get; internal set; }
+        /// <summary>The document's first view (also the one UIApplication activates).</summary>
+        public View ActiveView { get { return Elements.OfType<View>().FirstOrDefault(); } }
 
         public string Title
         {
@@ -114,24 +116,64 @@ namespace Autodesk.Revit.DB
 
         internal void Touch(Element e) { Changed.Add(e.Id); }
 
-        // ---- transactions: element data (entities) is what a transaction can change here ------
-        Dictionary<Element, Dictionary<Guid, Entity>> Snapshot()
+        /// <summary>Deletes the element and the family instances it hosts (theirs too), as Revit deletes dependents.</summary>
+        public ICollection<ElementId> Delete(ElementId elementId)
         {
-            return Elements.ToDictionary(e => e, e => new Dictionary<Guid, Entity>(e.Entities));
+            if (!IsModifiable) throw new InvalidOperationException("Attempt to modify the model outside of transaction.");
+            Element e = GetElement(elementId);
+            if (e == null) throw new Autodesk.Revit.Exceptions.ArgumentException("The element does not exist in the document.");
+            List<Element> gone = new List<Element> { e };
+            for (int i = 0; i < gone.Count; i++)
+                gone.AddRange(Elements.OfType<FamilyInstance>().Where(f => f.HostId.Equals(gone[i].Id) && !gone.Contains(f)));
+            foreach (Element x in gone) { Elements.Remove(x); ById.Remove(x.Id.IntegerValue); x.Removed = true; }
+            return gone.Select(x => x.Id).ToList();
         }
 
-        ICollection<ElementId> Restore(Dictionary<Element, Dictionary<Guid, Entity>> snapshot)
+        // ---- transactions: which elements there are, their names, views' hidden ids and element
+        // data (entities) are what a transaction can change here -------------------------------
+        sealed class Kept
         {
-            List<ElementId> restored = new List<ElementId>();
-            foreach (var kv in snapshot)
+            readonly string name; readonly Dictionary<Guid, Entity> entities; readonly HashSet<ElementId> hidden;
+            internal Kept(Element e) { name = e.NameValue; entities = new Dictionary<Guid, Entity>(e.Entities); hidden = e is View ? new HashSet<ElementId>(((View)e).Hidden) : null; }
+
+            internal bool Same(Element e)
             {
-                bool same = kv.Key.Entities.Count == kv.Value.Count && kv.Value.All(p => kv.Key.Entities.ContainsKey(p.Key) && kv.Key.Entities[p.Key] == p.Value);
-                if (same) continue;
-                kv.Key.Entities.Clear();
-                foreach (var p in kv.Value) kv.Key.Entities[p.Key] = p.Value;
-                restored.Add(kv.Key.Id);
+                Entity x;
+                return e.NameValue == name && (hidden == null || hidden.SetEquals(((View)e).Hidden))
+                    && e.Entities.Count == entities.Count && entities.All(p => e.Entities.TryGetValue(p.Key, out x) && x == p.Value);
             }
-            return restored;
+
+            internal void Put(Element e)
+            {
+                e.NameValue = name;
+                e.Entities.Clear();
+                foreach (var p in entities) e.Entities[p.Key] = p.Value;
+                if (hidden != null) ((View)e).Hidden = new HashSet<ElementId>(hidden);
+            }
+        }
+
+        List<KeyValuePair<Element, Kept>> Snapshot() { return Elements.Select(e => new KeyValuePair<Element, Kept>(e, new Kept(e))).ToList(); }
+
+        /// <summary>The elements there are now but not in the snapshot, and those in it but gone now.</summary>
+        void Compare(List<KeyValuePair<Element, Kept>> snapshot, out List<ElementId> newer, out List<ElementId> gone)
+        {
+            HashSet<Element> before = new HashSet<Element>(snapshot.Select(p => p.Key));
+            newer = Elements.Where(e => !before.Contains(e)).Select(e => e.Id).ToList();
+            gone = snapshot.Where(p => p.Key.Removed).Select(p => p.Key.Id).ToList();
+        }
+
+        /// <summary>Puts the snapshot back; returns that as a change (elements back: added, gone: deleted,
+        /// changed: modified), or null when nothing changed.</summary>
+        DocumentChangedEventArgs Restore(List<KeyValuePair<Element, Kept>> snapshot)
+        {
+            List<ElementId> newer, gone;
+            Compare(snapshot, out newer, out gone);
+            List<ElementId> changed = snapshot.Where(p => !p.Key.Removed && !p.Value.Same(p.Key)).Select(p => p.Key.Id).ToList();
+            foreach (Element e in Elements) e.Removed = true;
+            Elements.Clear();
+            ById.Clear();
+            foreach (var p in snapshot) { p.Value.Put(p.Key); p.Key.Removed = false; Add(p.Key); }
+            return gone.Count + changed.Count + newer.Count == 0 ? null : new DocumentChangedEventArgs(this, gone, changed, newer);
         }
 
         internal void BeginTransaction()
@@ -145,16 +187,18 @@ namespace Autodesk.Revit.DB
         /// <summary>Ends the open transaction; a commit goes through failure processing first.</summary>
         internal bool EndTransaction(bool commit)
         {
-            HashSet<ElementId> changed = Changed;
             if (commit)
                 Application.Raise(new FailuresProcessingEventArgs(new FailuresAccessor()));
+            List<ElementId> added, deleted;
+            Compare(txSnapshot, out added, out deleted);
+            List<ElementId> modified = Changed.Where(id => !added.Contains(id) && !deleted.Contains(id) && ById.ContainsKey(id.IntegerValue)).ToList();
             if (!commit) Restore(txSnapshot);
             txSnapshot = null;
             Changed = null;
-            if (commit && changed.Count > 0)
+            if (commit && added.Count + modified.Count + deleted.Count > 0)
             {
                 Modified = true;
-                Application.Raise(new DocumentChangedEventArgs(this, new List<ElementId>(), changed.ToList(), new List<ElementId>()));
+                Application.Raise(new DocumentChangedEventArgs(this, added, modified, deleted));
             }
             return commit;
         }
@@ -166,9 +210,8 @@ namespace Autodesk.Revit.DB
             if (IsModifiable) throw new InvalidOperationException("A transaction is still open inside the group.");
             if (!commit)
             {
-                ICollection<ElementId> restored = Restore(groupSnapshot);
-                if (restored.Count > 0)
-                    Application.Raise(new DocumentChangedEventArgs(this, new List<ElementId>(), restored, new List<ElementId>()));
+                DocumentChangedEventArgs restored = Restore(groupSnapshot);
+                if (restored != null) Application.Raise(restored);
             }
             groupSnapshot = null;
         }

@@ -30,16 +30,41 @@ namespace Autodesk.Revit.DB
         internal List<Solid> Solids = new List<Solid>();
         internal BoundingBoxXYZ Box;
         internal System.Xml.XmlElement Node;
+        internal string NameValue;      // set as read from the file, without the checks of Name's setter
+        internal bool Removed;          // deleted from its document (or its creation rolled back)
 
         public Document Document { get; internal set; }
         public ElementId Id { get; internal set; } = ElementId.InvalidElementId;
         public string UniqueId { get; internal set; }
-        public string Name { get; internal set; }
         public Category Category { get; internal set; }
         public Location Location { get; internal set; }
-        public bool IsValidObject { get { return Document != null && Document.IsValidObject; } }
+        public bool IsValidObject { get { return Document != null && Document.IsValidObject && !Removed; } }
+
+        /// <summary>A type's name must be non-blank and not used by another type of its family (and category).</summary>
+        public string Name
+        {
+            get { return NameValue; }
+            set
+            {
+                Modifiable();
+                ElementType t = this as ElementType;
+                if (t != null && string.IsNullOrWhiteSpace(value))
+                    throw new Autodesk.Revit.Exceptions.ArgumentException("The name of a type cannot be empty.");
+                if (t != null && Document.Elements.OfType<ElementType>().Any(o => o != t && o.NameValue == value && o.FamilyName == t.FamilyName && o.Category == t.Category))
+                    throw new Autodesk.Revit.Exceptions.ArgumentException("The name \"" + value + "\" is already in use by another type of the family.");
+                Document.Touch(this);
+                NameValue = value;
+            }
+        }
+
+        internal void Modifiable()
+        {
+            if (!Document.IsModifiable) throw new InvalidOperationException("Attempt to modify the model outside of transaction.");
+        }
 
         public ElementId GetTypeId() { return TypeIdValue; }
+
+        public bool IsHidden(View view) { return view.Hidden.Contains(Id); }
 
         public Parameter get_Parameter(BuiltInParameter parameterId)
         {
@@ -71,7 +96,7 @@ namespace Autodesk.Revit.DB
 
         public void SetEntity(Entity entity)
         {
-            if (!Document.IsModifiable) throw new InvalidOperationException("Attempt to modify the model outside of transaction.");
+            Modifiable();
             Document.Touch(this);
             Entities[entity.Schema.GUID] = entity.Copy();
         }
@@ -267,7 +292,24 @@ namespace Autodesk.Revit.DB
     public class Material : Element { }
     public class Opening : Element { }
     public class ProjectInfo : Element { }
-    public class View : Element { }
+    public class View : Element
+    {
+        internal HashSet<ElementId> Hidden = new HashSet<ElementId>();
+
+        public void HideElements(ICollection<ElementId> elementIds) { Hide(elementIds, true); }
+        public void UnhideElements(ICollection<ElementId> elementIds) { Hide(elementIds, false); }
+
+        void Hide(ICollection<ElementId> ids, bool hide)
+        {
+            Modifiable();
+            if (ids.Any(id => Document.GetElement(id) == null))
+                throw new Autodesk.Revit.Exceptions.ArgumentException("One or more elements in elementIds do not exist in the document.");
+            if (hide && ids.Any(id => Document.GetElement(id) is ElementType || id.Equals(Id)))
+                throw new Autodesk.Revit.Exceptions.ArgumentException("One or more elements in elementIds cannot be hidden in the view.");
+            Document.Touch(this);
+            foreach (ElementId id in ids) if (hide) Hidden.Add(id); else Hidden.Remove(id);
+        }
+    }
     public class WallSweep : Element { }
     public class GeomCombination : Element { }
 
@@ -361,7 +403,25 @@ namespace Autodesk.Revit.DB.Mechanical
 
 namespace Autodesk.Revit.DB.Plumbing
 {
-    public class Pipe : MEPCurve { }
+    public class Pipe : MEPCurve
+    {
+        /// <summary>A pipe from start to end on the level, of the size Revit takes from the type's routing
+        /// preferences: here the type's RBS_PIPE_DIAMETER_PARAM. systemTypeId is not checked, as the
+        /// stand-in has no piping system types. Built from a model-file node, as one read from the file.</summary>
+        public static Pipe Create(Document document, ElementId systemTypeId, ElementId pipeTypeId, ElementId levelId, XYZ startPoint, XYZ endPoint)
+        {
+            if (!document.IsModifiable) throw new InvalidOperationException("Attempt to modify the model outside of transaction.");
+            ElementType type = document.GetElement(pipeTypeId) as ElementType;
+            if (type == null || type.Category == null || type.Category.Id.IntegerValue != (int)BuiltInCategory.OST_PipeCurves)
+                throw new Autodesk.Revit.Exceptions.ArgumentException("pipeTypeId is not a pipe type.");
+            Parameter d = type.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
+            if (d == null || !(d.AsDouble() > 0))
+                throw new Autodesk.Revit.Exceptions.ArgumentException("The pipe type has no size to take.");
+            if (!(document.GetElement(levelId) is Level)) throw new Autodesk.Revit.Exceptions.ArgumentException("levelId is not a level.");
+            Line.CreateBound(startPoint, endPoint);   // throws for coincident points before anything is added
+            return (Pipe)ModelFile.CreateCurve(document, "Pipe", pipeTypeId, levelId, startPoint, endPoint, d.AsDouble());
+        }
+    }
 }
 
 namespace Autodesk.Revit.DB.Electrical

@@ -2,7 +2,7 @@
 // model file that replaces a project file. Lengths are millimetres in the file and feet inside.
 // Format:
 //   <Model guid=".." version=".." saves="n">
-//     <ProjectInfo id name/>  <Material id name/>  <View id name/>
+//     <ProjectInfo id name/>  <Material id name/>  <View id name [hidden="id id .."]/>
 //     <Level id name elevation storey="1|0" structural="1|0"/>
 //     <Type id class category family name [kind] [materials]> <Layer width material core="1"/>* <P/>* </Type>
 //     <Family id name> <Element class="Extrusion|Sweep|..">..</Element>* </Family>   (EditFamily)
@@ -43,7 +43,7 @@ namespace Autodesk.Revit.DB
             {BuiltInCategory.OST_Stairs,"楼梯"},{BuiltInCategory.OST_Ramps,"坡道"},{BuiltInCategory.OST_Levels,"标高"},{BuiltInCategory.OST_Views,"视图"},
             {BuiltInCategory.OST_Materials,"材质"},{BuiltInCategory.OST_PlumbingFixtures,"卫浴装置"},{BuiltInCategory.OST_StructuralFoundation,"结构基础"},
             {BuiltInCategory.OST_StructuralColumns,"结构柱"},{BuiltInCategory.OST_MechanicalEquipment,"机械设备"},{BuiltInCategory.OST_RvtLinks,"RVT 链接"},
-            {BuiltInCategory.OST_RoofSoffit,"屋檐底板"},{BuiltInCategory.OST_ProjectInformation,"项目信息"},
+            {BuiltInCategory.OST_RoofSoffit,"屋檐底板"},{BuiltInCategory.OST_GenericModel,"常规模型"},{BuiltInCategory.OST_ProjectInformation,"项目信息"},
             {BuiltInCategory.OST_DuctCurves,"风管"},{BuiltInCategory.OST_DuctFitting,"风管管件"},{BuiltInCategory.OST_DuctTerminal,"风道末端"},
             {BuiltInCategory.OST_DuctAccessory,"风管附件"},{BuiltInCategory.OST_PipeCurves,"管道"},{BuiltInCategory.OST_PipeFitting,"管件"},
             {BuiltInCategory.OST_PipeAccessory,"管路附件"},
@@ -106,7 +106,7 @@ namespace Autodesk.Revit.DB
         {
             XmlElement n = doc.Xml.CreateElement(tag);
             n.SetAttribute("id", (doc.Elements.Count == 0 ? 1 : doc.Elements.Max(e => e.Id.IntegerValue) + 1).ToString(Inv));
-            n.SetAttribute("name", name);
+            if (name != null) n.SetAttribute("name", name);
             doc.Xml.DocumentElement.AppendChild(n);
             return n;
         }
@@ -130,7 +130,7 @@ namespace Autodesk.Revit.DB
             Element e = (Element)Activator.CreateInstance(Classes[cls], true);
             e.Node = n;
             e.Id = new ElementId(Int(n, "id", 0));
-            e.Name = n.GetAttribute("name");
+            e.NameValue = n.GetAttribute("name");
             e.UniqueId = n.HasAttribute("uid") ? n.GetAttribute("uid")
                 : (doc.Xml == null ? "" : doc.Xml.DocumentElement.GetAttribute("guid") + "-") + e.Id.IntegerValue.ToString("x8");
             e.TypeIdValue = new ElementId(Int(n, "type", -1));
@@ -169,11 +169,27 @@ namespace Autodesk.Revit.DB
             if (e is RevitLinkInstance)
                 ((RevitLinkInstance)e).LinkPath = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(doc.PathName), n.GetAttribute("file")));
             if (e is FamilyInstance) ((FamilyInstance)e).HostId = new ElementId(Int(n, "host", -1));
+            if (e is View) ((View)e).Hidden = new HashSet<ElementId>(Ids(n.GetAttribute("hidden")));
             if (e is GenericForm) ReadSketches(doc, e, n);
 
             ReadGeometry(e, n);
             ReadConnectors(e, n);
             return e;
+        }
+
+        /// <summary>A new curve element (Pipe.Create): the node the file would hold for it, read as from the file.</summary>
+        internal static Element CreateCurve(Document doc, string cls, ElementId typeId, ElementId levelId, XYZ start, XYZ end, double diameter)
+        {
+            XmlElement n = Append(doc, "Element", null), line = doc.Xml.CreateElement("Line"), sweep = doc.Xml.CreateElement("Sweep");
+            n.SetAttribute("class", cls);
+            n.SetAttribute("type", typeId.IntegerValue.ToString(Inv));
+            n.SetAttribute("level", levelId.IntegerValue.ToString(Inv));
+            line.SetAttribute("from", Text(start));
+            line.SetAttribute("to", Text(end));
+            sweep.SetAttribute("d", MmText(diameter));
+            n.AppendChild(line);
+            n.AppendChild(sweep);
+            return Read(doc, n);
         }
 
         static Parameter ReadParameter(Document doc, XmlElement p)
@@ -353,8 +369,18 @@ namespace Autodesk.Revit.DB
             XmlElement root = doc.Xml.DocumentElement;
             root.SetAttribute("version", doc.VersionGuid.ToString());
             root.SetAttribute("saves", doc.Saves.ToString(Inv));
+            // The file holds the nodes of the elements there are: deleted ones go, restored ones come back.
+            HashSet<XmlNode> live = new HashSet<XmlNode>(doc.Elements.Select(e => e.Node));
+            foreach (XmlElement n in root.ChildNodes.OfType<XmlElement>().Where(n => !live.Contains(n)).ToList()) root.RemoveChild(n);
             foreach (Element e in doc.Elements.Where(x => x.Node != null))
             {
+                if (e.Node.ParentNode == null) root.AppendChild(e.Node);
+                if ((e.Name ?? "") != e.Node.GetAttribute("name")) e.Node.SetAttribute("name", e.Name ?? "");
+                if (e is View)   // the ids hidden in the view that are still elements
+                {
+                    string hidden = string.Join(" ", ((View)e).Hidden.Where(id => doc.GetElement(id) != null).Select(id => id.IntegerValue).OrderBy(i => i));
+                    if (hidden != "") e.Node.SetAttribute("hidden", hidden); else e.Node.RemoveAttribute("hidden");
+                }
                 foreach (XmlNode old in e.Node.SelectNodes("Entity").OfType<XmlNode>().ToList()) e.Node.RemoveChild(old);
                 foreach (Entity entity in e.Entities.Values)
                 {
@@ -382,6 +408,9 @@ namespace Autodesk.Revit.DB
         static int Int(XmlElement n, string a, int dflt) { return n.HasAttribute(a) ? int.Parse(n.GetAttribute(a), Inv) : dflt; }
         static double Num(XmlElement n, string a) { return n.HasAttribute(a) ? double.Parse(n.GetAttribute(a), Inv) : 0; }
         static double Mm(XmlElement n, string a) { return Num(n, a) / MmPerFoot; }
+        static IEnumerable<ElementId> Ids(string text) { return text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(i => new ElementId(int.Parse(i, Inv))); }
+        static string MmText(double feet) { return (feet * MmPerFoot).ToString("0.#########", Inv); }
+        static string Text(XYZ p) { return string.Join(",", new[] { p.X, p.Y, p.Z }.Select(MmText)); }
 
         static XYZ Point(XmlElement n, string a, double scale = 1 / MmPerFoot)
         {

@@ -26,7 +26,16 @@ namespace Autodesk.Revit.UI
         Result OnShutdown(UIControlledApplication application);
     }
 
-    public interface IDockablePaneProvider { }
+    public interface IDockablePaneProvider
+    {
+        void SetupDockablePane(DockablePaneProviderData data);
+    }
+
+    public class DockablePaneProviderData
+    {
+        /// <summary>The pane's content; in Revit a WPF FrameworkElement, kept untyped so no UI toolkit loads here.</summary>
+        public object FrameworkElement { get; set; }
+    }
 
     /// <summary>What the UI of one running host holds: ribbon tabs, panes, the active document.</summary>
     internal class UiState
@@ -82,6 +91,7 @@ namespace Autodesk.Revit.UI
         public void RegisterDockablePane(DockablePaneId id, string title, IDockablePaneProvider provider)
         {
             if (ui.Panes.ContainsKey(id.Guid)) throw new InvalidOperationException("The dockable pane id is already registered.");
+            provider.SetupDockablePane(new DockablePaneProviderData());
             ui.Panes[id.Guid] = new DockablePane();
         }
 
@@ -108,14 +118,12 @@ namespace Autodesk.Revit.UI
         /// <summary>Opens the model file (DocumentOpened) and makes its view the active one (ViewActivated).</summary>
         public UIDocument OpenAndActivateDocument(string fileName)
         {
-            View previous = ActiveUIDocument == null ? null : ViewOf(ActiveUIDocument.Document);
+            View previous = ActiveUIDocument == null ? null : ActiveUIDocument.Document.ActiveView;
             Document doc = Application.OpenDocumentFile(fileName);
             ui.Active = new UIDocument(doc);
-            ui.ViewActivated?.Invoke(this, new ViewActivatedEventArgs(doc, previous, ViewOf(doc)));
+            ui.ViewActivated?.Invoke(this, new ViewActivatedEventArgs(doc, previous, doc.ActiveView));
             return ui.Active;
         }
-
-        static View ViewOf(Document doc) { return new FilteredElementCollector(doc).OfClass(typeof(View)).FirstOrDefault() as View; }
     }
 
     public class UIDocument

@@ -7,6 +7,8 @@ using System.Net.Sockets;
 using System.Web.Script.Serialization;
 using System.Xml;
 using Autodesk.Revit.UI;
+using Revit2GFCControls;
+using Revit2GFCControls.Public;
 using Revit2GFCLogin;
 using Xunit;
 
@@ -58,12 +60,13 @@ namespace Revit2GFC.Tests
             LoginUtil.RibbonChange(false, NewApp());
         }
 
-        /// <summary>The tab and panel that Revit2GFCUI.OnStartup makes before it calls LoginUtil.</summary>
+        /// <summary>The tab, panel and kept export button that Revit2GFCUI.OnStartup makes before it calls LoginUtil.</summary>
         static UIControlledApplication NewApp()
         {
             var app = new UIControlledApplication(new Autodesk.Revit.ApplicationServices.Application());
             app.CreateRibbonTab(Tab);
-            app.CreateRibbonPanel(Tab, "BIM Manage");
+            RibbonItem export = app.CreateRibbonPanel(Tab, "BIM Manage").AddItem(new PushButtonData("Export GFC", "Export GFC", Ui, "Revit2GFCUI.ExportCommand"));
+            MenuData.ExportBtn = new ControlData { Item = export };
             return app;
         }
 
@@ -165,7 +168,7 @@ namespace Revit2GFC.Tests
             LoginUtil.MergeRibbon(app);
 
             var items = Items(app);
-            var expected = new[] { "SpecificationCommand", "AboutCMD", "ExportVisibleCommand", "ModelCheckCommand",
+            var expected = new[] { "ExportCommand", "SpecificationCommand", "AboutCMD", "ExportVisibleCommand", "ModelCheckCommand",
                 "ElementVisibilityCommand", "LoginCommand", "ChangeCommand", "UserCenterCommand", "LogOffCommand" };
             Assert.Equal(expected.OrderBy(c => c), items.Values.Cast<PushButton>().Select(b => b.ClassName.Replace("Revit2GFCUI.", "")).OrderBy(c => c));
             Assert.All(items.Values.Cast<PushButton>(), b => Assert.Equal(Ui, b.AssemblyName));
@@ -176,10 +179,12 @@ namespace Revit2GFC.Tests
             Assert.True(LoginUtil.GetUserInfo("demo@example.com", "demo123"));
             LoginUtil.RibbonChange(true, app);
             AssertLoggedInRibbon(app, true);
+            Assert.True(items["Export GFC"].Enabled);
             Assert.Equal("demo@example.com", Setting("AutoLogin"));
 
             LoginUtil.RibbonChange(false, app);
             AssertLoggedInRibbon(app, false);
+            Assert.False(items["Export GFC"].Enabled);
             Assert.Null(LoginUtil.CurrentUserInfo().UserToken);
             Assert.Equal("", Setting("AutoLogin"));
         }
