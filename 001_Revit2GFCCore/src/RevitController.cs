@@ -436,7 +436,8 @@ namespace Revit2GFCCore
         /// <returns></returns>
         public static string GetGLDType(Element element, RevitData data)
         {
-            FamilyTag tag = ElementType(element);
+            // A fitting regrouped under its curve's GLD category is held under that group's tag.
+            FamilyTag tag = ElementTransUtility.GetFamilyTag(data, element) ?? ElementType(element);
             if (data.GLDTypeTable.ContainsKey(tag))
             {
                 return data.GLDTypeTable[tag];

@@ -19,21 +19,6 @@ namespace Revit2GFC.Tests
     [Collection("RevitModel")]
     public class FormsTests
     {
-        /// <summary>Runs the TMEC wizard as ExportCommand does: in a committed group, choices stored only on OK.</summary>
-        static DialogResult RunWizard(Document doc, Action<ProjectSetForm> answer)
-        {
-            Ui.Answer<WizardFrom_TMEC>(f => answer(f));
-            using (TransactionGroup group = new TransactionGroup(doc))
-            {
-                group.Start();
-                WizardFrom_TMEC wizard = new WizardFrom_TMEC();
-                wizard.ShowDialog();
-                wizard.setExportInfo(wizard.DialogResult == DialogResult.OK);
-                group.Commit();
-                return wizard.DialogResult;
-            }
-        }
-
         static List<string[]> Export()
         {
             string path = Path.GetTempFileName();
@@ -48,7 +33,7 @@ namespace Revit2GFC.Tests
         {
             string path = Sample.Copy();
             Document doc = Sample.Start(path);
-            Assert.Equal(DialogResult.OK, RunWizard(doc, f =>
+            Assert.Equal(DialogResult.OK, Sample.RunWizard(doc, f =>
             {
                 DataGridView floors = Ui.Find<DataGridView>(f, "floorGrid"), types = Ui.Find<DataGridView>(f, "typeGrid");
                 Assert.Equal(new[] { "F1", "F2", "F3", "屋顶", "F1-SampleLink", "F2-SampleLink" }, floors.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Name"].Value));
@@ -74,7 +59,7 @@ namespace Revit2GFC.Tests
             Document reopened = Sample.Start(path);
             Assert.False(StoragerManager.GetInstance(reopened).GetIsFirstOpen());
             Assert.Equal(120, RevitModel.Current().WallRefValue);
-            Assert.Equal(DialogResult.Cancel, RunWizard(reopened, f =>
+            Assert.Equal(DialogResult.Cancel, Sample.RunWizard(reopened, f =>
             {
                 DataGridView floors = Ui.Find<DataGridView>(f, "floorGrid");
                 Assert.Equal(new[] { "F3" }, floors.Rows.Cast<DataGridViewRow>().Where(r => !(bool)r.Cells["Selected"].Value).Select(r => r.Cells["Name"].Value));
@@ -89,7 +74,7 @@ namespace Revit2GFC.Tests
         {
             string path = Sample.Copy();
             Document doc = Sample.Start(path);
-            Assert.Equal(DialogResult.Cancel, RunWizard(doc, f =>
+            Assert.Equal(DialogResult.Cancel, Sample.RunWizard(doc, f =>
             {
                 foreach (DataGridViewRow row in Ui.Find<DataGridView>(f, "floorGrid").Rows)
                     row.Cells["Selected"].Value = false;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 
 using Autodesk.Revit.DB;
+using Revit2GFCControls.NavigationPage;
 using Revit2GFCCore;
 
 namespace Revit2GFC.Tests
@@ -95,6 +96,21 @@ namespace Revit2GFC.Tests
             Global.Current().ProjectName = doc.ProjectInformation.Name;
             RevitController.Start(doc);
             return doc;
+        }
+
+        /// <summary>Runs the TMEC wizard as ExportCommand does: in a committed group, choices stored only on OK.</summary>
+        public static DialogResult RunWizard(Document doc, Action<Form> answer)
+        {
+            Ui.Answer<WizardFrom_TMEC>(answer);
+            using (TransactionGroup group = new TransactionGroup(doc))
+            {
+                group.Start();
+                WizardFrom_TMEC wizard = new WizardFrom_TMEC();
+                wizard.ShowDialog();
+                wizard.setExportInfo(wizard.DialogResult == DialogResult.OK);
+                group.Commit();
+                return wizard.DialogResult;
+            }
         }
     }
 }

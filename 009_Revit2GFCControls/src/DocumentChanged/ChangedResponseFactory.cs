@@ -30,8 +30,8 @@ namespace Revit2GFCControls.DocumentChanged
         /// <summary>
         /// Added instances of the exported categories join the data under their type, with its GLD
         /// type, and their storey; deleted ones leave it; modified ones whose type changed are
-        /// tagged again. Any response marks the model changed; the document keeps that flag once
-        /// it is saved (DocumnetSave), as a document cannot be edited while it reports a change.
+        /// tagged again. A change to the data marks the model changed; the document keeps that flag
+        /// once it is saved (DocumnetSave), as a document cannot be edited while it reports a change.
         /// </summary>
         public void Run()
         {
@@ -39,6 +39,7 @@ namespace Revit2GFCControls.DocumentChanged
             if (responses.Count == 0 || model.RevitDataCollection.Count == 0)
                 return;
             RevitData data = model.RevitDataCollection[0];
+            bool changed = false;
             foreach (KeyValuePair<DocumentChangedType, List<ElementId>> response in responses)
             {
                 foreach (ElementId id in response.Value)
@@ -54,6 +55,7 @@ namespace Revit2GFCControls.DocumentChanged
                             continue;
                         ElementTransUtility.RemoveOldTag(data, new HashSet<Element>(new[] { held }, ElementComparer.Comparer));
                         data.FloorBelongTable.Remove(id.IntegerValue);
+                        changed = true;
                     }
                     if (response.Key == DocumentChangedType._Del_ || element == null || element.Category == null
                         || !model.Categories.Contains((BuiltInCategory)element.Category.Id.IntegerValue))
@@ -67,9 +69,11 @@ namespace Revit2GFCControls.DocumentChanged
                     RFloor floor = box == null ? null : new FloorManger(data.Levels).FindFloor((box.Min.Z + box.Max.Z) / 2);
                     if (floor != null)
                         data.FloorBelongTable[id.IntegerValue] = floor.Id;
+                    changed = true;
                 }
             }
-            model.DocumentChanged = true;
+            if (changed)
+                model.DocumentChanged = true;
         }
     }
 }
