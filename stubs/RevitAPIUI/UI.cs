@@ -9,8 +9,6 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI.Events;
 
-[assembly: InternalsVisibleTo("RevitHost")]
-
 namespace Autodesk.Revit.UI
 {
     public enum Result { Failed = -1, Succeeded = 0 }
@@ -61,7 +59,6 @@ namespace Autodesk.Revit.UI
         }
 
         public ControlledApplication ControlledApplication { get; private set; }
-        internal UiState Ui { get { return ui; } }
 
         public event EventHandler<ViewActivatedEventArgs> ViewActivated { add { ui.ViewActivated += value; } remove { ui.ViewActivated -= value; } }
 

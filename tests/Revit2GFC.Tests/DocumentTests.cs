@@ -23,6 +23,11 @@ namespace Revit2GFC.Tests
     [Collection("RevitModel")]
     public class DocumentTests
     {
+        public DocumentTests()
+        {
+            AddIn.Load();
+        }
+
         /// <summary>A pane as the start registers it; its WPF view cannot load here.</summary>
         class Pane : IDockablePaneProvider
         {

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 
 using Autodesk.Revit.DB;
@@ -48,6 +50,21 @@ namespace Revit2GFC.Tests
             return () => text;
         }
 
+        /// <summary>Answers the save dialog with the path in its file-name box and its Save button.</summary>
+        public static void AnswerSave(string path)
+        {
+            Answer(f => f.Text == "Save As", f =>
+            {
+                Descend(f).OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                Descend(f).OfType<Button>().Single(b => b.Text == "Save").PerformClick();
+            });
+        }
+
+        static IEnumerable<Control> Descend(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descend(c)));
+        }
+
         public static T Find<T>(Control parent, string name) where T : Control
         {
             return (T)parent.Controls.Find(name, true).Single();
@@ -63,6 +80,22 @@ namespace Revit2GFC.Tests
         {
             return grid.Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells[column].Value == text);
         }
+    }
+
+    /// <summary>
+    /// The add-in's start assembly as Revit loads it: from the plugin root's bin folder, whose
+    /// parent its commands take as the plugin root.
+    /// </summary>
+    static class AddIn
+    {
+        static AddIn()
+        {
+            AppDomain.CurrentDomain.AssemblyResolve += (s, e) => new AssemblyName(e.Name).Name == "Revit2GFCUI"
+                ? Assembly.LoadFrom(Path.Combine(Sample.PluginRoot, "bin", "Revit2GFCUI.dll")) : null;
+        }
+
+        /// <summary>Called before a test that uses the start assembly.</summary>
+        public static void Load() { }
     }
 
     /// <summary>The sample model and the plugin root of the checkout.</summary>

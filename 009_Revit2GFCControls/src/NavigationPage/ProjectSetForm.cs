@@ -26,7 +26,7 @@ namespace Revit2GFCControls.NavigationPage
         const string FloorsKey = "Floors";
 
         readonly DataGridView floorGrid = new DataGridView { Name = "floorGrid", Dock = DockStyle.Left, Width = 300 };
-        readonly DataGridView typeGrid = new DataGridView { Name = "typeGrid", Dock = DockStyle.Fill };
+        readonly DataGridView typeGrid = new DataGridView { Name = "typeGrid", Dock = DockStyle.Fill, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill };
         readonly NumericUpDown wallRefBox = new NumericUpDown { Name = "wallRefBox", Maximum = 10000, Width = 70 };
         readonly NumericUpDown groundRefBox = new NumericUpDown { Name = "groundRefBox", Maximum = 10000, Width = 70 };
 
@@ -126,6 +126,8 @@ namespace Revit2GFCControls.NavigationPage
         {
             if (!ok)
                 return;
+            floorGrid.EndEdit();
+            typeGrid.EndEdit();
             RevitModel model = RevitModel.Current();
             foreach (DataGridViewRow row in floorGrid.Rows)
                 ((RFloor)row.Tag).Selected = true.Equals(row.Cells["Selected"].Value);
