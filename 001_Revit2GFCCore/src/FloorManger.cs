@@ -33,6 +33,15 @@ namespace Revit2GFCCore
             return true;
         }
         /// <summary>
+        /// The storey of the element's bounding-box centre; null for an element without a box.
+        /// </summary>
+        public RFloor FindFloor(Element element)
+        {
+            BoundingBoxXYZ box = element.get_BoundingBox(null);
+            return box == null ? null : FindFloor(box.Min.Z + (box.Max.Z - box.Min.Z) / 2);
+        }
+
+        /// <summary>
         /// Returns the highest storey whose elevation is at or below the given height; a height
         /// below every storey goes to the lowest one.
         /// </summary>

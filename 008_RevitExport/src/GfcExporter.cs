@@ -56,8 +56,7 @@ namespace RevitExport.GQI
                     if (symbol == null || !data.GLDTypeTable.TryGetValue(symbol, out gldType) || string.IsNullOrEmpty(gldType))
                         continue;
                     // The storey is the one FilterElementsByFloor chose it by: that of its box centre.
-                    BoundingBoxXYZ box = element.get_BoundingBox(null);
-                    RFloor floor = floorManager.FindFloor(box.Min.Z + (box.Max.Z - box.Min.Z) / 2);
+                    RFloor floor = floorManager.FindFloor(element);
                     lines.Add(string.Join("\t", "ELEMENT", data.UniqueID, element.Id.IntegerValue, gldType,
                         symbol.Name, floor.Name, ElementTransUtility.GetMaterial(element),
                         Geometry(element, data.Transform)));

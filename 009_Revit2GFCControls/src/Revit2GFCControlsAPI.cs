@@ -74,8 +74,7 @@ namespace Revit2GFCControls
                     IEnumerable<Element> elements = check == 1 ? data.FilterElementByGLDType_All(new[] { "" }) : data.SymbolTable.Values.SelectMany(e => e);
                     foreach (Element element in elements)
                     {
-                        BoundingBoxXYZ box = element.get_BoundingBox(null);
-                        RFloor floor = box == null ? null : floorManager.FindFloor((box.Min.Z + box.Max.Z) / 2);
+                        RFloor floor = floorManager.FindFloor(element);
                         if (check == 2 && floor != null)
                             continue;
                         result.Items.Add(new ModelCheckItem

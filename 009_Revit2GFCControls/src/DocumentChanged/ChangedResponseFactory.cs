@@ -65,8 +65,7 @@ namespace Revit2GFCControls.DocumentChanged
                     transformator.Transformation(ref gldCategory, ref gldType, ref material);
                     ElementTransUtility.AddNewTag(data, new List<Element> { element }, transformator.ElementTypeNameTag,
                         new ElementTransInfo { GldCategory = gldCategory, GldType = gldType, OriginalMaterial = material });
-                    BoundingBoxXYZ box = element.get_BoundingBox(null);
-                    RFloor floor = box == null ? null : new FloorManger(data.Levels).FindFloor((box.Min.Z + box.Max.Z) / 2);
+                    RFloor floor = new FloorManger(data.Levels).FindFloor(element);
                     if (floor != null)
                         data.FloorBelongTable[id.IntegerValue] = floor.Id;
                     changed = true;

@@ -156,8 +156,7 @@ namespace Revit2GFCControls.NavigationPage
                 data.FloorBelongTable = new Dictionary<int, int>();
                 foreach (Element element in data.SymbolTable.Values.SelectMany(elements => elements))
                 {
-                    BoundingBoxXYZ box = element.get_BoundingBox(null);
-                    RFloor floor = box == null ? null : floorManager.FindFloor((box.Min.Z + box.Max.Z) / 2);
+                    RFloor floor = floorManager.FindFloor(element);
                     if (floor != null)
                         data.FloorBelongTable[element.Id.IntegerValue] = floor.Id;
                 }
