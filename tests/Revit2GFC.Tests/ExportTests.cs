@@ -18,16 +18,8 @@ namespace Revit2GFC.Tests
     [Collection("RevitModel")]
     public class ExportTests
     {
-        static readonly string PluginRoot = FindPluginRoot();
+        static readonly string PluginRoot = Sample.PluginRoot;
         static readonly string SamplePath = Path.Combine(Path.GetDirectoryName(PluginRoot), "Sample.model.xml");
-
-        static string FindPluginRoot()
-        {
-            DirectoryInfo dir = new DirectoryInfo(Path.GetDirectoryName(new System.Uri(typeof(ExportTests).Assembly.CodeBase).LocalPath));
-            while (!File.Exists(Path.Combine(dir.FullName, "plugin", "ProductConfig.xml")))
-                dir = dir.Parent;
-            return Path.Combine(dir.FullName, "plugin");
-        }
 
         /// <summary>
         /// Starts on the sample as 005's export command does, selects every storey but the named

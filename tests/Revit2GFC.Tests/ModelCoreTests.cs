@@ -17,16 +17,8 @@ namespace Revit2GFC.Tests
     [Collection("RevitModel")]
     public class ModelCoreTests
     {
-        static readonly string PluginRoot = FindPluginRoot();
+        static readonly string PluginRoot = Sample.PluginRoot;
         static string RepoRoot { get { return Path.GetDirectoryName(PluginRoot); } }
-
-        static string FindPluginRoot()
-        {
-            DirectoryInfo dir = new DirectoryInfo(Path.GetDirectoryName(new System.Uri(typeof(ModelCoreTests).Assembly.CodeBase).LocalPath));
-            while (!File.Exists(Path.Combine(dir.FullName, "plugin", "ProductConfig.xml")))
-                dir = dir.Parent;
-            return Path.Combine(dir.FullName, "plugin");
-        }
 
         public ModelCoreTests()
         {
