@@ -116,10 +116,16 @@ namespace Autodesk.Revit.DB
 
         internal void Touch(Element e) { Changed.Add(e.Id); }
 
+        /// <summary>Edits need an open transaction.</summary>
+        internal void Modifiable()
+        {
+            if (!IsModifiable) throw new InvalidOperationException("Attempt to modify the model outside of transaction.");
+        }
+
         /// <summary>Deletes the element and the family instances it hosts (theirs too), as Revit deletes dependents.</summary>
         public ICollection<ElementId> Delete(ElementId elementId)
         {
-            if (!IsModifiable) throw new InvalidOperationException("Attempt to modify the model outside of transaction.");
+            Modifiable();
             Element e = GetElement(elementId);
             if (e == null) throw new Autodesk.Revit.Exceptions.ArgumentException("The element does not exist in the document.");
             List<Element> gone = new List<Element> { e };

@@ -46,7 +46,7 @@ namespace Autodesk.Revit.DB
             get { return NameValue; }
             set
             {
-                Modifiable();
+                Document.Modifiable();
                 ElementType t = this as ElementType;
                 if (t != null && string.IsNullOrWhiteSpace(value))
                     throw new Autodesk.Revit.Exceptions.ArgumentException("The name of a type cannot be empty.");
@@ -55,11 +55,6 @@ namespace Autodesk.Revit.DB
                 Document.Touch(this);
                 NameValue = value;
             }
-        }
-
-        internal void Modifiable()
-        {
-            if (!Document.IsModifiable) throw new InvalidOperationException("Attempt to modify the model outside of transaction.");
         }
 
         public ElementId GetTypeId() { return TypeIdValue; }
@@ -96,7 +91,7 @@ namespace Autodesk.Revit.DB
 
         public void SetEntity(Entity entity)
         {
-            Modifiable();
+            Document.Modifiable();
             Document.Touch(this);
             Entities[entity.Schema.GUID] = entity.Copy();
         }
@@ -301,7 +296,7 @@ namespace Autodesk.Revit.DB
 
         void Hide(ICollection<ElementId> ids, bool hide)
         {
-            Modifiable();
+            Document.Modifiable();
             if (ids.Any(id => Document.GetElement(id) == null))
                 throw new Autodesk.Revit.Exceptions.ArgumentException("One or more elements in elementIds do not exist in the document.");
             if (hide && ids.Any(id => Document.GetElement(id) is ElementType || id.Equals(Id)))
@@ -410,7 +405,7 @@ namespace Autodesk.Revit.DB.Plumbing
         /// stand-in has no piping system types. Built from a model-file node, as one read from the file.</summary>
         public static Pipe Create(Document document, ElementId systemTypeId, ElementId pipeTypeId, ElementId levelId, XYZ startPoint, XYZ endPoint)
         {
-            if (!document.IsModifiable) throw new InvalidOperationException("Attempt to modify the model outside of transaction.");
+            document.Modifiable();
             ElementType type = document.GetElement(pipeTypeId) as ElementType;
             if (type == null || type.Category == null || type.Category.Id.IntegerValue != (int)BuiltInCategory.OST_PipeCurves)
                 throw new Autodesk.Revit.Exceptions.ArgumentException("pipeTypeId is not a pipe type.");
