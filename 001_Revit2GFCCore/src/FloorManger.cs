@@ -45,7 +45,7 @@ namespace Revit2GFCCore
         /// Returns the highest storey whose elevation is at or below the given height; a height
         /// below every storey goes to the lowest one.
         /// </summary>
-        public RFloor FindFloor(double elavation)
+        RFloor FindFloor(double elavation)
         {
             if (curFloors.Count< 1)
             {

@@ -46,7 +46,8 @@ namespace Revit2GFCModel
         /// <summary>A floor finish thicker than this (mm) counts as a slab.</summary>
         public double GroundRefValue { get; set; } = DefaultRefValue;
         const double DefaultRefValue = 100;
-        /// <summary>Keys "ProjectName" and "LinkIds" (comma-separated link instance ids).</summary>
+        /// <summary>Keys "ProjectName", "LinkIds" (comma-separated link instance ids) and "Floors"
+        /// (the storeys ticked in the setup, as comma-separated document:level ids).</summary>
         public IDictionary<string, string> ProjectInfoSettingTable { get; set; } = new Dictionary<string, string>();
         public List<ElementId> RevitLinks { get; } = new List<ElementId>();
 

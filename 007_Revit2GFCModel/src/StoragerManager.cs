@@ -103,7 +103,7 @@ namespace Revit2GFCModel
             return ReadTables(Read("ElementTransData"), ReadTag, e => new ElementTransInfo { GldCategory = (string)e.Attribute("gc"), GldType = (string)e.Attribute("gt"), OriginalMaterial = (string)e.Attribute("om") }, FamilyTagComparer.Comparer);
         }
 
-        /// <summary>Project settings, keys "ProjectName" and "LinkIds".</summary>
+        /// <summary>Project settings, keys "ProjectName", "LinkIds" and "Floors".</summary>
         public IDictionary<string, string> GetProjectSetInfo()
         {
             string xml = Read("ProjectSetInfo");

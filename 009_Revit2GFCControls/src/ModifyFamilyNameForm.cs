@@ -65,8 +65,10 @@ namespace Revit2GFCControls
                 foreach (KeyValuePair<FamilyTag, HashSet<Element>> symbol in data.SymbolTable.Where(s => s.Key.ID == type.Id.IntegerValue))
                     renamed[new FamilyTag(name, symbol.Key.ID, symbol.Key.GldCategory)] = new HashSet<Element>(symbol.Value, ElementComparer.Comparer);
             }
-            transaction.Commit();
+            // Before the commit: its DocumentChanged handler tags instances whose tag is unknown
+            // again from the keywords, which would drop the GLD types chosen in the setup.
             data.Update(renamed);
+            transaction.Commit();
             if (refused.Count > 0)
                 MessageBox.Show("以下类型名称无效或已被同一族的类型使用，未修改：\n" + string.Join("\n", refused), Captions.Prompt);
         }

@@ -79,7 +79,6 @@ namespace Revit2GFCControls
                             continue;
                         result.Items.Add(new ModelCheckItem
                         {
-                            Check = check,
                             CheckName = Checks[check],
                             Document = RevitController.GetDocName(data.Document),
                             ElementId = element.Id.IntegerValue,

@@ -18,7 +18,10 @@ namespace Autodesk.Revit.ApplicationServices
         internal readonly List<Document> OpenDocuments = new List<Document>();
 
         /// <summary>Stand-in entry point: the running host.</summary>
-        public Application() { }
+        public Application() { Running = this; }
+
+        /// <summary>The host started last: the one whose API context external events run in.</summary>
+        internal static Application Running { get; private set; }
 
         public string VersionNumber { get { return "2019"; } }
 

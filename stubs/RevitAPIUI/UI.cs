@@ -1,6 +1,7 @@
 // Stand-in for Revit's UI API (the host program, not available here): the add-in interfaces, the
-// application and document as the UI sees them, ribbon, dockable panes and task dialogs. Holds only
-// called members. The ribbon and panes keep their state; TaskDialog shows a Windows Forms message box.
+// application and document as the UI sees them, ribbon, dockable panes, external events and task
+// dialogs. Holds only called members. The ribbon and panes keep their state; TaskDialog shows a
+// Windows Forms message box.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,6 +28,26 @@ namespace Autodesk.Revit.UI
     public interface IDockablePaneProvider
     {
         void SetupDockablePane(DockablePaneProviderData data);
+    }
+
+    public interface IExternalEventHandler
+    {
+        void Execute(UIApplication app);
+        string GetName();
+    }
+
+    /// <summary>A request to run a handler in API context: Revit runs it once idle; here Raise runs
+    /// it at once with the running application.</summary>
+    public class ExternalEvent
+    {
+        readonly IExternalEventHandler handler;
+        readonly Application application;
+
+        ExternalEvent(IExternalEventHandler handler, Application application) { this.handler = handler; this.application = application; }
+
+        public static ExternalEvent Create(IExternalEventHandler handler) { return new ExternalEvent(handler, Application.Running); }
+
+        public void Raise() { handler.Execute(new UIApplication(application)); }
     }
 
     public class DockablePaneProviderData

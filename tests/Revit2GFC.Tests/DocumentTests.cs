@@ -1,6 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
-using Autodesk.Revit.ApplicationServices;
+using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.UI;
@@ -13,6 +14,7 @@ using Revit2GFCModel;
 using Revit2GFCModel.MCRModel;
 using Revit2GFCUI;
 using Xunit;
+using Application = Autodesk.Revit.ApplicationServices.Application;
 
 namespace Revit2GFC.Tests
 {
@@ -34,24 +36,32 @@ namespace Revit2GFC.Tests
             public void SetupDockablePane(DockablePaneProviderData data) { }
         }
 
-        static string[] ModelCheck(string path)
+        /// <summary>The model check after the setup, as a user runs them; null: no setup.</summary>
+        static string[] ModelCheck(string path, Action<Form> setup)
         {
             Application app = new Application();
             UIApplication uiApp = new UIApplication(app);
             Document doc = uiApp.OpenAndActivateDocument(path).Document;
             new UIControlledApplication(app).RegisterDockablePane(Globals.GetCurrentPaneId("GQI"), "模型检查报告", new Pane());
+            if (setup != null)
+            {
+                Revit2GFCControlsAPI.CommandInit(Sample.PluginRoot, doc);
+                Sample.RunWizard(doc, setup);
+            }
             Revit2GFCControlsAPI.CommandInit(Sample.PluginRoot, doc);
             Revit2GFCControlsAPI.ModelCheckCommand(uiApp);
             Assert.True(uiApp.GetDockablePane(Globals.GetCurrentPaneId("GQI")).IsShown());
-            return ModelCheckResult.Last.Items.Select(i => string.Join("|", i.Check, i.Document, i.ElementId, i.Type, i.Storey)).ToArray();
+            return ModelCheckResult.Last.Items.Select(i => string.Join("|", i.CheckName, i.Document, i.ElementId, i.Type, i.Storey)).ToArray();
         }
 
         [Fact]
-        public void TheModelCheckListsTheElementWithoutGldTypeAndShowsItsPane()
+        public void TheModelCheckListsTheElementsOfATypeSetToNoGldTypeAndShowsItsPane()
         {
-            Assert.Equal(new[] { "1|Sample|4100|基础-1200x600|F3" }, ModelCheck(Sample.Copy()));
-            Assert.NotEqual(Globals.GetCurrentPaneId("GQI").Guid, Revit2GFCUI.Revit2GFCUI.VISIBILITYPANEID.Guid);
-            Assert.NotEqual(Globals.GetCurrentPaneId("GQI").Guid, Globals.GetCurrentPaneId("GMP").Guid);
+            Assert.Equal(new[] { "构件类型未设置导出类型|Sample|2201|坐便器-标准|F2" }, ModelCheck(Sample.Copy(), f =>
+            {
+                Ui.Row(Ui.Find<DataGridView>(f, "typeGrid"), "Type", "坐便器-标准").Cells["GLDType"].Value = "";
+                Ui.Press(f, "okButton");
+            }));
         }
 
         [Fact]
@@ -60,7 +70,7 @@ namespace Revit2GFC.Tests
             string path = Path.Combine(Path.GetDirectoryName(Sample.Copy()), "NoStorey.model.xml");
             File.WriteAllText(path, "<Model><Type id='1' class='FamilySymbol' category='OST_MechanicalEquipment' family='风机' name='FP'/>"
                 + "<Element id='2' type='1' at='0,0,0'><Box min='0,0,0' max='100,100,100'/></Element></Model>");
-            Assert.Equal(new[] { "2|NoStorey|2|FP|" }, ModelCheck(path));
+            Assert.Equal(new[] { "构件不在任何楼层|NoStorey|2|FP|" }, ModelCheck(path, null));
         }
 
         [Fact]

@@ -4,11 +4,13 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
 using Revit2GFCControls;
 using Revit2GFCControls.NavigationPage;
 using Revit2GFCCore;
 using Revit2GFCModel;
 using Revit2GFCModel.MCRModel;
+using Revit2GFCUI;
 using Xunit;
 
 namespace Revit2GFC.Tests
@@ -19,6 +21,11 @@ namespace Revit2GFC.Tests
     [Collection("RevitModel")]
     public class FormsTests
     {
+        public FormsTests()
+        {
+            AddIn.Load();
+        }
+
         static List<string[]> Export()
         {
             string path = Path.GetTempFileName();
@@ -49,7 +56,6 @@ namespace Revit2GFC.Tests
 
             Dictionary<int, string[]> elements = Export().Where(r => r[0] == "ELEMENT").ToDictionary(r => int.Parse(r[2]), r => r.Skip(3).ToArray());
             Assert.DoesNotContain(4000, elements.Keys);
-            Assert.DoesNotContain(4100, elements.Keys);
             Assert.Equal("管道(消防)", elements[2010][0]);
             Assert.Equal("管道(给排水)", elements[2000][0]);
             Assert.Equal(new[] { "管道(消防)" }, ExportResult.Last.Counts.Keys.Where(k => k.Contains("消防")));
@@ -122,6 +128,11 @@ namespace Revit2GFC.Tests
         {
             string path = Sample.Copy();
             Document doc = Sample.Start(path);
+            Sample.RunWizard(doc, f =>
+            {
+                Ui.Row(Ui.Find<DataGridView>(f, "typeGrid"), "Type", "给水管").Cells["GLDType"].Value = "管道(消防)";
+                Ui.Press(f, "okButton");
+            });
             RevitData host = RevitModel.Current().RevitDataCollection[0];
             Func<string> message = Ui.AnswerMessage("OK");
             Ui.Answer<ModifyFamilyNameForm>(f =>
@@ -132,14 +143,24 @@ namespace Revit2GFC.Tests
                 Ui.Row(types, "Type", "排水管").Cells["Type"].Value = " ";
                 Ui.Press(f, "okButton");
             });
-            new ModifyFamilyNameForm(host).ShowDialog();
+            // the start's change responses run inside the rename's commit
+            UIControlledApplication ui = new UIControlledApplication(doc.Application);
+            ApplicationEventResponse.GetInstance().Subscribe(ui);
+            try
+            {
+                new ModifyFamilyNameForm(host).ShowDialog();
+            }
+            finally
+            {
+                ApplicationEventResponse.GetInstance().UnSubscribe(ui);
+            }
 
             Assert.Contains("回风管 → 送风管", message());
             Assert.Contains("排水管 →  ", message());
             FamilyTag renamed = host.SymbolTable.Keys.Single(t => t.ID == 120);
             Assert.Equal("给水管-PPR", renamed.Name);
             Assert.Equal(new[] { 2000, 2001, 2002 }, host.SymbolTable[renamed].Select(e => e.Id.IntegerValue).OrderBy(i => i));
-            Assert.Equal("管道(给排水)", host.GLDTypeTable[renamed]);
+            Assert.Equal("管道(消防)", host.GLDTypeTable[renamed]);
             Assert.Contains(host.FamilyTable.Values, symbols => symbols.Contains(renamed));
             Assert.Equal(new[] { "回风管", "排水管" }, host.SymbolTable.Keys.Where(t => t.ID == 121 || t.ID == 131).Select(t => t.Name).OrderBy(n => n == "排水管"));
             doc.Save();

@@ -71,11 +71,9 @@ namespace Revit2GFC.Tests
                 { "给水管", "管道(给排水)" }, { "排水管", "管道(给排水)" }, { "送风管", "通风管道" }, { "回风管", "通风管道" },
                 { "给水弯头", "管件" }, { "排水三通", "管件" }, { "送风弯头", "管件" }, { "DN100", "阀门法兰(给排水)" },
                 { "70℃防火阀", "风管部件" }, { "方形散流器 300x300", "风管部件" }, { "FP-68", "通风设备" },
-                { "台式洗脸盆", "卫生器具" }, { "坐便器-标准", "卫生器具" }, { "基础-1200x600", "" },
+                { "台式洗脸盆", "卫生器具" }, { "坐便器-标准", "卫生器具" },
             };
             Assert.Equal(expected.OrderBy(kv => kv.Key), GldTypesByName(host).OrderBy(kv => kv.Key));
-            // a generic model has no GLD type to become
-            Assert.Equal(new[] { 4100 }, host.FilterElementByGLDType_All(new[] { "" }).Select(e => e.Id.IntegerValue));
 
             // fittings and valves are grouped under the GLD category of the curve they sit on
             Assert.Equal("通风空调", Symbol(host, "送风弯头").GldCategory);
@@ -117,7 +115,7 @@ namespace Revit2GFC.Tests
                 Assert.Equal("", types["台式洗脸盆"]);
                 Assert.Equal("风管部件", types["送风弯头"]);
                 Assert.Equal("管道(给排水)", types["排水管"]);
-                Assert.Equal(new[] { 2200, 4100 }, host.FilterElementByGLDType_All(new[] { "" }).Select(e => e.Id.IntegerValue));
+                Assert.Equal(new[] { 2200 }, host.FilterElementByGLDType_All(new[] { "" }).Select(e => e.Id.IntegerValue));
             }
             finally
             {

@@ -21,10 +21,9 @@ namespace Revit2GFCModel.MCRModel
         }
     }
 
-    /// <summary>One finding: the check (its number in ProductConfig.xml's CheckContent) and the element.</summary>
+    /// <summary>One finding: the check's name and the element.</summary>
     public class ModelCheckItem
     {
-        public int Check { get; set; }
         public string CheckName { get; set; }
         public string Document { get; set; }
         public int ElementId { get; set; }

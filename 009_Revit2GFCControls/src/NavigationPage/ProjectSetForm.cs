@@ -151,7 +151,7 @@ namespace Revit2GFCControls.NavigationPage
             foreach (RevitData data in model.RevitDataCollection)
             {
                 data.SelectElement.Clear();
-                data.SelectElement.AddRange(data.SymbolTable.Where(s => data.GLDTypeTable.TryGetValue(s.Key, out string type) && type != "").SelectMany(s => s.Value));
+                data.SelectElement.AddRange(data.SymbolTable.Where(s => { string type; return data.GLDTypeTable.TryGetValue(s.Key, out type) && type != ""; }).SelectMany(s => s.Value));
                 FloorManger floorManager = new FloorManger(data.Levels);
                 data.FloorBelongTable = new Dictionary<int, int>();
                 foreach (Element element in data.SymbolTable.Values.SelectMany(elements => elements))
