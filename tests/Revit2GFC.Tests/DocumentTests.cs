@@ -43,12 +43,13 @@ namespace Revit2GFC.Tests
             UIApplication uiApp = new UIApplication(app);
             Document doc = uiApp.OpenAndActivateDocument(path).Document;
             new UIControlledApplication(app).RegisterDockablePane(Globals.GetCurrentPaneId("GQI"), "模型检查报告", new Pane());
+            Revit2GFCControlsAPI.CommandInit(Sample.PluginRoot, doc);
             if (setup != null)
             {
-                Revit2GFCControlsAPI.CommandInit(Sample.PluginRoot, doc);
                 Sample.RunWizard(doc, setup);
+                // the check's command loads the data again, with the setup's choices stored in the document
+                Revit2GFCControlsAPI.CommandInit(Sample.PluginRoot, doc);
             }
-            Revit2GFCControlsAPI.CommandInit(Sample.PluginRoot, doc);
             Revit2GFCControlsAPI.ModelCheckCommand(uiApp);
             Assert.True(uiApp.GetDockablePane(Globals.GetCurrentPaneId("GQI")).IsShown());
             return ModelCheckResult.Last.Items.Select(i => string.Join("|", i.CheckName, i.Document, i.ElementId, i.Type, i.Storey)).ToArray();
