@@ -248,14 +248,19 @@ namespace Revit2GFCLogin
             // 设置Cookie
             if (requestParameter.Cookie != null && !string.IsNullOrEmpty(requestParameter.Cookie.CookieString))
             {
-                // The raw cookie string goes straight into the Cookie header. Any CookieCollection
-                // below is also added to the container, so both may be sent together.
+                // The raw cookie string goes straight into the Cookie header. A container replaces
+                // that header when the request is sent, so with a CookieCollection below the
+                // container's cookies go instead, and with the raw string alone no container is kept.
                 webRequest.Headers[HttpRequestHeader.Cookie] = requestParameter.Cookie.CookieString;
             }
             // An empty collection is skipped, leaving a fresh, empty container on the request.
             if (requestParameter.Cookie != null && requestParameter.Cookie.CookieCollection != null && requestParameter.Cookie.CookieCollection.Count > 0)
             {
                 webRequest.CookieContainer.Add(requestParameter.Cookie.CookieCollection);
+            }
+            else if (requestParameter.Cookie != null && !string.IsNullOrEmpty(requestParameter.Cookie.CookieString))
+            {
+                webRequest.CookieContainer = null;
             }
         }
 

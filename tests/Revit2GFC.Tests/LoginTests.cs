@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Web.Script.Serialization;
 using System.Xml;
 using Autodesk.Revit.UI;
@@ -28,12 +29,18 @@ namespace Revit2GFC.Tests
         {
             Directory.CreateDirectory(Dir);
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "accounts.xml"), Path.Combine(Dir, "accounts.xml"));
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            Port = FreePort();
             service = new SignInServer.Service(Path.Combine(Dir, "accounts.xml"));
             service.Start(Port);
+        }
+
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         public void Dispose()
@@ -97,6 +104,27 @@ namespace Revit2GFC.Tests
             Assert.False(LoginUtil.PassWordLogin("demo@example.com", "wrong", ref response));
             Assert.Contains("401", response.Body);
             Assert.True(string.IsNullOrEmpty(LoginUtil.CurrentUserInfo().UserToken));
+        }
+
+        [Fact]
+        public void Excute_sends_a_raw_cookie_string_given_without_a_collection()
+        {
+            string url = "http://127.0.0.1:" + SignInFixture.FreePort() + "/";
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            listener.GetContextAsync().ContinueWith(t =>
+            {
+                byte[] cookie = Encoding.UTF8.GetBytes(t.Result.Request.Headers["Cookie"] ?? "");
+                t.Result.Response.OutputStream.Write(cookie, 0, cookie.Length);
+                t.Result.Response.Close();
+            });
+            HttpResponseParameter response = HttpUtil.Excute(new HttpRequestParameter
+            {
+                Method = HttpUtil.Get, Url = url, Cookie = new HttpCookieType { CookieString = "sid=abc" }
+            });
+            listener.Close();
+            Assert.Equal("sid=abc", response.Body);
         }
 
         [Fact]
