@@ -325,9 +325,12 @@ namespace Revit2GFCLogin
                 // Signup-Key is taken only on this path, so text responses never fill SignupKey.
                 if (requestParameter.BImage)
                 {
-                    // Image.FromStream needs the stream for the image's lifetime. The response is
-                    // disposed when the using block ends.
-                    responseParameter.OImage = Image.FromStream(httpWebResponse.GetResponseStream());
+                    // Image.FromStream needs the stream for the image's lifetime, and the response is
+                    // disposed when the using block ends, so the image is read from a copy in memory.
+                    MemoryStream imageStream = new MemoryStream();
+                    httpWebResponse.GetResponseStream().CopyTo(imageStream);
+                    imageStream.Position = 0;
+                    responseParameter.OImage = Image.FromStream(imageStream);
                     responseParameter.SignupKey = httpWebResponse.Headers["Signup-Key"];
                 }
 
