@@ -128,14 +128,15 @@ namespace Revit2GFCLogin
                 ref message))
             {
                 btnGetMobileVerification.IsEnabled = false;
+                if (timer != null) timer.Stop();
                 timer = new DispatcherTimer();
                 // Countdown starts at 60 and ticks every 1000 ms, so the resend button stays
                 // disabled for about 60 seconds.
                 leftTime = 60;
                 timer.Interval = TimeSpan.FromMilliseconds(1000);
                 timer.Start();
-                // Each successful request creates a new timer; the button is disabled meanwhile,
-                // so only one countdown runs at a time.
+                // Each successful request creates a new timer. Editing the number re-enables the
+                // button during a countdown, so the earlier timer is stopped first.
                 timer.Tick += timer_Tick;
 
 
