@@ -154,7 +154,7 @@ namespace Revit2GFCLogin
                 LoginInfo loginInfo = new LoginInfo
                 {
                     LoginName = userName,
-                    PassWord = chkMemery.IsChecked == true ?MyEncrypt.EncryptDES(txtPassword.Password.Trim()):"",
+                    PassWord = chkMemery.IsChecked == true ?MyEncrypt.EncryptDES(txtPassword.Password):"",
                     SavePassWord = chkMemery.IsChecked == true,
                     AutoLogin = chkAutoLogin.IsChecked == true
                 };
