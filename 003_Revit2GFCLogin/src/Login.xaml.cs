@@ -70,8 +70,7 @@ namespace Revit2GFCLogin
                 SaveLoginInfo();
 
                 
-                LoginUtil.GetUserInfo(cbxUserName.Text, txtPassword.Password);
-                DialogResult = true;
+                DialogResult = LoginUtil.GetUserInfo(cbxUserName.Text, txtPassword.Password);
                 Close();
             }
             catch (Exception )
