@@ -908,8 +908,8 @@ namespace Revit2GFCCore
                 if (box == null)
                     return new List<Element>();
 
-                List<BoundingBoxIsInsideFilter> insideFilters = new List<BoundingBoxIsInsideFilter>();
-                List<BoundingBoxIntersectsFilter> intersectFilters = new List<BoundingBoxIntersectsFilter>();
+                Dictionary<RevitData, BoundingBoxIsInsideFilter> insideFilters = new Dictionary<RevitData, BoundingBoxIsInsideFilter>();
+                Dictionary<RevitData, BoundingBoxIntersectsFilter> intersectFilters = new Dictionary<RevitData, BoundingBoxIntersectsFilter>();
                 // The element's box is moved into host coordinates, then back into each document's
                 // own coordinates below.
                 Outline outline = new Outline(curData.Transform.OfPoint(box.Min), curData.Transform.OfPoint(box.Max));
@@ -919,8 +919,8 @@ namespace Revit2GFCCore
                     if (singleOutline.IsEmpty) { continue; }
                     // Both containment (0.05 tolerance) and intersection (0.1 tolerance) count as
                     // attachment.
-                    insideFilters.Add(new BoundingBoxIsInsideFilter(singleOutline, 0.05));
-                    intersectFilters.Add(new BoundingBoxIntersectsFilter(singleOutline, 0.1));
+                    insideFilters.Add(data, new BoundingBoxIsInsideFilter(singleOutline, 0.05));
+                    intersectFilters.Add(data, new BoundingBoxIntersectsFilter(singleOutline, 0.1));
                 }
 
                 //VENT-获取用做判断依附关系的构件数据
@@ -928,9 +928,9 @@ namespace Revit2GFCCore
                 foreach (RevitData data in listData)
                 {
                     //获取Parent构建的Id
-                    List<ElementId> ids = listParents.Select<Element, ElementId>(element => element.Id).ToList<ElementId>();
+                    List<ElementId> ids = listParents.Where(element => element.Document.Equals(data.Document)).Select<Element, ElementId>(element => element.Id).ToList<ElementId>();
 
-                    foreach (BoundingBoxIsInsideFilter filter in insideFilters)
+                    foreach (BoundingBoxIsInsideFilter filter in insideFilters.Where(f => f.Key == data).Select(f => f.Value))
                     {
                         if (!ids.Any())
                             continue;
@@ -941,7 +941,7 @@ namespace Revit2GFCCore
                         }
                     }
 
-                    foreach (BoundingBoxIntersectsFilter filter in intersectFilters)
+                    foreach (BoundingBoxIntersectsFilter filter in intersectFilters.Where(f => f.Key == data).Select(f => f.Value))
                     {
                         if (!ids.Any())
                             continue;

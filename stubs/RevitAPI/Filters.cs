@@ -64,6 +64,7 @@ namespace Autodesk.Revit.DB
         public FilteredElementCollector(Document document, ICollection<ElementId> elementIds)
         {
             if (elementIds.Count == 0) throw new Autodesk.Revit.Exceptions.ArgumentException("The input element id collection is empty.");
+            if (elementIds.Any(id => document.GetElement(id) == null)) throw new Autodesk.Revit.Exceptions.ArgumentException("An input element id is not an element of the document.");
             HashSet<ElementId> ids = new HashSet<ElementId>(elementIds);
             current = document.Elements.Where(e => ids.Contains(e.Id));
         }

@@ -151,6 +151,16 @@ namespace Revit2GFC.Tests
         }
 
         [Fact]
+        public void ParentsAreSoughtInEachDocumentInItsOwnCoordinates()
+        {
+            RevitController.Start(Open(Path.Combine(RepoRoot, "Sample.model.xml")));
+            List<RevitData> datas = RevitModel.Current().RevitDataCollection;
+            // the valve joins pipes 2001 and 2002; the link's pipe lies there only in the link's own coordinates
+            List<Element> parents = RevitController.GetParentRelation(datas[0].Document.GetElement(new ElementId(2101)), datas, new[] { "管道(给排水)" });
+            Assert.Equal(new[] { 2001, 2002 }, parents.Select(e => e.Id.IntegerValue).OrderBy(i => i));
+        }
+
+        [Fact]
         public void FloorMangerTakesTheStoreyAtOrBelowTheElementCentre()
         {
             Document doc = Open(Path.Combine(RepoRoot, "Sample.model.xml"));
