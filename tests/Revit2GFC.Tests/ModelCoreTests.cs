@@ -4,6 +4,7 @@ using System.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Revit2GFCCore;
+using Revit2GFCCore.ElementTransformation;
 using Revit2GFCModel;
 using Revit2GFCModel.Floor;
 using Xunit;
@@ -143,6 +144,26 @@ namespace Revit2GFC.Tests
                 RevitData data = RevitModel.Current().RevitDataCollection[0];
                 foreach (int id in new[] { 3, 4 })
                     Assert.Equal("给排水", data.SymbolTable.Single(kv => kv.Value.Any(e => e.Id.IntegerValue == id)).Key.GldCategory);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void AColumnWithoutOtherMaterialsTakesItsStructuralMaterial()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "Mat-" + System.Guid.NewGuid().ToString("N") + ".model.xml");
+            File.WriteAllText(path, @"<Model>
+  <Material id='10' name='混凝土'/>
+  <Level id='20' name='F1' elevation='0'/>
+  <Type id='100' class='FamilySymbol' category='OST_StructuralColumns' family='柱' name='500x500mm'/>
+  <Element id='1' type='100' level='20' at='0,0,0'><Box min='-250,-250,0' max='250,250,3600'/><P b='STRUCTURAL_MATERIAL_PARAM' id='10'/></Element>
+</Model>".Replace('\'', '"'));
+            try
+            {
+                Assert.Equal("混凝土", ElementTransUtility.GetMaterial(Open(path).GetElement(new ElementId(1))));
             }
             finally
             {

@@ -403,7 +403,7 @@ namespace Revit2GFCCore.ElementTransformation
         {
             var curDoc = element.Document;
 
-            FamilyInstance familyInstance = curDoc.GetElement(element.GetTypeId()) as FamilyInstance;
+            FamilyInstance familyInstance = element as FamilyInstance;
             HostObjAttributes hostObjAttributes = curDoc.GetElement(element.GetTypeId()) as HostObjAttributes;
             Material mat = null;
             if (hostObjAttributes != null)
