@@ -357,9 +357,9 @@ namespace Revit2GFCCore
             }
             catch (Exception)
             {
-                // An unreadable file is deleted so the next call falls back to the work-path copy.
-                // If the failing file was the work-path copy itself, that copy is deleted.
-                File.Delete(fileName);
+                // An unreadable user file is deleted so the next call falls back to the work-path
+                // copy; the work-path copy itself is kept.
+                if (fileName != Global.Current().WorkPath + @"\Keywords.xml") File.Delete(fileName);
                 return false;
             }
             XmlNodeList typeNodeList = doc.SelectNodes("KeywordConfig/ElementKeyword/Type");
@@ -785,10 +785,74 @@ namespace Revit2GFCCore
                     XmlAttribute v2 = xmlDoc.CreateAttribute("value");
                     v2.Value = keyword;
                     valueNode.Attributes.Append(v2);
+                    if (keywordConfig.EditWords.Contains(keyword))
+                    {
+                        XmlAttribute e = xmlDoc.CreateAttribute("IsEditable");
+                        e.Value = "true";
+                        valueNode.Attributes.Append(e);
+                    }
                     key.AppendChild(valueNode);
                 }
             }
+            // GMP reads its keywords from the Type nodes, grouped by element type.
+            foreach (KeyValuePair<string, HashSet<KeywordConfig>> typeConfig in RevitModel.Current().KeywordTableGTJ)
+            {
+                XmlNode type = xmlDoc.CreateElement("Type");
+                XmlAttribute t = xmlDoc.CreateAttribute("value");
+                t.Value = typeConfig.Key;
+                type.Attributes.Append(t);
+                ElementKeyword.AppendChild(type);
+                foreach (KeywordConfig keywordConfig in typeConfig.Value)
+                {
+                    XmlNode key = xmlDoc.CreateElement("KeyNode");
+                    XmlAttribute v = xmlDoc.CreateAttribute("value");
+                    v.Value = keywordConfig.NORMERIXType;
+                    key.Attributes.Append(v);
+                    type.AppendChild(key);
+                    foreach (string keyword in keywordConfig.Keywords)
+                    {
+                        XmlNode valueNode = xmlDoc.CreateElement("ValueNode");
+                        XmlAttribute v2 = xmlDoc.CreateAttribute("value");
+                        v2.Value = keyword;
+                        valueNode.Attributes.Append(v2);
+                        key.AppendChild(valueNode);
+                    }
+                }
+            }
             root.AppendChild(ElementKeyword);
+
+            if (RevitModel.Current().SubKeywordTable.Count > 0)
+            {
+                XmlNode SubKeyword = xmlDoc.CreateElement("SubKeyword");
+                foreach (SubKeywordConfig keywordConfig in RevitModel.Current().SubKeywordTable)
+                {
+                    XmlNode key = xmlDoc.CreateElement("KeyNode");
+                    XmlAttribute v = xmlDoc.CreateAttribute("value");
+                    v.Value = keywordConfig.NORMERIXType;
+                    key.Attributes.Append(v);
+                    SubKeyword.AppendChild(key);
+                    foreach (KeyValuePair<string, string> keyword in keywordConfig.Keywords)
+                    {
+                        // The keyword goes in the value attribute and what it maps to in the key
+                        // attribute, as ReadKeywords reads them.
+                        XmlNode valueNode = xmlDoc.CreateElement("ValueNode");
+                        XmlAttribute v2 = xmlDoc.CreateAttribute("value");
+                        v2.Value = keyword.Key;
+                        valueNode.Attributes.Append(v2);
+                        XmlAttribute k = xmlDoc.CreateAttribute("key");
+                        k.Value = keyword.Value;
+                        valueNode.Attributes.Append(k);
+                        if (keywordConfig.EditWords.Contains(keyword.Key))
+                        {
+                            XmlAttribute e = xmlDoc.CreateAttribute("IsEditable");
+                            e.Value = "true";
+                            valueNode.Attributes.Append(e);
+                        }
+                        key.AppendChild(valueNode);
+                    }
+                }
+                root.AppendChild(SubKeyword);
+            }
 
             if (RevitModel.Current().ProfessionKeywordTable.Count > 0)
             {

@@ -182,6 +182,50 @@ namespace Revit2GFC.Tests
         }
 
         [Fact]
+        public void SavedKeywordsComeBackOnReload()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "Keywords-" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            RevitModel model = RevitModel.Current();
+            string product = model.ProductName;
+            try
+            {
+                // GMP reads the keywords grouped by Type; the flat, editable and sub keywords too
+                model.Clear();
+                model.ProductName = "GMP";
+                KeywordConfig wall = new KeywordConfig { NORMERIXType = "砌体墙" }, pump = new KeywordConfig { NORMERIXType = "水泵" };
+                wall.Keywords.AddRange(new[] { "砖", "砌块" });
+                pump.Keywords.Add("泵");
+                pump.EditWords.Add("泵");
+                model.KeywordTableGTJ.Clear();
+                model.KeywordTableGTJ["墙"] = new HashSet<KeywordConfig>(KeywordConfigComparer.Comparer) { wall };
+                model.KeywordTable.Clear();
+                model.KeywordTable.Add(pump);
+                SubKeywordConfig sub = new SubKeywordConfig { NORMERIXType = "管道(给排水)" };
+                sub.Keywords.Add("给水", "JS");
+                sub.EditWords.Add("给水");
+                model.SubKeywordTable.Add(sub);
+                ConfigUtil.WriteKeywords(Path.Combine(dir, "Keywords.xml"));
+
+                model.Clear();
+                Assert.True(ConfigUtil.ReadKeywords(dir));
+                Assert.True(File.Exists(Path.Combine(dir, "Keywords.xml")));
+                KeywordConfig readWall = model.KeywordTableGTJ["墙"].Single(), readPump = model.KeywordTable.Single();
+                Assert.Equal(new[] { "砖", "砌块" }, readWall.Keywords);
+                Assert.Equal(new[] { "泵" }, readPump.EditWords);
+                SubKeywordConfig readSub = model.SubKeywordTable.Single();
+                Assert.Equal("管道(给排水)", readSub.NORMERIXType);
+                Assert.Equal(sub.Keywords, readSub.Keywords);
+                Assert.Equal(new[] { "给水" }, readSub.EditWords);
+            }
+            finally
+            {
+                model.ProductName = product;
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
         public void FloorMangerTakesTheStoreyAtOrBelowTheElementCentre()
         {
             Document doc = Open(Path.Combine(RepoRoot, "Sample.model.xml"));
