@@ -311,9 +311,9 @@ namespace BraneDor
     /// </summary>
     class CeilingFamilyFilter : FamilyFilter
     {
-        //复合屋顶、基本屋顶
-        const string LAMINATED = "复合屋顶";
-        const string BASIC = "基本屋顶";
+        //复合天花板、基本天花板
+        const string LAMINATED = "复合天花板";
+        const string BASIC = "基本天花板";
 
         public override string Family(Element element)
         {
