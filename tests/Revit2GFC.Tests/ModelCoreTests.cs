@@ -4,6 +4,7 @@ using System.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Revit2GFCCore;
+using Revit2GFCCore.ElementTransformation;
 using Revit2GFCModel;
 using Revit2GFCModel.Floor;
 using Xunit;
@@ -147,6 +148,80 @@ namespace Revit2GFC.Tests
             finally
             {
                 File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void AColumnWithoutOtherMaterialsTakesItsStructuralMaterial()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "Mat-" + System.Guid.NewGuid().ToString("N") + ".model.xml");
+            File.WriteAllText(path, @"<Model>
+  <Material id='10' name='混凝土'/>
+  <Level id='20' name='F1' elevation='0'/>
+  <Type id='100' class='FamilySymbol' category='OST_StructuralColumns' family='柱' name='500x500mm'/>
+  <Element id='1' type='100' level='20' at='0,0,0'><Box min='-250,-250,0' max='250,250,3600'/><P b='STRUCTURAL_MATERIAL_PARAM' id='10'/></Element>
+</Model>".Replace('\'', '"'));
+            try
+            {
+                Assert.Equal("混凝土", ElementTransUtility.GetMaterial(Open(path).GetElement(new ElementId(1))));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void ParentsAreSoughtInEachDocumentInItsOwnCoordinates()
+        {
+            RevitController.Start(Open(Path.Combine(RepoRoot, "Sample.model.xml")));
+            List<RevitData> datas = RevitModel.Current().RevitDataCollection;
+            // the valve joins pipes 2001 and 2002; the link's pipe lies there only in the link's own coordinates
+            List<Element> parents = RevitController.GetParentRelation(datas[0].Document.GetElement(new ElementId(2101)), datas, new[] { "管道(给排水)" });
+            Assert.Equal(new[] { 2001, 2002 }, parents.Select(e => e.Id.IntegerValue).OrderBy(i => i));
+        }
+
+        [Fact]
+        public void SavedKeywordsComeBackOnReload()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "Keywords-" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            RevitModel model = RevitModel.Current();
+            string product = model.ProductName;
+            try
+            {
+                // GMP reads the keywords grouped by Type; the flat, editable and sub keywords too
+                model.Clear();
+                model.ProductName = "GMP";
+                KeywordConfig wall = new KeywordConfig { NORMERIXType = "砌体墙" }, pump = new KeywordConfig { NORMERIXType = "水泵" };
+                wall.Keywords.AddRange(new[] { "砖", "砌块" });
+                pump.Keywords.Add("泵");
+                pump.EditWords.Add("泵");
+                model.KeywordTableGTJ.Clear();
+                model.KeywordTableGTJ["墙"] = new HashSet<KeywordConfig>(KeywordConfigComparer.Comparer) { wall };
+                model.KeywordTable.Clear();
+                model.KeywordTable.Add(pump);
+                SubKeywordConfig sub = new SubKeywordConfig { NORMERIXType = "管道(给排水)" };
+                sub.Keywords.Add("给水", "JS");
+                sub.EditWords.Add("给水");
+                model.SubKeywordTable.Add(sub);
+                ConfigUtil.WriteKeywords(Path.Combine(dir, "Keywords.xml"));
+
+                model.Clear();
+                Assert.True(ConfigUtil.ReadKeywords(dir));
+                Assert.True(File.Exists(Path.Combine(dir, "Keywords.xml")));
+                KeywordConfig readWall = model.KeywordTableGTJ["墙"].Single(), readPump = model.KeywordTable.Single();
+                Assert.Equal(new[] { "砖", "砌块" }, readWall.Keywords);
+                Assert.Equal(new[] { "泵" }, readPump.EditWords);
+                SubKeywordConfig readSub = model.SubKeywordTable.Single();
+                Assert.Equal("管道(给排水)", readSub.NORMERIXType);
+                Assert.Equal(sub.Keywords, readSub.Keywords);
+                Assert.Equal(new[] { "给水" }, readSub.EditWords);
+            }
+            finally
+            {
+                model.ProductName = product;
+                Directory.Delete(dir, true);
             }
         }
 
