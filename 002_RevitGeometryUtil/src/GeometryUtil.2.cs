@@ -121,8 +121,9 @@ namespace RevitGeometryUtil
             if (null == pt || null == pPlanFace)
                 return -1;
             XYZ ptVec = pPlanFace.Origin.Subtract(pt);
-            double dProject = ptVec.DotProduct(MultiVersionFunctions.GetPlanceFaceNormal(pPlanFace)) / ptVec.GetLength();
-            return ptVec.GetLength() * Math.Sqrt(1 - dProject * dProject);
+            // The distance to the face's plane: the offset along its unit normal.
+            double dProject = ptVec.DotProduct(MultiVersionFunctions.GetPlanceFaceNormal(pPlanFace).Normalize());
+            return Math.Abs(dProject);
         }
 
         /// <summary>

@@ -945,9 +945,8 @@ namespace RevitGeometryUtil
             }
 
             List<Face> errFaces = new List<Face>();
-            // A null Options is passed here, while the face list below uses a fresh Options
-            // object.
-            GetElementFacesByDirToSolid(errFaces, elem, null);
+            // A fresh Options object is passed here, as for the face list below.
+            GetElementFacesByDirToSolid(errFaces, elem, new Options());
 
             bool bIsIn = false;
             Options ro = new Options();
@@ -969,8 +968,8 @@ namespace RevitGeometryUtil
                 bIsIn = false;
                 // errFaces holds faces whose triangulated normal points into the solid. For those
                 // faces the top and bottom roles are swapped below. A face matches when both its
-                // normal and its origin are almost equal.
-                foreach (PlanarFace cappf in errFaces)
+                // normal and its origin are almost equal; curved faces in errFaces never match.
+                foreach (PlanarFace cappf in errFaces.OfType<PlanarFace>())
                 {
                     if (MultiVersionFunctions.GetPlanceFaceNormal(cappf).IsAlmostEqualTo(MultiVersionFunctions.GetPlanceFaceNormal(pf)) && cappf.Origin.IsAlmostEqualTo(pf.Origin))
                     {

@@ -36,7 +36,7 @@ namespace RevitGeometryUtil
             {
                 FamilyInstance inst = elem as FamilyInstance;
                 geomElem = inst.GetOriginalGeometry(opt);//返回的是原始的几何形状
-                geomElem = geomElem.GetTransformed(inst.GetTotalTransform());
+                geomElem = geomElem?.GetTransformed(inst.GetTotalTransform());
             }
 
             if (geomElem != null)
@@ -107,15 +107,15 @@ namespace RevitGeometryUtil
 
             //首先获得图元的实例集合几何GeometryNeometry
             GeometryElement geomElem = elem.get_Geometry(opt);
-            // The caller's transform is applied here. For a FamilyInstance this geometry is
-            // replaced below, so only the instance's total transform is applied.
-            geomElem = geomElem.GetTransformed(transform);//应用变换
             if (elem is FamilyInstance)
             {
                 FamilyInstance inst = elem as FamilyInstance;
                 geomElem = inst.GetOriginalGeometry(opt);//返回的是原始的几何形状
-                geomElem = geomElem.GetTransformed(inst.GetTotalTransform());
+                geomElem = geomElem?.GetTransformed(inst.GetTotalTransform());
             }
+            // The caller's transform is applied last, to the geometry in model coordinates, as
+            // GetGeometryElement does.
+            geomElem = geomElem?.GetTransformed(transform);//应用变换
 
             if (geomElem != null)
                 CollectSolidAndMesh(geomElem, ref solids, ref meshs, bSymbolGeometry);

@@ -70,6 +70,7 @@ namespace Autodesk.Revit.DB
 
         public GeometryElement get_Geometry(Options options)
         {
+            if (options == null) throw new ArgumentNullException("options");
             return Solids.Count == 0 ? null : new GeometryElement(Solids.Cast<GeometryObject>());
         }
 

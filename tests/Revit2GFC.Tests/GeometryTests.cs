@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB;
 using RevitGeometryUtil;
@@ -6,10 +7,17 @@ using Xunit;
 
 namespace Revit2GFC.Tests
 {
-    /// <summary>The geometry rules the export rests on, run on solids built by extrusion.</summary>
+    /// <summary>The geometry rules the export rests on, run on solids built by extrusion and on the sample's elements.</summary>
+    [Collection("RevitModel")]
     public class GeometryTests
     {
         const double Mm = 1 / 304.8;
+
+        static Element SampleElement(int id)
+        {
+            string path = Path.Combine(Path.GetDirectoryName(Sample.PluginRoot), "Sample.model.xml");
+            return new Autodesk.Revit.ApplicationServices.Application().OpenDocumentFile(path).GetElement(new ElementId(id));
+        }
 
         static XYZ[] Rect(double x0, double y0, double x1, double y1)
         {
@@ -84,6 +92,38 @@ namespace Revit2GFC.Tests
             List<Face> outward = new List<Face>();
             GeometryUtil.GetSolidFacesByDirToSolid(outward, box, new Options(), true);
             Assert.Equal(6, outward.Count);
+        }
+
+        [Fact]
+        public void TopAndBottomFacesOfAnElement()
+        {
+            // the sample's round riser, 0 to 3300 mm: its curved side is among the faces whose triangles point inwards
+            List<PlanarFace> top = new List<PlanarFace>(), bottom = new List<PlanarFace>();
+            GeometryUtil.GetSolidTopAndBottomFaces(top, bottom, SampleElement(2010));
+            Assert.Equal(3300, Assert.Single(top).Origin.Z / Mm, 6);
+            Assert.Equal(0, Assert.Single(bottom).Origin.Z / Mm, 6);
+        }
+
+        [Fact]
+        public void ElementSolidsAreMovedByTheCallersTransform()
+        {
+            // the valve, a family instance whose box starts at 4920 mm, moved 1000 mm along X
+            List<Solid> solids = new List<Solid>();
+            List<Mesh> meshs = new List<Mesh>();
+            GeometryUtil.GetSolidsAndMeshs(SampleElement(2101), Transform.CreateTranslation(new XYZ(1000 * Mm, 0, 0)), ref solids, ref meshs);
+            Assert.Equal(5920, Assert.Single(solids).GetBoundingBox().Min.X / Mm, 6);
+            // a storey has no geometry
+            solids.Clear();
+            GeometryUtil.GetSolidsAndMeshs(SampleElement(20), Transform.Identity, ref solids, ref meshs);
+            Assert.Empty(solids);
+        }
+
+        [Fact]
+        public void DistanceFromAPointToAFaceIsAlongItsNormal()
+        {
+            PlanarFace top = Extrude(1, Loop(Rect(0, 0, 2, 2))).Faces.Cast<Face>().OfType<PlanarFace>()
+                .Single(f => BraneDor.MultiVersionFunctions.GetPlanceFaceNormal(f).Z > 0.9);
+            Assert.Equal(2, GeometryUtil.Distance(top.Origin + new XYZ(0, 0, 2), top), 9);
         }
 
         [Fact]
