@@ -712,10 +712,9 @@ namespace RevitGeometryUtil
 
             CollectSolidMeshGeometry(elem.get_Geometry(op), solids, meshs, instances, false, true);
 
-            // This returns null only when there is not exactly one solid and no meshes were
-            // collected. Otherwise the first solid is used, so solids must contain at least one
-            // entry.
-            if (solids.Count != 1 && meshs.Count == 0)
+            // This returns null when no solid was collected, or when there is not exactly one solid
+            // and no meshes were collected. Otherwise the first solid is used.
+            if (solids.Count == 0 || solids.Count != 1 && meshs.Count == 0)
             {
                 return null;
             }
@@ -735,7 +734,7 @@ namespace RevitGeometryUtil
 
             // This uses the same acceptance rule as GetSolid. The faces returned belong to the
             // first solid only.
-            if (solids.Count != 1 && meshs.Count == 0)
+            if (solids.Count == 0 || solids.Count != 1 && meshs.Count == 0)
             {
                 return null;
             }
