@@ -29,6 +29,8 @@ namespace RevitGeometryUtil
                 listMinY.Add(tmp.Max.Y);
                 listMinZ.Add(tmp.Max.Z);
             }
+            // No elements give no box.
+            if (listMinX.Count == 0) return null;
             // After sorting, the first value is the overall minimum and the last is the overall
             // maximum on that axis.
             listMinX.Sort();

@@ -638,7 +638,7 @@ namespace RevitGeometryUtil
         public static PlanarFace GetLowestFace(List<PlanarFace> tbface)
         {
             PlanarFace smallestBottomFace = null;
-            double smallestZ = 0;
+            double smallestZ = double.MaxValue;
             int iLow = 0;
             int jj = 0;
             for (int ii = 0; ii < tbface.Count(); ii++)
@@ -668,11 +668,12 @@ namespace RevitGeometryUtil
                             {
                                 height = PE1.Z;
                             }
-                            // The first face seeds smallestZ from its first edge. Later faces
-                            // replace it only when strictly lower, so ties keep the earlier face.
+                            // smallestZ starts above every height, so the first line edge seeds
+                            // it. Later faces replace it only when strictly lower, so ties keep
+                            // the earlier face.
                             if (ii == 0)
                             {
-                                if (jj == 0)
+                                if (smallestZ > height)
                                 {
                                     smallestZ = height;
                                     iLow = 0;

@@ -53,9 +53,11 @@ namespace RevitGeometryUtil
             GetSolidsAndMeshs(elem, ref solids, ref meshs);
             BoundingBoxXYZ bBox = elem.get_BoundingBox(null);
             // The first solid's box replaces the element's box. Without solids the element box is
-            // used, which can be null.
+            // used; without that either, there is no insertion point.
             if (solids.Count != 0)
                 bBox = solids[0].GetBoundingBox();
+            if (bBox == null)
+                return null;
             //在没有使用最小的外接box的时候，测量得到的外接box的角度有错误，以下计算box range的方法使得误差较小
             XYZ midPt = MidPt(bBox.Transform.OfPoint(bBox.Min), bBox.Transform.OfPoint(bBox.Max));
 
@@ -87,11 +89,11 @@ namespace RevitGeometryUtil
             {
                 FamilyInstance inst = elem as FamilyInstance;
                 geomElem = inst.GetOriginalGeometry(opt);//返回的是原始的几何形状
-                geomElem = geomElem.GetTransformed(inst.GetTotalTransform());
+                geomElem = geomElem?.GetTransformed(inst.GetTotalTransform());
             }
             // With no transform given, the identity is used, so the geometry is returned as
-            // collected.
-            return geomElem.GetTransformed(tr);
+            // collected. An element without geometry gives null.
+            return geomElem?.GetTransformed(tr);
         }
 
         public static void GetSolidsAndMeshs(Element elem, Transform transform, ref List<Solid> solids, ref List<Mesh> meshs, bool bSymbolGeometry = false)
