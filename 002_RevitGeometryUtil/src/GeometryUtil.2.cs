@@ -685,14 +685,20 @@ namespace RevitGeometryUtil
         /// <returns></returns>
         public static IntersectionType JudgeBox3D(Box3D tagBox, Box3D baseBox)
         {
-            bool bContains = tagBox.Max > baseBox.Max && tagBox.Min < baseBox.Min;
+            // Containing and lying apart are decided axis by axis, before the base box is widened
+            // below: the tag contains the base when it spans it on every axis, and lies apart when
+            // it misses it on one axis.
+            bool bContains = tagBox.Max.X >= baseBox.Max.X && tagBox.Max.Y >= baseBox.Max.Y && tagBox.Max.Z >= baseBox.Max.Z
+                && tagBox.Min.X <= baseBox.Min.X && tagBox.Min.Y <= baseBox.Min.Y && tagBox.Min.Z <= baseBox.Min.Z;
+            bool bApart = tagBox.Min.X > baseBox.Max.X || tagBox.Min.Y > baseBox.Max.Y || tagBox.Min.Z > baseBox.Max.Z
+                || tagBox.Max.X < baseBox.Min.X || tagBox.Max.Y < baseBox.Min.Y || tagBox.Max.Z < baseBox.Min.Z;
             bool bIn = JudgeBox3D(baseBox, tagBox.Min);
             bool bOut = JudgeBox3D(baseBox, tagBox.Max);
             if (bIn && bOut)
             {
                 return IntersectionType.Inside;
             }
-            else if (!bIn && !bOut)
+            else if (bContains || bApart)
             {
                 if (bContains)
                     return IntersectionType.Contains;

@@ -134,6 +134,9 @@ namespace Revit2GFC.Tests
             Assert.Equal(IntersectionType.Contains, GeometryUtil.JudgeBox3D(box(0, 3), box(1, 2)));
             Assert.Equal(IntersectionType.Intersect, GeometryUtil.JudgeBox3D(box(1, 4), box(0, 3)));
             Assert.Equal(IntersectionType.Outside, GeometryUtil.JudgeBox3D(box(4, 5), box(0, 3)));
+            Assert.Equal(IntersectionType.Outside, GeometryUtil.JudgeBox3D(box(-2, -1), box(0, 3)));
+            // across the base along X, within it along Y and Z
+            Assert.Equal(IntersectionType.Intersect, GeometryUtil.JudgeBox3D(new Box3D(new Pt3D(4, 2, 2), new Pt3D(-1, 1, 1)), box(0, 3)));
         }
 
         [Fact]
