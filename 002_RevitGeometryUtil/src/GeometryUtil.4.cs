@@ -638,7 +638,7 @@ namespace RevitGeometryUtil
         public static PlanarFace GetLowestFace(List<PlanarFace> tbface)
         {
             PlanarFace smallestBottomFace = null;
-            double smallestZ = 0;
+            double smallestZ = double.MaxValue;
             int iLow = 0;
             int jj = 0;
             for (int ii = 0; ii < tbface.Count(); ii++)
@@ -668,11 +668,12 @@ namespace RevitGeometryUtil
                             {
                                 height = PE1.Z;
                             }
-                            // The first face seeds smallestZ from its first edge. Later faces
-                            // replace it only when strictly lower, so ties keep the earlier face.
+                            // smallestZ starts above every height, so the first line edge seeds
+                            // it. Later faces replace it only when strictly lower, so ties keep
+                            // the earlier face.
                             if (ii == 0)
                             {
-                                if (jj == 0)
+                                if (smallestZ > height)
                                 {
                                     smallestZ = height;
                                     iLow = 0;
@@ -712,10 +713,9 @@ namespace RevitGeometryUtil
 
             CollectSolidMeshGeometry(elem.get_Geometry(op), solids, meshs, instances, false, true);
 
-            // This returns null only when there is not exactly one solid and no meshes were
-            // collected. Otherwise the first solid is used, so solids must contain at least one
-            // entry.
-            if (solids.Count != 1 && meshs.Count == 0)
+            // This returns null when no solid was collected, or when there is not exactly one solid
+            // and no meshes were collected. Otherwise the first solid is used.
+            if (solids.Count == 0 || solids.Count != 1 && meshs.Count == 0)
             {
                 return null;
             }
@@ -735,7 +735,7 @@ namespace RevitGeometryUtil
 
             // This uses the same acceptance rule as GetSolid. The faces returned belong to the
             // first solid only.
-            if (solids.Count != 1 && meshs.Count == 0)
+            if (solids.Count == 0 || solids.Count != 1 && meshs.Count == 0)
             {
                 return null;
             }
@@ -945,9 +945,8 @@ namespace RevitGeometryUtil
             }
 
             List<Face> errFaces = new List<Face>();
-            // A null Options is passed here, while the face list below uses a fresh Options
-            // object.
-            GetElementFacesByDirToSolid(errFaces, elem, null);
+            // A fresh Options object is passed here, as for the face list below.
+            GetElementFacesByDirToSolid(errFaces, elem, new Options());
 
             bool bIsIn = false;
             Options ro = new Options();
@@ -969,8 +968,8 @@ namespace RevitGeometryUtil
                 bIsIn = false;
                 // errFaces holds faces whose triangulated normal points into the solid. For those
                 // faces the top and bottom roles are swapped below. A face matches when both its
-                // normal and its origin are almost equal.
-                foreach (PlanarFace cappf in errFaces)
+                // normal and its origin are almost equal; curved faces in errFaces never match.
+                foreach (PlanarFace cappf in errFaces.OfType<PlanarFace>())
                 {
                     if (MultiVersionFunctions.GetPlanceFaceNormal(cappf).IsAlmostEqualTo(MultiVersionFunctions.GetPlanceFaceNormal(pf)) && cappf.Origin.IsAlmostEqualTo(pf.Origin))
                     {
