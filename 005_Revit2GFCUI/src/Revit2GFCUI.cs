@@ -203,8 +203,7 @@ namespace Revit2GFCUI
             try
             {
                 // Registered before any transaction so that warnings are dropped and errors
-                // resolved automatically. Only the normal path removes the handler; the catch path
-                // leaves it attached.
+                // resolved automatically. Every return path removes the handler again.
                 commandData.Application.Application.FailuresProcessing += new EventHandler<Autodesk.Revit.DB.Events.FailuresProcessingEventArgs>(Application_FailuresProcessing);
                 Document document = commandData.Application.ActiveUIDocument.Document;  // 当前的revit 文件
                 string pluginPath = Assembly.GetExecutingAssembly().Location;
@@ -232,11 +231,13 @@ namespace Revit2GFCUI
                         RevitController.Start(commandData.Application.ActiveUIDocument.Document, true);
                         Revit2GFCControls.NavigationPage.WizardFrom wif = new Revit2GFCControls.NavigationPage.WizardFrom();
                         wif.ShowDialog();
+                        commandData.Application.Application.FailuresProcessing -= new EventHandler<Autodesk.Revit.DB.Events.FailuresProcessingEventArgs>(Application_FailuresProcessing);
                         ApplicationEventResponse.GetInstance().Enable = true;
                         return Result.Succeeded;
                     }
                     else
                     {
+                        commandData.Application.Application.FailuresProcessing -= new EventHandler<Autodesk.Revit.DB.Events.FailuresProcessingEventArgs>(Application_FailuresProcessing);
                         ApplicationEventResponse.GetInstance().Enable = true;
                         return Result.Succeeded;
                     }
@@ -287,6 +288,8 @@ namespace Revit2GFCUI
                                 {
                                     asBuildTransGroup.RollBack();
                                 }
+                                TaskDialog.Show("错误", "导出失败!" + e.Message);
+                                throw;
                             }
                             finally
                             {
@@ -323,6 +326,7 @@ namespace Revit2GFCUI
             }
             catch (Exception)
             {
+                commandData.Application.Application.FailuresProcessing -= new EventHandler<Autodesk.Revit.DB.Events.FailuresProcessingEventArgs>(Application_FailuresProcessing);
                 ApplicationEventResponse.GetInstance().Enable = true;
                 return Autodesk.Revit.UI.Result.Failed;
             }
@@ -413,12 +417,14 @@ namespace Revit2GFCUI
                     // The wizard saves its export settings only when the user confirmed with OK.
                     wf.setExportInfo(result == System.Windows.Forms.DialogResult.OK);
                 }
-                catch
+                catch (Exception e)
                 {
                     if (revitTransGroup.GetStatus() == TransactionStatus.Started)
                     {
                         revitTransGroup.RollBack();
                     }
+                    TaskDialog.Show("错误", "导出失败!" + e.Message);
+                    result = System.Windows.Forms.DialogResult.Cancel;
                 }
                 finally
                 {
@@ -466,6 +472,8 @@ namespace Revit2GFCUI
                                 {
                                     asBuildTransGroup.RollBack();
                                 }
+                                TaskDialog.Show("错误", "导出失败!" + e.Message);
+                                throw;
                             }
                             finally
                             {
@@ -499,6 +507,7 @@ namespace Revit2GFCUI
             }
             catch (Exception)
             {
+                commandData.Application.Application.FailuresProcessing -= new EventHandler<Autodesk.Revit.DB.Events.FailuresProcessingEventArgs>(Application_FailuresProcessing);
                 ApplicationEventResponse.GetInstance().Enable = true;
                 return Autodesk.Revit.UI.Result.Failed;
             }

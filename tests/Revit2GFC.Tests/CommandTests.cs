@@ -67,5 +67,45 @@ namespace Revit2GFC.Tests
         {
             AssertReadmeExample(Run(new Revit2GFCUI.ProjectSetCommand(), typeof(ExportFrm)));
         }
+
+        /// <summary>The handlers on the host's failure processing; null once no command holds one.</summary>
+        static System.Delegate FailureHandlers(UIApplication uiApp)
+        {
+            return (System.Delegate)typeof(Autodesk.Revit.ApplicationServices.Application)
+                .GetField("FailuresProcessing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(uiApp.Application);
+        }
+
+        [Theory]
+        [InlineData(typeof(Revit2GFCUI.ExportCommand), typeof(Revit2GFCControls.NavigationPage.WizardFrom_TMEC))]
+        [InlineData(typeof(Revit2GFCUI.ProjectSetCommand), typeof(ExportFrm))]
+        public void AnExportThatCannotWriteTheFileIsShownAsFailed(System.Type command, System.Type setup)
+        {
+            UIApplication uiApp = new UIApplication(new Autodesk.Revit.ApplicationServices.Application());
+            uiApp.OpenAndActivateDocument(Sample.Copy());
+            RevitModel.Current().DocumentChanged = false;
+            Ui.Answer(f => f.GetType() == setup, f => Ui.Press(f, "okButton"));
+            Ui.AnswerSave("/proc/Sample.gfc2");
+            System.Func<string> shown = Ui.AnswerMessage("OK");
+            string message = "";
+            Assert.Equal(Result.Failed, ((IExternalCommand)System.Activator.CreateInstance(command)).Execute(new ExternalCommandData(uiApp), ref message, new ElementSet()));
+            Assert.StartsWith("导出失败!", shown());
+            Assert.Null(FailureHandlers(uiApp));
+        }
+
+        [Theory]
+        [InlineData("Yes")]
+        [InlineData("No")]
+        public void ProjectSetCommandOnAChangedModelLeavesNoFailureHandler(string answer)
+        {
+            UIApplication uiApp = new UIApplication(new Autodesk.Revit.ApplicationServices.Application());
+            uiApp.OpenAndActivateDocument(Sample.Copy());
+            RevitModel.Current().DocumentChanged = true;
+            Ui.AnswerMessage(answer);
+            if (answer == "Yes")
+                Ui.Answer<Revit2GFCControls.NavigationPage.WizardFrom>(f => Ui.Press(f, "cancelButton"));
+            string message = "";
+            Assert.Equal(Result.Succeeded, new Revit2GFCUI.ProjectSetCommand().Execute(new ExternalCommandData(uiApp), ref message, new ElementSet()));
+            Assert.Null(FailureHandlers(uiApp));
+        }
     }
 }
