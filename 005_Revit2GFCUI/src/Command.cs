@@ -59,6 +59,7 @@ namespace Revit2GFCUI
             System.Diagnostics.Process ps = new System.Diagnostics.Process();
             ps.StartInfo.FileName = helpFile;
             ps.Start();
+            ps.Dispose();
             return Result.Succeeded;
         }
     }
@@ -103,6 +104,7 @@ namespace Revit2GFCUI
             // Entry 0 is the host document's data; the form works on it directly.
             ModifyFamilyNameForm form = new ModifyFamilyNameForm(Revit2GFCModel.RevitModel.Current().RevitDataCollection[0]);
 			form.ShowDialog();
+			form.Dispose();
 			return Result.Succeeded;
 		}
 	}
@@ -231,6 +233,7 @@ namespace Revit2GFCUI
                     }
 				}
 			}
+			form.Dispose();
 			return Result.Succeeded;
 		}
 	}

@@ -231,6 +231,7 @@ namespace Revit2GFCUI
                         RevitController.Start(commandData.Application.ActiveUIDocument.Document, true);
                         Revit2GFCControls.NavigationPage.WizardFrom wif = new Revit2GFCControls.NavigationPage.WizardFrom();
                         wif.ShowDialog();
+                        wif.Dispose();
                         commandData.Application.Application.FailuresProcessing -= new EventHandler<Autodesk.Revit.DB.Events.FailuresProcessingEventArgs>(Application_FailuresProcessing);
                         ApplicationEventResponse.GetInstance().Enable = true;
                         return Result.Succeeded;
@@ -319,6 +320,7 @@ namespace Revit2GFCUI
                         }
                     }
                 }
+                form.Dispose();
 
                 commandData.Application.Application.FailuresProcessing -= new EventHandler<Autodesk.Revit.DB.Events.FailuresProcessingEventArgs>(Application_FailuresProcessing);
                 ApplicationEventResponse.GetInstance().Enable = true;
@@ -416,6 +418,7 @@ namespace Revit2GFCUI
                     result = wf.DialogResult;
                     // The wizard saves its export settings only when the user confirmed with OK.
                     wf.setExportInfo(result == System.Windows.Forms.DialogResult.OK);
+                    wf.Dispose();
                 }
                 catch (Exception e)
                 {
@@ -780,6 +783,7 @@ namespace Revit2GFCUI
                 Process proc = new Process();
                 proc.StartInfo.FileName = pdfPath;
                 proc.Start();
+                proc.Dispose();
             }
             catch (Exception ex)
             {
