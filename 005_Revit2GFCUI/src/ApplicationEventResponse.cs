@@ -323,13 +323,14 @@ namespace Revit2GFCUI
 
         /// <summary>
         /// Closes the export report when a project document closes; IsFamilyDocument here is
-        /// whatever the last handler stored.
+        /// whatever the last handler stored, so the report is also closed once the model's own
+        /// document is no longer open.
         /// </summary>
         void ControlledApplication_DocumentClosed(object sender, DocumentClosedEventArgs e)
         {
             if (!_enable)
                 return;
-            if (IsFamilyDocument)
+            if (IsFamilyDocument && Revit2GFCModel.RevitModel.Current().CurDocument != null && Revit2GFCModel.RevitModel.Current().CurDocument.IsValidObject)
             {
             }           
             else
