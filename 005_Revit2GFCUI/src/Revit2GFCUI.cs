@@ -203,8 +203,7 @@ namespace Revit2GFCUI
             try
             {
                 // Registered before any transaction so that warnings are dropped and errors
-                // resolved automatically. Only the normal path removes the handler; the catch path
-                // leaves it attached.
+                // resolved automatically. Every return path removes the handler again.
                 commandData.Application.Application.FailuresProcessing += new EventHandler<Autodesk.Revit.DB.Events.FailuresProcessingEventArgs>(Application_FailuresProcessing);
                 Document document = commandData.Application.ActiveUIDocument.Document;  // 当前的revit 文件
                 string pluginPath = Assembly.GetExecutingAssembly().Location;
@@ -232,11 +231,14 @@ namespace Revit2GFCUI
                         RevitController.Start(commandData.Application.ActiveUIDocument.Document, true);
                         Revit2GFCControls.NavigationPage.WizardFrom wif = new Revit2GFCControls.NavigationPage.WizardFrom();
                         wif.ShowDialog();
+                        wif.Dispose();
+                        commandData.Application.Application.FailuresProcessing -= new EventHandler<Autodesk.Revit.DB.Events.FailuresProcessingEventArgs>(Application_FailuresProcessing);
                         ApplicationEventResponse.GetInstance().Enable = true;
                         return Result.Succeeded;
                     }
                     else
                     {
+                        commandData.Application.Application.FailuresProcessing -= new EventHandler<Autodesk.Revit.DB.Events.FailuresProcessingEventArgs>(Application_FailuresProcessing);
                         ApplicationEventResponse.GetInstance().Enable = true;
                         return Result.Succeeded;
                     }
@@ -287,6 +289,8 @@ namespace Revit2GFCUI
                                 {
                                     asBuildTransGroup.RollBack();
                                 }
+                                TaskDialog.Show("错误", "导出失败!" + e.Message);
+                                throw;
                             }
                             finally
                             {
@@ -316,6 +320,7 @@ namespace Revit2GFCUI
                         }
                     }
                 }
+                form.Dispose();
 
                 commandData.Application.Application.FailuresProcessing -= new EventHandler<Autodesk.Revit.DB.Events.FailuresProcessingEventArgs>(Application_FailuresProcessing);
                 ApplicationEventResponse.GetInstance().Enable = true;
@@ -323,6 +328,7 @@ namespace Revit2GFCUI
             }
             catch (Exception)
             {
+                commandData.Application.Application.FailuresProcessing -= new EventHandler<Autodesk.Revit.DB.Events.FailuresProcessingEventArgs>(Application_FailuresProcessing);
                 ApplicationEventResponse.GetInstance().Enable = true;
                 return Autodesk.Revit.UI.Result.Failed;
             }
@@ -412,13 +418,16 @@ namespace Revit2GFCUI
                     result = wf.DialogResult;
                     // The wizard saves its export settings only when the user confirmed with OK.
                     wf.setExportInfo(result == System.Windows.Forms.DialogResult.OK);
+                    wf.Dispose();
                 }
-                catch
+                catch (Exception e)
                 {
                     if (revitTransGroup.GetStatus() == TransactionStatus.Started)
                     {
                         revitTransGroup.RollBack();
                     }
+                    TaskDialog.Show("错误", "导出失败!" + e.Message);
+                    result = System.Windows.Forms.DialogResult.Cancel;
                 }
                 finally
                 {
@@ -466,6 +475,8 @@ namespace Revit2GFCUI
                                 {
                                     asBuildTransGroup.RollBack();
                                 }
+                                TaskDialog.Show("错误", "导出失败!" + e.Message);
+                                throw;
                             }
                             finally
                             {
@@ -499,6 +510,7 @@ namespace Revit2GFCUI
             }
             catch (Exception)
             {
+                commandData.Application.Application.FailuresProcessing -= new EventHandler<Autodesk.Revit.DB.Events.FailuresProcessingEventArgs>(Application_FailuresProcessing);
                 ApplicationEventResponse.GetInstance().Enable = true;
                 return Autodesk.Revit.UI.Result.Failed;
             }
@@ -771,6 +783,7 @@ namespace Revit2GFCUI
                 Process proc = new Process();
                 proc.StartInfo.FileName = pdfPath;
                 proc.Start();
+                proc.Dispose();
             }
             catch (Exception ex)
             {
