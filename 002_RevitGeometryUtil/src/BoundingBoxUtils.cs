@@ -11,16 +11,17 @@ namespace RevitGeometryUtil
     public static class BoundingBoxUtils
     {
         /// <summary>
-        /// Only the two corners are transformed; under a rotation the result can have Min above Max
-        /// on some axis and need not enclose the original box.
+        /// All eight corners are transformed and their extents taken, so that under a rotation the
+        /// result still encloses the original box.
         /// </summary>
         public static BoundingBoxXYZ CreateTransfom(BoundingBoxXYZ box, Transform transfom)
         {
             // A null box yields null instead of throwing.
             if(box == null) return null;
 
-            XYZ ptMin = transfom.OfPoint(box.Min);
-            XYZ ptMax = transfom.OfPoint(box.Max);
+            List<XYZ> pts = Vertexes(box).Select(v => transfom.OfPoint(v)).ToList();
+            XYZ ptMin = new XYZ(pts.Min(v => v.X), pts.Min(v => v.Y), pts.Min(v => v.Z));
+            XYZ ptMax = new XYZ(pts.Max(v => v.X), pts.Max(v => v.Y), pts.Max(v => v.Z));
             
             BoundingBoxXYZ res = new BoundingBoxXYZ();
             res.Min = ptMin;
@@ -29,8 +30,7 @@ namespace RevitGeometryUtil
         }
 
         /// <summary>
-        /// Returns an empty BoundingBoxXYZ when the boxes do not overlap or fewer than two corners
-        /// fall inside the other box.
+        /// Returns an empty BoundingBoxXYZ when the boxes do not overlap.
         /// </summary>
         public static BoundingBoxXYZ Intersect(BoundingBoxXYZ left, BoundingBoxXYZ right, double tolerance = 0)
         {
@@ -42,14 +42,14 @@ namespace RevitGeometryUtil
             if (bIsect)
             {
                 List<XYZ> listPt = new List<XYZ>();
-                // Corners of each box lying inside the other are gathered; their extents give the
-                // overlap when a corner is inside.
+                // Each corner of right is clamped into left, and corners of left lying inside right
+                // are added; their extents give the overlap, also where the boxes cross without a
+                // corner inside.
+                XYZ lMin = o1.MinimumPoint;
+                XYZ lMax = o1.MaximumPoint;
                 foreach (XYZ v in BoundingBoxUtils.Vertexes(o2))
                 {
-                    if (o1.Contains(v, tolerance))
-                    {
-                        listPt.Add(v);
-                    }
+                    listPt.Add(new XYZ(Math.Min(Math.Max(v.X, lMin.X), lMax.X), Math.Min(Math.Max(v.Y, lMin.Y), lMax.Y), Math.Min(Math.Max(v.Z, lMin.Z), lMax.Z)));
                 }
 
                 foreach (XYZ v in BoundingBoxUtils.Vertexes(o1))

@@ -118,8 +118,9 @@ namespace RevitGeometryUtil
             if (null == rvtExtent)
                 return extent3Ds;
 
-            // Adding both corners lets AddPoint grow the extents to cover Min and Max.
-            extent3Ds.AddPoint(rvtExtent.Min.ToCadPoint3d());
+            // A default Extents3d holds the origin, so the extents start at Min and adding Max grows
+            // them to cover both.
+            extent3Ds = new Extents3d(rvtExtent.Min.ToCadPoint3d(), rvtExtent.Min.ToCadPoint3d());
             extent3Ds.AddPoint(rvtExtent.Max.ToCadPoint3d());
             return extent3Ds;
         }
@@ -136,7 +137,7 @@ namespace RevitGeometryUtil
             try
             {
                 // Trims text such as (0.2, 0.8, 0.5) to its numbers before splitting on commas.
-                str = str.Remove(str.Length - 2);//remove the last two characters
+                str = str.Remove(str.Length - 1);//remove the last character
                 str = str.Remove(0, 1);//remove the first character
                 string[] strs = str.Split(',');
                 // Parses with the current culture, so text whose decimal separator differs from it

@@ -633,11 +633,10 @@ namespace RevitGeometryUtil
             double dcap = (normal.X * pt.X + normal.Y * pt.Y + normal.Z * pt.Z + dtmp) 
                 /(normal.X*normal.X +normal.Y * normal.Y + normal.Z * normal.Z);
 
-            // Adding normal*dcap moves the point away from the plane, the opposite of the usual
-            // foot-of-perpendicular step. For the example above this gives (3,4,9).
-            ptProj.X = pt.X + normal.X* dcap;
-            ptProj.Y = pt.Y + normal.Y * dcap;
-            ptProj.Z = pt.Z + normal.Z * dcap;
+            // Subtracting normal*dcap drops the point onto the plane: (3,4,1) for the example above.
+            ptProj.X = pt.X - normal.X* dcap;
+            ptProj.Y = pt.Y - normal.Y * dcap;
+            ptProj.Z = pt.Z - normal.Z * dcap;
             
         }
 

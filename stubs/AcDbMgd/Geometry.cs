@@ -101,14 +101,15 @@ namespace Autodesk.AutoCAD.DatabaseServices
 {
     using Autodesk.AutoCAD.Geometry;
 
-    /// <summary>Axis-aligned extents; the first added point sets both corners.</summary>
+    /// <summary>Axis-aligned extents; a default value spans the origin alone, and AddPoint grows it.</summary>
     public struct Extents3d
     {
         Point3d min, max;
-        bool set;
+        public Extents3d(Point3d min, Point3d max) { this.min = min; this.max = max; }
+        public Point3d MinPoint { get { return min; } }
+        public Point3d MaxPoint { get { return max; } }
         public void AddPoint(Point3d point)
         {
-            if (!set) { min = max = point; set = true; return; }
             min = new Point3d(Math.Min(min.X, point.X), Math.Min(min.Y, point.Y), Math.Min(min.Z, point.Z));
             max = new Point3d(Math.Max(max.X, point.X), Math.Max(max.Y, point.Y), Math.Max(max.Z, point.Z));
         }

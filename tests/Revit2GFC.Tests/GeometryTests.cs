@@ -97,6 +97,30 @@ namespace Revit2GFC.Tests
         }
 
         [Fact]
+        public void BoundingBoxesOverlapTurnAndConvert()
+        {
+            System.Func<XYZ, XYZ, BoundingBoxXYZ> box = (min, max) => new BoundingBoxXYZ { Min = min, Max = max };
+            // crossing like a plus sign: no corner of either box lies inside the other
+            BoundingBoxXYZ overlap = BoundingBoxUtils.Intersect(box(new XYZ(0, 0, 0), new XYZ(3, 1, 1)), box(new XYZ(1, -1, -1), new XYZ(2, 2, 2)));
+            Assert.True(overlap.Min.IsAlmostEqualTo(new XYZ(1, 0, 0)) && overlap.Max.IsAlmostEqualTo(new XYZ(2, 1, 1)));
+
+            BoundingBoxXYZ turned = BoundingBoxUtils.CreateTransfom(box(new XYZ(0, 0, 0), new XYZ(2, 1, 1)), Transform.CreateRotationAtPoint(XYZ.BasisZ, System.Math.PI / 2, XYZ.Zero));
+            Assert.True(turned.Min.IsAlmostEqualTo(new XYZ(-1, 0, 0)) && turned.Max.IsAlmostEqualTo(new XYZ(0, 2, 1)));
+
+            Autodesk.AutoCAD.DatabaseServices.Extents3d extents = GeometryConverter.ToCadBoundingBox(box(new XYZ(1, 2, 3), new XYZ(4, 5, 6)));
+            Assert.Equal(new[] { 1.0, 2, 3 }, new[] { extents.MinPoint.X, extents.MinPoint.Y, extents.MinPoint.Z });
+        }
+
+        [Fact]
+        public void PointsParseAndProjectOntoPlanes()
+        {
+            Assert.Equal(0.5, GeometryConverter.ToRvtPoint3d("(0.2, 0.8, 0.5)").Z, 9);
+            Pt3D foot = new Pt3D();
+            GeometryUtil.GetProjectionPt(new Pt3D(0, 0, 2), new Pt3D(0, 0, 1), new Pt3D(3, 4, 5), ref foot);
+            Assert.Equal(new[] { 3.0, 4, 1 }, new[] { foot.X, foot.Y, foot.Z });
+        }
+
+        [Fact]
         public void CircleRadiusComesOutInMillimetres()
         {
             XYZ a = new XYZ(0.5, 0, 0), b = new XYZ(-0.5, 0, 0);
