@@ -127,7 +127,7 @@ namespace RevitGeometryUtil
 						bCircle = false;
 						break;
 					}
-					if (!MathUtil.IsAlmostEqual(nLastRadius, tmpCF.get_Radius(0).X, 1E-06))
+					if (!MathUtil.IsAlmostEqual(nLastRadius, tmpCF.get_Radius(0).GetLength(), 1E-06))
 					{
 						bCircle = false;
 						break;

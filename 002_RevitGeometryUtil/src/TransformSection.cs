@@ -11,8 +11,8 @@ namespace RevitGeometryUtil
         private double angle;//旋转角（弧度）
 
         /// <summary>
-        /// Copies only the shape data of the current section type: rectangles get height and
-        /// boundary, circles only width, polygons only boundary. The boundary is assigned, not
+        /// Copies only the shape data of the current section type: rectangles get width, height
+        /// and boundary, circles only width, polygons only boundary. The boundary is assigned, not
         /// rebuilt. Angle and both alignments are always copied.
         /// </summary>
         public TransformSection Clone()
@@ -22,6 +22,7 @@ namespace RevitGeometryUtil
             switch (cloned.GetSectionType())
             {
                 case SectionType.CstRect:
+                    cloned.SetWidth(GetWidth());
                     cloned.SetHeight(GetHeight());
                     cloned.m_boundary = m_boundary;
                     break;

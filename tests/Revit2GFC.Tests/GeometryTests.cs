@@ -40,11 +40,19 @@ namespace Revit2GFC.Tests
             Assert.Equal(SectionType.CstRect, rect.GetSectionType());
             Assert.Equal(300, rect.GetWidth());
             Assert.Equal(600, rect.GetHeight());
+            TransformSection placed = new TransformSection();
+            placed.SetSectionType(SectionType.CstRect);
+            placed.SetWidth(300);
+            placed.SetHeight(600);
+            Assert.Equal(300, placed.Clone().GetSectionWidth());
 
             // a circle's width holds its radius in millimetres
             ElementSection circle = GeometryUtil.IdentifySection(Cylinder(250 * Mm, 10), XYZ.BasisZ, null, ref insert, true);
             Assert.Equal(SectionType.CstCircle, circle.GetSectionType());
             Assert.Equal(250, circle.GetWidth());
+            // turned about its axis, the radius vector no longer runs along X
+            Solid turned = SolidUtils.CreateTransformed(Cylinder(250 * Mm, 10), Transform.CreateRotationAtPoint(XYZ.BasisZ, 0.5, XYZ.Zero));
+            Assert.Equal(SectionType.CstCircle, GeometryUtil.IdentifySection(turned, XYZ.BasisZ, null, ref insert, true).GetSectionType());
 
             Solid l = Extrude(10, Loop(new XYZ(0, 0, 0), new XYZ(2, 0, 0), new XYZ(2, 1, 0), new XYZ(1, 1, 0), new XYZ(1, 2, 0), new XYZ(0, 2, 0)));
             ElementSection poly = GeometryUtil.IdentifySection(l, XYZ.BasisZ, null, ref insert, true);
