@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace RevitGeometryUtil
 {
     /// <summary>
-    /// Orders loops by where their end points sit along the first loop's normal; the direction used
-    /// is always x.normal, so swapping arguments need not negate the result.
+    /// Orders loops by where their end points sit along the first loop's normal (all entries share
+    /// it); end points level along it compare equal.
     /// </summary>
     public class EndPointWidthLoopComparer : IComparer<EndPointWidthLoop>
     {
@@ -29,18 +29,17 @@ namespace RevitGeometryUtil
         private int ComparePtWidthNormal(Pt3D pt1, Pt3D pt2, Pt2D normal)
         {
             Pt2D vecIn12 = new Pt2D(pt2.X-pt1.X, pt2.Y-pt1.Y);
-            vecIn12.NormalSelf();
             int nRet = 0;
-            // Returns -1 only when the unit vector from pt1 to pt2 matches the normal; any other
-            // direction, including equal points, gives 1, so Compare never returns 0.
-            if(MathUtil.IsAlmostEqual(vecIn12.X, normal.X, 1e-06)
-                && MathUtil.IsAlmostEqual(vecIn12.Y, normal.Y, 1e-06))
+            // -1 when pt2 lies further along the normal than pt1, 1 when it lies before it, 0 when
+            // both are level along it.
+            double dAlong = vecIn12.X * normal.X + vecIn12.Y * normal.Y;
+            if(MathUtil.IsAlmostZero(dAlong))
             {
-                nRet = -1;
+                nRet = 0;
             }
             else
             {
-                nRet = 1;
+                nRet = dAlong > 0 ? -1 : 1;
             }
             return nRet;
         }

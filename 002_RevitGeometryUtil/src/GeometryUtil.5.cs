@@ -860,13 +860,13 @@ namespace RevitGeometryUtil
                     }
                     else
                     {
-                        // On the final pair with no merge, curRight is appended before curLeft, so
-                        // the last two results come out in swapped order.
+                        // On the final pair with no merge, curRight follows curLeft as the last
+                        // result.
+                        results.Append(curLeft);
                         if (i == curves.Size - 2)
                         {
                             results.Append(curRight);
                         }
-                        results.Append(curLeft);
                         ++i;
                         break;
                     }

@@ -129,6 +129,28 @@ namespace Revit2GFC.Tests
         }
 
         [Fact]
+        public void CurveLoopsKeepTheirOrderWhenMerged()
+        {
+            XYZ a = XYZ.Zero, b = new XYZ(1, 0, 0), c = new XYZ(1, 1, 0);
+            IList<Curve> merged = GeometryUtil.CombainLoop(new List<Curve> { Line.CreateBound(a, b), Line.CreateBound(b, c), Line.CreateBound(c, a) });
+            Assert.Equal(3, merged.Count);
+            Assert.True(new[] { a, b, c }.Select((p, i) => merged[i].GetEndPoint(0).IsAlmostEqualTo(p)).All(t => t));
+        }
+
+        [Fact]
+        public void SlopedLoopSplitsIntoItsPiecesAboveTheCut()
+        {
+            // a loop with two prongs, on a plane rising along Y: the cut at 1.5 leaves one piece below, two above
+            double[] uv = { 0, 0, 1, 2, 2, 2, 2.5, 1, 3.5, 1, 4, 2, 5, 2, 6, 0 };
+            List<Pt3D> loop = Enumerable.Range(0, 8).Select(i => new Pt3D(uv[2 * i], uv[2 * i + 1], uv[2 * i + 1])).ToList();
+            List<List<Pt3D>> up = new List<List<Pt3D>>(), down = new List<List<Pt3D>>();
+            Assert.True(GeometryUtil.SplitLoopByZValue(loop, 1.5, up, down));
+            Assert.Single(down);
+            Assert.Equal(2, up.Count);
+            Assert.All(up, piece => Assert.True(piece.Max(p => p.X) - piece.Min(p => p.X) < 2));
+        }
+
+        [Fact]
         public void CircleRadiusComesOutInMillimetres()
         {
             XYZ a = new XYZ(0.5, 0, 0), b = new XYZ(-0.5, 0, 0);
