@@ -234,10 +234,10 @@ namespace RevitGeometryUtil
                     //获取中心点,需考虑弧线平行的情况
                     XYZ ptMid = (ptPrev + ptNext) / 2;
                     // When the chord midpoint falls on the centre the three points would not
-                    // define an arc, so another point is chosen.
+                    // define an arc, so left's own midpoint is projected instead.
                     if (ptMid.IsAlmostEqualTo((right as Arc).Center))
                     {
-                        ptMid = ptPrev + (ptPrev + ptNext) / 3;
+                        ptMid = left.Evaluate(0.5, true);
                     }
                     //计算投影的值
                     res2 = right.Project(ptMid);

@@ -67,7 +67,9 @@ namespace RevitGeometryUtil
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Equals allows a relative tolerance, which no coordinate hash can follow, so equal
+            // points share one hash.
+            return 0;
         }
 
         public bool IsAlmostEqual(XYZ xyz)
