@@ -48,11 +48,19 @@ namespace Revit2GFC.Tests
             Assert.Equal(SectionType.CstRect, rect.GetSectionType());
             Assert.Equal(300, rect.GetWidth());
             Assert.Equal(600, rect.GetHeight());
+            TransformSection placed = new TransformSection();
+            placed.SetSectionType(SectionType.CstRect);
+            placed.SetWidth(300);
+            placed.SetHeight(600);
+            Assert.Equal(300, placed.Clone().GetSectionWidth());
 
             // a circle's width holds its radius in millimetres
             ElementSection circle = GeometryUtil.IdentifySection(Cylinder(250 * Mm, 10), XYZ.BasisZ, null, ref insert, true);
             Assert.Equal(SectionType.CstCircle, circle.GetSectionType());
             Assert.Equal(250, circle.GetWidth());
+            // turned about its axis, the radius vector no longer runs along X
+            Solid turned = SolidUtils.CreateTransformed(Cylinder(250 * Mm, 10), Transform.CreateRotationAtPoint(XYZ.BasisZ, 0.5, XYZ.Zero));
+            Assert.Equal(SectionType.CstCircle, GeometryUtil.IdentifySection(turned, XYZ.BasisZ, null, ref insert, true).GetSectionType());
 
             Solid l = Extrude(10, Loop(new XYZ(0, 0, 0), new XYZ(2, 0, 0), new XYZ(2, 1, 0), new XYZ(1, 1, 0), new XYZ(1, 2, 0), new XYZ(0, 2, 0)));
             ElementSection poly = GeometryUtil.IdentifySection(l, XYZ.BasisZ, null, ref insert, true);
@@ -137,6 +145,52 @@ namespace Revit2GFC.Tests
             Assert.Equal(IntersectionType.Outside, GeometryUtil.JudgeBox3D(box(-2, -1), box(0, 3)));
             // across the base along X, within it along Y and Z
             Assert.Equal(IntersectionType.Intersect, GeometryUtil.JudgeBox3D(new Box3D(new Pt3D(4, 2, 2), new Pt3D(-1, 1, 1)), box(0, 3)));
+        }
+
+        [Fact]
+        public void BoundingBoxesOverlapTurnAndConvert()
+        {
+            System.Func<XYZ, XYZ, BoundingBoxXYZ> box = (min, max) => new BoundingBoxXYZ { Min = min, Max = max };
+            // crossing like a plus sign: no corner of either box lies inside the other
+            BoundingBoxXYZ overlap = BoundingBoxUtils.Intersect(box(new XYZ(0, 0, 0), new XYZ(3, 1, 1)), box(new XYZ(1, -1, -1), new XYZ(2, 2, 2)));
+            Assert.True(overlap.Min.IsAlmostEqualTo(new XYZ(1, 0, 0)) && overlap.Max.IsAlmostEqualTo(new XYZ(2, 1, 1)));
+
+            BoundingBoxXYZ turned = BoundingBoxUtils.CreateTransfom(box(new XYZ(0, 0, 0), new XYZ(2, 1, 1)), Transform.CreateRotationAtPoint(XYZ.BasisZ, System.Math.PI / 2, XYZ.Zero));
+            Assert.True(turned.Min.IsAlmostEqualTo(new XYZ(-1, 0, 0)) && turned.Max.IsAlmostEqualTo(new XYZ(0, 2, 1)));
+
+            Autodesk.AutoCAD.DatabaseServices.Extents3d extents = GeometryConverter.ToCadBoundingBox(box(new XYZ(1, 2, 3), new XYZ(4, 5, 6)));
+            Assert.Equal(new[] { 1.0, 2, 3 }, new[] { extents.MinPoint.X, extents.MinPoint.Y, extents.MinPoint.Z });
+        }
+
+        [Fact]
+        public void PointsParseAndProjectOntoPlanes()
+        {
+            Assert.Equal(0.5, GeometryConverter.ToRvtPoint3d("(0.2, 0.8, 0.5)").Z, 9);
+            Pt3D foot = new Pt3D();
+            GeometryUtil.GetProjectionPt(new Pt3D(0, 0, 2), new Pt3D(0, 0, 1), new Pt3D(3, 4, 5), ref foot);
+            Assert.Equal(new[] { 3.0, 4, 1 }, new[] { foot.X, foot.Y, foot.Z });
+        }
+
+        [Fact]
+        public void CurveLoopsKeepTheirOrderWhenMerged()
+        {
+            XYZ a = XYZ.Zero, b = new XYZ(1, 0, 0), c = new XYZ(1, 1, 0);
+            IList<Curve> merged = GeometryUtil.CombainLoop(new List<Curve> { Line.CreateBound(a, b), Line.CreateBound(b, c), Line.CreateBound(c, a) });
+            Assert.Equal(3, merged.Count);
+            Assert.True(new[] { a, b, c }.Select((p, i) => merged[i].GetEndPoint(0).IsAlmostEqualTo(p)).All(t => t));
+        }
+
+        [Fact]
+        public void SlopedLoopSplitsIntoItsPiecesAboveTheCut()
+        {
+            // a loop with two prongs, on a plane rising along Y: the cut at 1.5 leaves one piece below, two above
+            double[] uv = { 0, 0, 1, 2, 2, 2, 2.5, 1, 3.5, 1, 4, 2, 5, 2, 6, 0 };
+            List<Pt3D> loop = Enumerable.Range(0, 8).Select(i => new Pt3D(uv[2 * i], uv[2 * i + 1], uv[2 * i + 1])).ToList();
+            List<List<Pt3D>> up = new List<List<Pt3D>>(), down = new List<List<Pt3D>>();
+            Assert.True(GeometryUtil.SplitLoopByZValue(loop, 1.5, up, down));
+            Assert.Single(down);
+            Assert.Equal(2, up.Count);
+            Assert.All(up, piece => Assert.True(piece.Max(p => p.X) - piece.Min(p => p.X) < 2));
         }
 
         [Fact]
