@@ -525,7 +525,7 @@ namespace RevitGeometryUtil
             return false;
         }
 
-        public static bool IsFamilySweep(FamilyInstance pInc, CurveArrArray profile, CurveArrArray path, ref Transform transf)
+        public static bool IsFamilySweep(FamilyInstance pInc, ref CurveArrArray profile, ref CurveArrArray path, ref Transform transf)
         {
             if (pInc != null)
             {
@@ -546,9 +546,6 @@ namespace RevitGeometryUtil
                                 if (sweeps.Count == 1)
                                 {
                                     Sweep s = sweeps[0] as Sweep;
-                                    // profile is passed by ref from a by-value parameter, so the
-                                    // extracted profile stays local. The caller sees only the
-                                    // boolean result and transf.
                                     GetSweepValues(s, ref profile, ref path, ref transf);
 
                                     if (profile == null)
@@ -605,7 +602,7 @@ namespace RevitGeometryUtil
             return false;
         }
 
-        public static bool IsFamilyExtrusion(FamilyInstance pInc, CurveArrArray profile, ref Transform transf)
+        public static bool IsFamilyExtrusion(FamilyInstance pInc, ref CurveArrArray profile, ref Transform transf)
         {
             if (pInc != null)
             {
@@ -646,11 +643,7 @@ namespace RevitGeometryUtil
             return false;
         }
 
-        /// <summary>
-        /// transf and the curve arrays are value parameters here, so the extracted values are not
-        /// visible to the caller; only the type test result reaches it.
-        /// </summary>
-        public static bool IsSweep(Element elem, CurveArrArray profile, CurveArrArray path, Transform transf)
+        public static bool IsSweep(Element elem, ref CurveArrArray profile, ref CurveArrArray path, ref Transform transf)
         {
             Sweep s = elem as Sweep;
             if (s != null)
