@@ -679,7 +679,7 @@ namespace RevitGeometryUtil
                 // Translation is applied first, then the tilt: the sketch origin moves to the
                 // world origin before the sketch normal's opposite is turned onto +Z, so the
                 // rotation pivots about the sketch origin.
-                transf = Transform.CreateTranslation(profileOffset) * transf;
+                transf = transf * Transform.CreateTranslation(profileOffset);
                 double rot = normal.AngleTo(XYZ.BasisX);
                 // A final spin about Z by 90° minus the normal's angle to +X. Example: a normal
                 // along +Y is 90° from +X, so the spin is zero; a normal along +X gets a quarter
@@ -721,7 +721,7 @@ namespace RevitGeometryUtil
                         XYZ origin = pFace.Origin;
                         XYZ normal = MultiVersionFunctions.GetPlanceFaceNormal(pFace);
                         transf = GetTransformToZ(normal.Negate());
-                        transf = Transform.CreateTranslation(new XYZ(-origin.X, -origin.Y, -origin.Z)) * transf;
+                        transf = transf * Transform.CreateTranslation(new XYZ(-origin.X, -origin.Y, -origin.Z));
                         double rot = normal.AngleTo(XYZ.BasisX);
                         transf = Transform.CreateRotationAtPoint(XYZ.BasisZ, Math.PI / 2 - rot, XYZ.Zero) * transf;
                         // This path differs from the sketched-profile path by an extra half turn
@@ -751,7 +751,7 @@ namespace RevitGeometryUtil
             XYZ origin = p.Origin;
             XYZ normal = p.Normal;
             transf = GetTransformToZ(normal.Negate());
-            transf = Transform.CreateTranslation(new XYZ(-origin.X, -origin.Y, -origin.Z)) * transf;
+            transf = transf * Transform.CreateTranslation(new XYZ(-origin.X, -origin.Y, -origin.Z));
             double rot = normal.AngleTo(XYZ.BasisX);
             transf = Transform.CreateRotationAtPoint(XYZ.BasisZ, Math.PI / 2 - rot, XYZ.Zero) * transf;
         }

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB;
 using RevitGeometryUtil;
@@ -6,7 +8,8 @@ using Xunit;
 
 namespace Revit2GFC.Tests
 {
-    /// <summary>The geometry rules the export rests on, run on solids built by extrusion.</summary>
+    /// <summary>The geometry rules the export rests on and the library's other public calls, run on solids
+    /// built by extrusion and on families read from a small model.</summary>
     public class GeometryTests
     {
         const double Mm = 1 / 304.8;
@@ -94,6 +97,47 @@ namespace Revit2GFC.Tests
             Assert.Equal(IntersectionType.Contains, GeometryUtil.JudgeBox3D(box(0, 3), box(1, 2)));
             Assert.Equal(IntersectionType.Intersect, GeometryUtil.JudgeBox3D(box(1, 4), box(0, 3)));
             Assert.Equal(IntersectionType.Outside, GeometryUtil.JudgeBox3D(box(4, 5), box(0, 3)));
+        }
+
+        /// <summary>
+        /// Instances of four families: an extrusion (30), a sweep (31) and a sweep without a profile
+        /// sketch (32), sketched on a tilted plane away from the origin, and one with no form (33).
+        /// </summary>
+        static Document OpenFamilies()
+        {
+            const string sketch = "<Sketch role='profile' origin='1000,2000,3000' normal='0,1,1'><Loop pts='1000,2000,3000 1500,2000,3000 1500,2300,2700 1000,2300,2700'/></Sketch>";
+            const string path = "<Sketch role='path' origin='0,0,0' normal='1,0,0'><Loop pts='1000,2000,3000 1000,2600,3600' closed='0'/></Sketch>";
+            string file = Path.Combine(Path.GetTempPath(), "Families-" + Guid.NewGuid().ToString("N") + ".model.xml");
+            File.WriteAllText(file, "<Model>"
+                + "<Type id='10' class='FamilySymbol' category='OST_GenericModel' family='E' name='E'/><Family id='20' name='E'><Element id='1' class='Extrusion'>" + sketch + "</Element></Family>"
+                + "<Type id='11' class='FamilySymbol' category='OST_GenericModel' family='S' name='S'/><Family id='21' name='S'><Element id='1' class='Sweep'>" + sketch + path + "</Element></Family>"
+                + "<Type id='12' class='FamilySymbol' category='OST_GenericModel' family='P' name='P'/><Family id='22' name='P'><Element id='1' class='Sweep'>"
+                + "<Line from='1000,2000,3000' to='1000,2600,3600'/><Sweep w='200' h='100'/>" + path + "</Element></Family>"
+                + "<Type id='13' class='FamilySymbol' category='OST_GenericModel' family='N' name='N'/>"
+                + "<Element id='30' type='10'/><Element id='31' type='11'/><Element id='32' type='12'/><Element id='33' type='13'/></Model>");
+            Document doc = new Autodesk.Revit.ApplicationServices.Application().OpenDocumentFile(file);
+            File.Delete(file);
+            return doc;
+        }
+
+        static FamilyInstance Instance(Document doc, int id) { return (FamilyInstance)doc.GetElement(new ElementId(id)); }
+
+        [Fact]
+        public void FamilyProfilesAreMovedOntoThePlaneZ0()
+        {
+            Document doc = OpenFamilies();
+            foreach (int id in new[] { 30, 31, 32 })
+            {
+                CurveArrArray profile = null, path = null;
+                Transform transf = null;
+                Assert.True(id == 30 ? GeometryUtil.IsFamilyExtrusion(Instance(doc, id), ref profile, ref transf)
+                    : GeometryUtil.IsFamilySweep(Instance(doc, id), ref profile, ref path, ref transf));
+                foreach (CurveArray loop in profile)
+                    foreach (Curve c in loop)
+                        Assert.Equal(0, transf.OfPoint(c.GetEndPoint(0)).Z, 9);
+                if (id != 32)
+                    Assert.True(transf.OfPoint(new XYZ(1000, 2000, 3000) * Mm).IsAlmostEqualTo(XYZ.Zero));
+            }
         }
 
         [Fact]
