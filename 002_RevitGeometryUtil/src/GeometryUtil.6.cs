@@ -376,7 +376,8 @@ namespace RevitGeometryUtil
                 return SolidType.OtherType;
 
             // EditFamily opens a separate family document. The instance's own document is not
-            // modified.
+            // modified. A found form is handed back in it, so the caller closes solid.Document;
+            // with none found it is closed here.
             Document fDoc = f.Document.EditFamily(f);
             if (fDoc == null)
                 return SolidType.OtherType;
@@ -427,6 +428,7 @@ namespace RevitGeometryUtil
                 return SolidType.RevolutionType;
             }
 
+            fDoc.Close(false);
             return SolidType.OtherType;
         }
 
@@ -509,6 +511,7 @@ namespace RevitGeometryUtil
                                 FilteredElementCollector geomCombinationCol = new FilteredElementCollector(fDoc);
                                 geomCombinationCol.WherePasses(new ElementClassFilter(typeof(GeomCombination)));
                                 IList<Element> geomCombination = geomCombinationCol.ToElements();
+                                fDoc.Close(false);
                                 if (geomCombination.Count != 0)
                                     return true;
 
@@ -547,6 +550,7 @@ namespace RevitGeometryUtil
                                 {
                                     Sweep s = sweeps[0] as Sweep;
                                     GetSweepValues(s, ref profile, ref path, ref transf);
+                                    fDoc.Close(false);
 
                                     if (profile == null)
                                         return false;
@@ -582,6 +586,7 @@ namespace RevitGeometryUtil
                                     if (temp == sweeps.Count - 1 && s != null)
                                     {
                                         GetSweepValues(s, ref profile, ref path, ref transf);
+                                        fDoc.Close(false);
 
                                         if (profile == null)
                                             return false;
@@ -589,6 +594,7 @@ namespace RevitGeometryUtil
                                         return true;
                                     }
                                 }
+                                fDoc.Close(false);
                             }
                         }
                         catch
@@ -624,12 +630,14 @@ namespace RevitGeometryUtil
                                 {
                                     Extrusion e = extrusions[0] as Extrusion;
                                     GetExtrusionValues(e, ref profile, ref transf);
+                                    fDoc.Close(false);
 
                                     if (profile == null)
                                         return false;
 
                                     return true;
                                 }
+                                fDoc.Close(false);
                             }
                         }
                         catch

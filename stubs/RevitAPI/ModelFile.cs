@@ -92,6 +92,7 @@ namespace Autodesk.Revit.DB
             doc.IsFamilyDocument = true;
             doc.FamilyTitle = family.Name;
             foreach (XmlElement n in family.Definition.ChildNodes.OfType<XmlElement>()) Read(doc, n);
+            project.Application.OpenDocuments.Add(doc);   // open in the session until closed
             return doc;
         }
 

@@ -141,6 +141,24 @@ namespace Revit2GFC.Tests
         }
 
         [Fact]
+        public void FamilyDocumentsOpenedForEditingAreClosed()
+        {
+            Document doc = OpenFamilies();
+            int closed = 0;
+            doc.Application.DocumentClosed += (s, e) => closed++;
+            CurveArrArray profile = null, path = null;
+            Transform transf = null;
+            Assert.True(GeometryUtil.IsFamilyExtrusion(Instance(doc, 30), ref profile, ref transf));
+            Assert.False(GeometryUtil.IsFamilyExtrusion(Instance(doc, 33), ref profile, ref transf));
+            Assert.True(GeometryUtil.IsFamilySweep(Instance(doc, 31), ref profile, ref path, ref transf));
+            Assert.False(GeometryUtil.IsFamilySweep(Instance(doc, 33), ref profile, ref path, ref transf));
+            Assert.False(GeometryUtil.IsFamilyGeomCombination(Instance(doc, 30)));
+            Element solid = null;
+            Assert.Equal(SolidType.OtherType, GeometryUtil.GetSolidTypeFromFamily(Instance(doc, 33), ref solid));
+            Assert.Equal(6, closed);
+        }
+
+        [Fact]
         public void CircleRadiusComesOutInMillimetres()
         {
             XYZ a = new XYZ(0.5, 0, 0), b = new XYZ(-0.5, 0, 0);
