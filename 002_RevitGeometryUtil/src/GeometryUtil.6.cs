@@ -772,9 +772,7 @@ namespace RevitGeometryUtil
 
             XYZ pt1 = new XYZ(pt.X, pt.Y, 0);
 
-            // AngleTo is unsigned (0..π), so points with negative Y are treated as if mirrored
-            // above the X axis.
-            double angleX = pt1.AngleTo(XYZ.BasisX);   // 与在x轴的夹解
+            double angleX = Math.Atan2(pt1.Y, pt1.X);   // 与在x轴的夹解
             return new XYZ(pt1.GetLength() * Math.Cos(angleX + angle), pt1.GetLength() * Math.Sin(angleX + angle), pt.Z);
         }
 
@@ -785,7 +783,7 @@ namespace RevitGeometryUtil
 
             XYZ pt1 = new XYZ(pt.X, pt.Y, 0);
 
-            double angleX = pt1.AngleTo(XYZ.BasisX);   // 与在x轴的夹解
+            double angleX = Math.Atan2(pt1.Y, pt1.X);   // 与在x轴的夹解
             // Same as the rotation above but turns by −angle; Z is kept and the XY length is
             // preserved.
             return new XYZ(pt1.GetLength() * Math.Cos(angleX - angle), pt1.GetLength() * Math.Sin(angleX - angle), pt.Z);

@@ -99,6 +99,12 @@ namespace Revit2GFC.Tests
             Assert.Equal(IntersectionType.Outside, GeometryUtil.JudgeBox3D(box(4, 5), box(0, 3)));
         }
 
+        [Fact]
+        public void PointsTurnClockwiseAboutZ()
+        {
+            Assert.True(GeometryUtil.CreateRotationClockwise(new XYZ(0, -1, 5), Math.PI / 2).IsAlmostEqualTo(new XYZ(-1, 0, 5)));
+        }
+
         /// <summary>
         /// Instances of four families: an extrusion (30), a sweep (31) and a sweep without a profile
         /// sketch (32), sketched on a tilted plane away from the origin, and one with no form (33).
