@@ -68,7 +68,7 @@ namespace RevitGeometryUtil
                 loopRecords[0].NPos = loops[0].GetPos();
                 CombinSameDirPoint(loopRecords[0].Pts);
             }
-            else
+            else if (loops.Count > 0)
             {
                 LoopWithAreaComparer c = new LoopWithAreaComparer();
                 loops.Sort(0, loops.Count, c);
@@ -104,15 +104,13 @@ namespace RevitGeometryUtil
 
                     loopRecords[0].NPos = loops[negative[0]].GetPos();
                     CombinSameDirPoint(loopRecords[0].Pts);
-                    for (int i = 0; i < positive.Count; i++)
+                    for (int i = 0; i < positive.Count && i + 1 < loopRecords.Count; i++)
                     {
                         List<XYZ> loopPos = loops[positive[i]].GetLoop();
                         foreach (XYZ pt in loopPos)
                         {
-                            // The caller must pre-size loopRecords, one entry for the outer loop
-                            // plus one per hole. Missing point slots are skipped here, but the
-                            // NPos line below still indexes i + 1 and throws if the entry is
-                            // absent.
+                            // The caller pre-sizes loopRecords, one entry for the outer loop plus
+                            // one per hole; holes beyond the last entry are dropped.
                             if (loopRecords.Count > i + 1)
                                 AddPointToLoops(loopRecords[i + 1].Pts, pt, trans, needReverse);
                         }

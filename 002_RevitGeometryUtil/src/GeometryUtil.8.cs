@@ -590,8 +590,7 @@ namespace RevitGeometryUtil
         public int Compare(LoopWithArea x, LoopWithArea y)
         {
             int nCmp = 0;
-            // Never returns 0: equal magnitudes compare as greater in both directions.
-            nCmp = Math.Abs(x.GetArea()) < Math.Abs(y.GetArea()) ? -1 : 1;
+            nCmp = Math.Abs(x.GetArea()).CompareTo(Math.Abs(y.GetArea()));
 
             return nCmp;
         }

@@ -78,6 +78,21 @@ namespace Revit2GFC.Tests
         }
 
         [Fact]
+        public void FaceLoopsFillTheRecordsGivenAndSortByArea()
+        {
+            Solid slab = Extrude(0.5, Loop(Rect(0, 0, 2, 2)), Loop(Rect(0.5, 0.5, 1.5, 1.5)));
+            PlanarFace cap = slab.Faces.Cast<Face>().OfType<PlanarFace>().First(f => BraneDor.MultiVersionFunctions.GetPlanceFaceNormal(f).Z > 0.9);
+            // one record: the outline only, the hole is left out
+            List<CurveRecord> records = new List<CurveRecord> { new CurveRecord() };
+            GeometryUtil.GetFaceLoops(cap, records, null, new List<List<Curve>>());
+            Assert.Equal(4, records[0].Pts.Count);
+
+            LoopWithArea loop = new LoopWithArea();
+            loop.SetLoop(XYZ.BasisZ, Rect(0, 0, 1, 1).ToList());
+            Assert.Equal(0, new LoopWithAreaComparer().Compare(loop, loop));
+        }
+
+        [Fact]
         public void FacesWhoseTrianglesPointIntoTheSolidAreFound()
         {
             Solid box = Extrude(1, Loop(Rect(0, 0, 2, 3)));
