@@ -313,7 +313,7 @@ namespace RevitGeometryUtil
             // The box lies in the UV plane at Z 0 and is built once. Replacing A to D later does
             // not change it.
             Outline outline = new Outline(new XYZ(pointA.U, pointA.V, 0),
-                new XYZ(pointB.U, pointC.V, 0));
+                new XYZ(pointB.U, pointB.V, 0));
             outline.AddPoint(new XYZ(pointC.U, pointC.V, 0));
             outline.AddPoint(new XYZ(pointD.U, pointD.V, 0));
 

@@ -115,6 +115,14 @@ namespace Revit2GFC.Tests
         }
 
         [Fact]
+        public void OutPointsAreTheFourPointsThatSpanTheRest()
+        {
+            // (1.2, 1.5) lies inside the box of the first four
+            List<UV> pts = new List<UV> { new UV(0, 0), new UV(2, 2), new UV(2, 0), new UV(0, 1), new UV(1.2, 1.5) };
+            Assert.Equal(pts.Take(4), GeometryUtil.GetOutPoints(pts));
+        }
+
+        [Fact]
         public void PointsTurnClockwiseAboutZ()
         {
             Assert.True(GeometryUtil.CreateRotationClockwise(new XYZ(0, -1, 5), Math.PI / 2).IsAlmostEqualTo(new XYZ(-1, 0, 5)));
