@@ -736,6 +736,8 @@ namespace RevitGeometryUtil
 
                     //检查这个三角形是否处理完毕，对应的知识是以下流程已经无法将该三角形扩充到facet中
                     checkTriIndex.Add(iTriIndex);
+                    //该facet自己的三角形
+                    var facetTriIndex = new List<int> { iTriIndex };
                     //这是终止循环的外层开关
                     bool bFacetChanged = false;
                     do
@@ -803,6 +805,7 @@ namespace RevitGeometryUtil
 
                                     //标注这个三角形已经扩充到facet中
                                     checkTriIndex.Add(srcTriIndex);
+                                    facetTriIndex.Add(srcTriIndex);
                                     //记录新加入facet的顶点
                                     removeVertexIndex.Add(tIndex2);
                                     break;
@@ -823,7 +826,7 @@ namespace RevitGeometryUtil
                     if (facet.Count != removeVertexIndex.Count)
                     {
                         //此时已经导致同一平面至少会有两个facet
-                        foreach (var index in (checkTriIndex))
+                        foreach (var index in (facetTriIndex))
                         {
                             //保存不在想象的连续面中的三角形
                             var tempTri = mesh.get_Triangle(index);

@@ -109,8 +109,9 @@ namespace RevitGeometryUtil
                     pointSets.Add((int)triangle.get_Index(2));
 
                     // Used triangles are tracked per plane, so a triangle merged here is never
-                    // started again as a seed.
+                    // started again as a seed. LoopTriangles holds this loop's own triangles.
                     UsesTriangles.Add(id);
+                    List<int> LoopTriangles = new List<int> { id };
 
 
 
@@ -182,6 +183,7 @@ namespace RevitGeometryUtil
 
                                     FindNewTriangle = true;
                                     UsesTriangles.Add(terID);
+                                    LoopTriangles.Add(terID);
                                     pointSets.Add(nextDup);
                                     // Leaving both loops here is required because the loop list
                                     // has just changed.
@@ -197,7 +199,7 @@ namespace RevitGeometryUtil
                     //如果没有新的三角面加入，但是又不只三个点，按照最简原则只加入此三角面，其余三角面跳过
                     if (points.Count != pointSets.Count)
                     {
-                        foreach (var tri in UsesTriangles)
+                        foreach (var tri in LoopTriangles)
                         {
                             MeshTriangle triangle1 = mesh.get_Triangle(tri);
                             //包含点的顺序
