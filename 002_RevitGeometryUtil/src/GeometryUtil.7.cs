@@ -262,7 +262,7 @@ namespace RevitGeometryUtil
                             for (int i3 = i1 + 1; i3 < compareList.Count; ++i3)
                             {
                                 EndPointWidthLoop refPos = compareList[i3];
-                                if (refPos.nIndex == currPos.nIndex) { refPos.nIndex = lastPos.nIndex; break; }
+                                if (refPos.nIndex == currPos.nIndex) { refPos.nIndex = lastPos.nIndex; refPos.nParam = 0; break; }
                             }
                         }
                         else if (lastPos.nParam == 0 && currPos.nParam == 1)
@@ -292,7 +292,7 @@ namespace RevitGeometryUtil
                             for (int i3 = i1 + 1; i3 < compareList.Count; ++i3)
                             {
                                 EndPointWidthLoop refPos = compareList[i3];
-                                if (refPos.nIndex == currPos.nIndex) { refPos.nIndex = lastPos.nIndex; break; }
+                                if (refPos.nIndex == currPos.nIndex) { refPos.nIndex = lastPos.nIndex; refPos.nParam = 1; break; }
                             }
                         }
                     }
@@ -343,7 +343,7 @@ namespace RevitGeometryUtil
                             for (int i3 = i1 + 1; i3 < compareList.Count; ++i3)
                             {
                                 EndPointWidthLoop refPos = compareList[i3];
-                                if (refPos.nIndex == currPos.nIndex) { refPos.nIndex = lastPos.nIndex; break; }
+                                if (refPos.nIndex == currPos.nIndex) { refPos.nIndex = lastPos.nIndex; refPos.nParam = 0; break; }
                             }
                         }
                         else if (lastPos.nParam == 0 && currPos.nParam == 1)
@@ -373,7 +373,7 @@ namespace RevitGeometryUtil
                             for (int i3 = i1 + 1; i3 < compareList.Count; ++i3)
                             {
                                 EndPointWidthLoop refPos = compareList[i3];
-                                if (refPos.nIndex == currPos.nIndex) { refPos.nIndex = lastPos.nIndex; break; }
+                                if (refPos.nIndex == currPos.nIndex) { refPos.nIndex = lastPos.nIndex; refPos.nParam = 1; break; }
                             }
                         }
                     }
