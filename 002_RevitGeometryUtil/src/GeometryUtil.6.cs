@@ -68,7 +68,7 @@ namespace RevitGeometryUtil
                 loopRecords[0].NPos = loops[0].GetPos();
                 CombinSameDirPoint(loopRecords[0].Pts);
             }
-            else
+            else if (loops.Count > 0)
             {
                 LoopWithAreaComparer c = new LoopWithAreaComparer();
                 loops.Sort(0, loops.Count, c);
@@ -104,15 +104,13 @@ namespace RevitGeometryUtil
 
                     loopRecords[0].NPos = loops[negative[0]].GetPos();
                     CombinSameDirPoint(loopRecords[0].Pts);
-                    for (int i = 0; i < positive.Count; i++)
+                    for (int i = 0; i < positive.Count && i + 1 < loopRecords.Count; i++)
                     {
                         List<XYZ> loopPos = loops[positive[i]].GetLoop();
                         foreach (XYZ pt in loopPos)
                         {
-                            // The caller must pre-size loopRecords, one entry for the outer loop
-                            // plus one per hole. Missing point slots are skipped here, but the
-                            // NPos line below still indexes i + 1 and throws if the entry is
-                            // absent.
+                            // The caller pre-sizes loopRecords, one entry for the outer loop plus
+                            // one per hole; holes beyond the last entry are dropped.
                             if (loopRecords.Count > i + 1)
                                 AddPointToLoops(loopRecords[i + 1].Pts, pt, trans, needReverse);
                         }
@@ -376,7 +374,8 @@ namespace RevitGeometryUtil
                 return SolidType.OtherType;
 
             // EditFamily opens a separate family document. The instance's own document is not
-            // modified.
+            // modified. A found form is handed back in it, so the caller closes solid.Document;
+            // with none found it is closed here.
             Document fDoc = f.Document.EditFamily(f);
             if (fDoc == null)
                 return SolidType.OtherType;
@@ -427,6 +426,7 @@ namespace RevitGeometryUtil
                 return SolidType.RevolutionType;
             }
 
+            fDoc.Close(false);
             return SolidType.OtherType;
         }
 
@@ -509,6 +509,7 @@ namespace RevitGeometryUtil
                                 FilteredElementCollector geomCombinationCol = new FilteredElementCollector(fDoc);
                                 geomCombinationCol.WherePasses(new ElementClassFilter(typeof(GeomCombination)));
                                 IList<Element> geomCombination = geomCombinationCol.ToElements();
+                                fDoc.Close(false);
                                 if (geomCombination.Count != 0)
                                     return true;
 
@@ -525,7 +526,7 @@ namespace RevitGeometryUtil
             return false;
         }
 
-        public static bool IsFamilySweep(FamilyInstance pInc, CurveArrArray profile, CurveArrArray path, ref Transform transf)
+        public static bool IsFamilySweep(FamilyInstance pInc, ref CurveArrArray profile, ref CurveArrArray path, ref Transform transf)
         {
             if (pInc != null)
             {
@@ -546,10 +547,8 @@ namespace RevitGeometryUtil
                                 if (sweeps.Count == 1)
                                 {
                                     Sweep s = sweeps[0] as Sweep;
-                                    // profile is passed by ref from a by-value parameter, so the
-                                    // extracted profile stays local. The caller sees only the
-                                    // boolean result and transf.
                                     GetSweepValues(s, ref profile, ref path, ref transf);
+                                    fDoc.Close(false);
 
                                     if (profile == null)
                                         return false;
@@ -585,6 +584,7 @@ namespace RevitGeometryUtil
                                     if (temp == sweeps.Count - 1 && s != null)
                                     {
                                         GetSweepValues(s, ref profile, ref path, ref transf);
+                                        fDoc.Close(false);
 
                                         if (profile == null)
                                             return false;
@@ -592,6 +592,7 @@ namespace RevitGeometryUtil
                                         return true;
                                     }
                                 }
+                                fDoc.Close(false);
                             }
                         }
                         catch
@@ -605,7 +606,7 @@ namespace RevitGeometryUtil
             return false;
         }
 
-        public static bool IsFamilyExtrusion(FamilyInstance pInc, CurveArrArray profile, ref Transform transf)
+        public static bool IsFamilyExtrusion(FamilyInstance pInc, ref CurveArrArray profile, ref Transform transf)
         {
             if (pInc != null)
             {
@@ -627,12 +628,14 @@ namespace RevitGeometryUtil
                                 {
                                     Extrusion e = extrusions[0] as Extrusion;
                                     GetExtrusionValues(e, ref profile, ref transf);
+                                    fDoc.Close(false);
 
                                     if (profile == null)
                                         return false;
 
                                     return true;
                                 }
+                                fDoc.Close(false);
                             }
                         }
                         catch
@@ -646,11 +649,7 @@ namespace RevitGeometryUtil
             return false;
         }
 
-        /// <summary>
-        /// transf and the curve arrays are value parameters here, so the extracted values are not
-        /// visible to the caller; only the type test result reaches it.
-        /// </summary>
-        public static bool IsSweep(Element elem, CurveArrArray profile, CurveArrArray path, Transform transf)
+        public static bool IsSweep(Element elem, ref CurveArrArray profile, ref CurveArrArray path, ref Transform transf)
         {
             Sweep s = elem as Sweep;
             if (s != null)
@@ -686,7 +685,7 @@ namespace RevitGeometryUtil
                 // Translation is applied first, then the tilt: the sketch origin moves to the
                 // world origin before the sketch normal's opposite is turned onto +Z, so the
                 // rotation pivots about the sketch origin.
-                transf = Transform.CreateTranslation(profileOffset) * transf;
+                transf = transf * Transform.CreateTranslation(profileOffset);
                 double rot = normal.AngleTo(XYZ.BasisX);
                 // A final spin about Z by 90° minus the normal's angle to +X. Example: a normal
                 // along +Y is 90° from +X, so the spin is zero; a normal along +X gets a quarter
@@ -728,7 +727,7 @@ namespace RevitGeometryUtil
                         XYZ origin = pFace.Origin;
                         XYZ normal = MultiVersionFunctions.GetPlanceFaceNormal(pFace);
                         transf = GetTransformToZ(normal.Negate());
-                        transf = Transform.CreateTranslation(new XYZ(-origin.X, -origin.Y, -origin.Z)) * transf;
+                        transf = transf * Transform.CreateTranslation(new XYZ(-origin.X, -origin.Y, -origin.Z));
                         double rot = normal.AngleTo(XYZ.BasisX);
                         transf = Transform.CreateRotationAtPoint(XYZ.BasisZ, Math.PI / 2 - rot, XYZ.Zero) * transf;
                         // This path differs from the sketched-profile path by an extra half turn
@@ -758,7 +757,7 @@ namespace RevitGeometryUtil
             XYZ origin = p.Origin;
             XYZ normal = p.Normal;
             transf = GetTransformToZ(normal.Negate());
-            transf = Transform.CreateTranslation(new XYZ(-origin.X, -origin.Y, -origin.Z)) * transf;
+            transf = transf * Transform.CreateTranslation(new XYZ(-origin.X, -origin.Y, -origin.Z));
             double rot = normal.AngleTo(XYZ.BasisX);
             transf = Transform.CreateRotationAtPoint(XYZ.BasisZ, Math.PI / 2 - rot, XYZ.Zero) * transf;
         }
@@ -771,9 +770,7 @@ namespace RevitGeometryUtil
 
             XYZ pt1 = new XYZ(pt.X, pt.Y, 0);
 
-            // AngleTo is unsigned (0..π), so points with negative Y are treated as if mirrored
-            // above the X axis.
-            double angleX = pt1.AngleTo(XYZ.BasisX);   // 与在x轴的夹解
+            double angleX = Math.Atan2(pt1.Y, pt1.X);   // 与在x轴的夹解
             return new XYZ(pt1.GetLength() * Math.Cos(angleX + angle), pt1.GetLength() * Math.Sin(angleX + angle), pt.Z);
         }
 
@@ -784,7 +781,7 @@ namespace RevitGeometryUtil
 
             XYZ pt1 = new XYZ(pt.X, pt.Y, 0);
 
-            double angleX = pt1.AngleTo(XYZ.BasisX);   // 与在x轴的夹解
+            double angleX = Math.Atan2(pt1.Y, pt1.X);   // 与在x轴的夹解
             // Same as the rotation above but turns by −angle; Z is kept and the XY length is
             // preserved.
             return new XYZ(pt1.GetLength() * Math.Cos(angleX - angle), pt1.GetLength() * Math.Sin(angleX - angle), pt.Z);

@@ -262,7 +262,7 @@ namespace RevitGeometryUtil
                             for (int i3 = i1 + 1; i3 < compareList.Count; ++i3)
                             {
                                 EndPointWidthLoop refPos = compareList[i3];
-                                if (refPos.nIndex == currPos.nIndex) { refPos.nIndex = lastPos.nIndex; break; }
+                                if (refPos.nIndex == currPos.nIndex) { refPos.nIndex = lastPos.nIndex; refPos.nParam = 0; break; }
                             }
                         }
                         else if (lastPos.nParam == 0 && currPos.nParam == 1)
@@ -292,7 +292,7 @@ namespace RevitGeometryUtil
                             for (int i3 = i1 + 1; i3 < compareList.Count; ++i3)
                             {
                                 EndPointWidthLoop refPos = compareList[i3];
-                                if (refPos.nIndex == currPos.nIndex) { refPos.nIndex = lastPos.nIndex; break; }
+                                if (refPos.nIndex == currPos.nIndex) { refPos.nIndex = lastPos.nIndex; refPos.nParam = 1; break; }
                             }
                         }
                     }
@@ -343,7 +343,7 @@ namespace RevitGeometryUtil
                             for (int i3 = i1 + 1; i3 < compareList.Count; ++i3)
                             {
                                 EndPointWidthLoop refPos = compareList[i3];
-                                if (refPos.nIndex == currPos.nIndex) { refPos.nIndex = lastPos.nIndex; break; }
+                                if (refPos.nIndex == currPos.nIndex) { refPos.nIndex = lastPos.nIndex; refPos.nParam = 0; break; }
                             }
                         }
                         else if (lastPos.nParam == 0 && currPos.nParam == 1)
@@ -373,7 +373,7 @@ namespace RevitGeometryUtil
                             for (int i3 = i1 + 1; i3 < compareList.Count; ++i3)
                             {
                                 EndPointWidthLoop refPos = compareList[i3];
-                                if (refPos.nIndex == currPos.nIndex) { refPos.nIndex = lastPos.nIndex; break; }
+                                if (refPos.nIndex == currPos.nIndex) { refPos.nIndex = lastPos.nIndex; refPos.nParam = 1; break; }
                             }
                         }
                     }
@@ -736,6 +736,8 @@ namespace RevitGeometryUtil
 
                     //检查这个三角形是否处理完毕，对应的知识是以下流程已经无法将该三角形扩充到facet中
                     checkTriIndex.Add(iTriIndex);
+                    //该facet自己的三角形
+                    var facetTriIndex = new List<int> { iTriIndex };
                     //这是终止循环的外层开关
                     bool bFacetChanged = false;
                     do
@@ -803,6 +805,7 @@ namespace RevitGeometryUtil
 
                                     //标注这个三角形已经扩充到facet中
                                     checkTriIndex.Add(srcTriIndex);
+                                    facetTriIndex.Add(srcTriIndex);
                                     //记录新加入facet的顶点
                                     removeVertexIndex.Add(tIndex2);
                                     break;
@@ -823,7 +826,7 @@ namespace RevitGeometryUtil
                     if (facet.Count != removeVertexIndex.Count)
                     {
                         //此时已经导致同一平面至少会有两个facet
-                        foreach (var index in (checkTriIndex))
+                        foreach (var index in (facetTriIndex))
                         {
                             //保存不在想象的连续面中的三角形
                             var tempTri = mesh.get_Triangle(index);

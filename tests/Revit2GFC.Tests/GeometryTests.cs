@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -7,7 +8,8 @@ using Xunit;
 
 namespace Revit2GFC.Tests
 {
-    /// <summary>The geometry rules the export rests on, run on solids built by extrusion and on the sample's elements.</summary>
+    /// <summary>The geometry rules the export rests on and the library's other public calls, run on solids
+    /// built by extrusion, on the sample's elements and on families read from a small model.</summary>
     [Collection("RevitModel")]
     public class GeometryTests
     {
@@ -88,6 +90,21 @@ namespace Revit2GFC.Tests
                 Assert.Equal(4, GeometryUtil.CalPolygonArea(n, outer), 9);
                 Assert.Equal(-1, GeometryUtil.CalPolygonArea(n, GeometryUtil.GetInLoop(cap, ref len)), 9);
             }
+        }
+
+        [Fact]
+        public void FaceLoopsFillTheRecordsGivenAndSortByArea()
+        {
+            Solid slab = Extrude(0.5, Loop(Rect(0, 0, 2, 2)), Loop(Rect(0.5, 0.5, 1.5, 1.5)));
+            PlanarFace cap = slab.Faces.Cast<Face>().OfType<PlanarFace>().First(f => BraneDor.MultiVersionFunctions.GetPlanceFaceNormal(f).Z > 0.9);
+            // one record: the outline only, the hole is left out
+            List<CurveRecord> records = new List<CurveRecord> { new CurveRecord() };
+            GeometryUtil.GetFaceLoops(cap, records, null, new List<List<Curve>>());
+            Assert.Equal(4, records[0].Pts.Count);
+
+            LoopWithArea loop = new LoopWithArea();
+            loop.SetLoop(XYZ.BasisZ, Rect(0, 0, 1, 1).ToList());
+            Assert.Equal(0, new LoopWithAreaComparer().Compare(loop, loop));
         }
 
         [Fact]
@@ -191,6 +208,79 @@ namespace Revit2GFC.Tests
             Assert.Single(down);
             Assert.Equal(2, up.Count);
             Assert.All(up, piece => Assert.True(piece.Max(p => p.X) - piece.Min(p => p.X) < 2));
+        }
+
+        [Fact]
+        public void OutPointsAreTheFourPointsThatSpanTheRest()
+        {
+            // (1.2, 1.5) lies inside the box of the first four
+            List<UV> pts = new List<UV> { new UV(0, 0), new UV(2, 2), new UV(2, 0), new UV(0, 1), new UV(1.2, 1.5) };
+            Assert.Equal(pts.Take(4), GeometryUtil.GetOutPoints(pts));
+        }
+
+        [Fact]
+        public void PointsTurnClockwiseAboutZ()
+        {
+            Assert.True(GeometryUtil.CreateRotationClockwise(new XYZ(0, -1, 5), Math.PI / 2).IsAlmostEqualTo(new XYZ(-1, 0, 5)));
+        }
+
+        /// <summary>
+        /// Instances of four families: an extrusion (30), a sweep (31) and a sweep without a profile
+        /// sketch (32), sketched on a tilted plane away from the origin, and one with no form (33).
+        /// </summary>
+        static Document OpenFamilies()
+        {
+            const string sketch = "<Sketch role='profile' origin='1000,2000,3000' normal='0,1,1'><Loop pts='1000,2000,3000 1500,2000,3000 1500,2300,2700 1000,2300,2700'/></Sketch>";
+            const string path = "<Sketch role='path' origin='0,0,0' normal='1,0,0'><Loop pts='1000,2000,3000 1000,2600,3600' closed='0'/></Sketch>";
+            string file = Path.Combine(Path.GetTempPath(), "Families-" + Guid.NewGuid().ToString("N") + ".model.xml");
+            File.WriteAllText(file, "<Model>"
+                + "<Type id='10' class='FamilySymbol' category='OST_GenericModel' family='E' name='E'/><Family id='20' name='E'><Element id='1' class='Extrusion'>" + sketch + "</Element></Family>"
+                + "<Type id='11' class='FamilySymbol' category='OST_GenericModel' family='S' name='S'/><Family id='21' name='S'><Element id='1' class='Sweep'>" + sketch + path + "</Element></Family>"
+                + "<Type id='12' class='FamilySymbol' category='OST_GenericModel' family='P' name='P'/><Family id='22' name='P'><Element id='1' class='Sweep'>"
+                + "<Line from='1000,2000,3000' to='1000,2600,3600'/><Sweep w='200' h='100'/>" + path + "</Element></Family>"
+                + "<Type id='13' class='FamilySymbol' category='OST_GenericModel' family='N' name='N'/>"
+                + "<Element id='30' type='10'/><Element id='31' type='11'/><Element id='32' type='12'/><Element id='33' type='13'/></Model>");
+            Document doc = new Autodesk.Revit.ApplicationServices.Application().OpenDocumentFile(file);
+            File.Delete(file);
+            return doc;
+        }
+
+        static FamilyInstance Instance(Document doc, int id) { return (FamilyInstance)doc.GetElement(new ElementId(id)); }
+
+        [Fact]
+        public void FamilyProfilesAreMovedOntoThePlaneZ0()
+        {
+            Document doc = OpenFamilies();
+            foreach (int id in new[] { 30, 31, 32 })
+            {
+                CurveArrArray profile = null, path = null;
+                Transform transf = null;
+                Assert.True(id == 30 ? GeometryUtil.IsFamilyExtrusion(Instance(doc, id), ref profile, ref transf)
+                    : GeometryUtil.IsFamilySweep(Instance(doc, id), ref profile, ref path, ref transf));
+                foreach (CurveArray loop in profile)
+                    foreach (Curve c in loop)
+                        Assert.Equal(0, transf.OfPoint(c.GetEndPoint(0)).Z, 9);
+                if (id != 32)
+                    Assert.True(transf.OfPoint(new XYZ(1000, 2000, 3000) * Mm).IsAlmostEqualTo(XYZ.Zero));
+            }
+        }
+
+        [Fact]
+        public void FamilyDocumentsOpenedForEditingAreClosed()
+        {
+            Document doc = OpenFamilies();
+            int closed = 0;
+            doc.Application.DocumentClosed += (s, e) => closed++;
+            CurveArrArray profile = null, path = null;
+            Transform transf = null;
+            Assert.True(GeometryUtil.IsFamilyExtrusion(Instance(doc, 30), ref profile, ref transf));
+            Assert.False(GeometryUtil.IsFamilyExtrusion(Instance(doc, 33), ref profile, ref transf));
+            Assert.True(GeometryUtil.IsFamilySweep(Instance(doc, 31), ref profile, ref path, ref transf));
+            Assert.False(GeometryUtil.IsFamilySweep(Instance(doc, 33), ref profile, ref path, ref transf));
+            Assert.False(GeometryUtil.IsFamilyGeomCombination(Instance(doc, 30)));
+            Element solid = null;
+            Assert.Equal(SolidType.OtherType, GeometryUtil.GetSolidTypeFromFamily(Instance(doc, 33), ref solid));
+            Assert.Equal(6, closed);
         }
 
         [Fact]
