@@ -911,11 +911,12 @@ namespace Revit2GFCCore
                 Dictionary<RevitData, BoundingBoxIsInsideFilter> insideFilters = new Dictionary<RevitData, BoundingBoxIsInsideFilter>();
                 Dictionary<RevitData, BoundingBoxIntersectsFilter> intersectFilters = new Dictionary<RevitData, BoundingBoxIntersectsFilter>();
                 // The element's box is moved into host coordinates, then back into each document's
-                // own coordinates below.
-                Outline outline = new Outline(curData.Transform.OfPoint(box.Min), curData.Transform.OfPoint(box.Max));
+                // own coordinates below; each time the box encloses all the turned corners.
+                BoundingBoxXYZ hostBox = BoundingBoxUtils.CreateTransfom(box, curData.Transform);
                 foreach (RevitData data in listData)
                 {
-                    Outline singleOutline = new Outline(data.Transform.Inverse.OfPoint(outline.MinimumPoint), data.Transform.Inverse.OfPoint(outline.MaximumPoint));
+                    BoundingBoxXYZ dataBox = BoundingBoxUtils.CreateTransfom(hostBox, data.Transform.Inverse);
+                    Outline singleOutline = new Outline(dataBox.Min, dataBox.Max);
                     if (singleOutline.IsEmpty) { continue; }
                     // Both containment (0.05 tolerance) and intersection (0.1 tolerance) count as
                     // attachment.

@@ -179,6 +179,14 @@ namespace Revit2GFC.Tests
             // the valve joins pipes 2001 and 2002; the link's pipe lies there only in the link's own coordinates
             List<Element> parents = RevitController.GetParentRelation(datas[0].Document.GetElement(new ElementId(2101)), datas, new[] { "管道(给排水)" });
             Assert.Equal(new[] { 2001, 2002 }, parents.Select(e => e.Id.IntegerValue).OrderBy(i => i));
+
+            // a quarter-turned link whose pipe then runs through the valve
+            string path = Sample.Copy();
+            File.WriteAllText(path, File.ReadAllText(path).Replace("at=\"0,10000,0\" rot=\"0\"", "at=\"8000,-2000,0\" rot=\"90\""));
+            RevitController.Start(Open(path));
+            datas = RevitModel.Current().RevitDataCollection;
+            parents = RevitController.GetParentRelation(datas[0].Document.GetElement(new ElementId(2101)), datas, new[] { "管道(给排水)" });
+            Assert.Equal(new[] { 1200, 2001, 2002 }, parents.Select(e => e.Id.IntegerValue).OrderBy(i => i));
         }
 
         [Fact]
