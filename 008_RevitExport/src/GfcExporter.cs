@@ -112,17 +112,19 @@ namespace RevitExport.GQI
                 if (solids.Count > 0)
                 {
                     Box3D box = GeometryUtil.GetElementBox(op, element);
+                    // The box in host coordinates encloses all its turned corners.
+                    BoundingBoxXYZ hostBox = BoundingBoxUtils.CreateTransfom(new BoundingBoxXYZ { Min = new XYZ(box.Min.X, box.Min.Y, box.Min.Z), Max = new XYZ(box.Max.X, box.Max.Y, box.Max.Z) }, transform);
                     // 0.0283168 m³ in a cubic foot.
                     return string.Join("\t", "SOLID", (solids.Sum(s => s.Volume) * 0.028316846592).ToString("0.######", CultureInfo.InvariantCulture),
-                        Pt(transform.OfPoint(new XYZ(box.Min.X, box.Min.Y, box.Min.Z))), Pt(transform.OfPoint(new XYZ(box.Max.X, box.Max.Y, box.Max.Z))));
+                        Pt(hostBox.Min), Pt(hostBox.Max));
                 }
             }
             catch (Exception)
             {
                 // GetElemSolids throws when the geometry holds a mesh; the bounding box stands in.
             }
-            BoundingBoxXYZ bb = element.get_BoundingBox(null);
-            return string.Join("\t", "BOX", Pt(transform.OfPoint(bb.Min)), Pt(transform.OfPoint(bb.Max)));
+            BoundingBoxXYZ bb = BoundingBoxUtils.CreateTransfom(element.get_BoundingBox(null), transform);
+            return string.Join("\t", "BOX", Pt(bb.Min), Pt(bb.Max));
         }
 
         static string Pt(XYZ p)
