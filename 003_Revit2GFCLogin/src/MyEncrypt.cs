@@ -11,21 +11,16 @@ namespace Revit2GFCLogin
         private static byte[] Keys = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
         private static string encryptKey = "CHANGEME";
 
+        /// <summary>
+        /// Protects a password for the current Windows user (data protection), so that only this
+        /// user on this machine can read it back.
+        /// </summary>
         public static string EncryptDES(string encryptString)
         {
             try
             {
-                byte[] rgbKey = Encoding.UTF8.GetBytes(encryptKey.Substring(0, 8));
-                byte[] rgbIV = Keys;
                 byte[] inputByteArray = Encoding.UTF8.GetBytes(encryptString);
-                DESCryptoServiceProvider dCSP = new DESCryptoServiceProvider();
-
-                MemoryStream mStream = new MemoryStream();
-                CryptoStream cStream = new CryptoStream(mStream, dCSP.CreateEncryptor(rgbKey, rgbIV), CryptoStreamMode.Write);
-                cStream.Write(inputByteArray, 0, inputByteArray.Length);
-                cStream.FlushFinalBlock();
-
-                return Convert.ToBase64String(mStream.ToArray());
+                return Convert.ToBase64String(ProtectedData.Protect(inputByteArray, null, DataProtectionScope.CurrentUser));
             }
             catch
             {
@@ -33,6 +28,9 @@ namespace Revit2GFCLogin
             }
         }
 
+        /// <summary>
+        /// Reads a password that EncryptDES protected; one saved with DES before that still reads.
+        /// </summary>
         public static string DecryptDES(string decryptString)
         {
             try
@@ -40,13 +38,23 @@ namespace Revit2GFCLogin
                 byte[] rgbKey = Encoding.UTF8.GetBytes(encryptKey);
                 byte[] rgbIV = Keys;
                 byte[] inputByteArray = Convert.FromBase64String(decryptString);
-                DESCryptoServiceProvider dCSP = new DESCryptoServiceProvider();
-                MemoryStream mStream = new MemoryStream();
-                CryptoStream cStream = new CryptoStream(mStream, dCSP.CreateDecryptor(rgbKey, rgbIV), CryptoStreamMode.Write);
-                cStream.Write(inputByteArray, 0, inputByteArray.Length);
-                cStream.FlushFinalBlock();
+                try
+                {
+                    return Encoding.UTF8.GetString(ProtectedData.Unprotect(inputByteArray, null, DataProtectionScope.CurrentUser));
+                }
+                catch (CryptographicException)
+                {
+                }
+                using (DESCryptoServiceProvider dCSP = new DESCryptoServiceProvider())
+                using (ICryptoTransform decryptor = dCSP.CreateDecryptor(rgbKey, rgbIV))
+                using (MemoryStream mStream = new MemoryStream())
+                using (CryptoStream cStream = new CryptoStream(mStream, decryptor, CryptoStreamMode.Write))
+                {
+                    cStream.Write(inputByteArray, 0, inputByteArray.Length);
+                    cStream.FlushFinalBlock();
 
-                return Encoding.UTF8.GetString(mStream.ToArray());
+                    return Encoding.UTF8.GetString(mStream.ToArray());
+                }
             }
             catch
             {

@@ -145,6 +145,15 @@ namespace Revit2GFC.Tests
         }
 
         [Fact]
+        public void Remembered_passwords_are_protected_for_the_user_and_those_saved_with_DES_still_read()
+        {
+            string saved = MyEncrypt.EncryptDES("demo123");
+            Assert.NotEqual(saved, MyEncrypt.EncryptDES("demo123"));
+            Assert.Equal("demo123", MyEncrypt.DecryptDES(saved));
+            Assert.Equal("demo123", MyEncrypt.DecryptDES("ViKIXNGnvyA="));
+        }
+
+        [Fact]
         public void IsLoginForCommand_logs_in_with_the_saved_account_marked_AutoLogin()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(LoginUtil.userInfoPath));
